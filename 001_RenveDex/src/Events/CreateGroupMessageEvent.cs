@@ -1,0 +1,12 @@
+using Evmevo.Message;
+using RenveDex.Common;
+
+namespace RenveDex.Events
+{
+    /// <summary>
+    /// Event to create a new group
+    /// </summary>
+    public class CreateGroupMessageEvent : EvmevoBaseEvent
+    {
+    }
+}

@@ -1,0 +1,121 @@
+using RenveDex.ViewModels;
+using RenveDex.Managers;
+using RenveDex.Models.Repositories;
+using System;
+using System.ServiceModel;
+using System.ServiceModel.Description;
+
+namespace RenveDex.Helpers
+{
+	[ErrorHandler(typeof(IPCErrorHandler))]
+	public class IPCHelper:IIPCHelper
+	{
+		/// <summary>
+		/// An empty PIN is ignored. A signed-in, non-anonymous user joins directly; anyone else
+		/// goes through the anonymous join.
+		/// </summary>
+		public void JoinMeetingByPIN(string meeting_pin, string meetingDisplayName)
+		{
+			if(!string.IsNullOrEmpty(meeting_pin))
+			{
+				if(UserManager.Instance.GetUser() != null && UserManager.Instance.GetAnonymousSession() == null)
+				{
+					MeetingPinHelper.JoinMeetingUsingPin(meeting_pin);
+				}
+				else
+				{
+					// With no display name, a modal asks for it instead of joining at once.
+					if (string.IsNullOrEmpty(meetingDisplayName))
+					{
+						AnonymousJoinMeetingViewModel vm = new AnonymousJoinMeetingViewModel(meeting_pin);
+						WindowManager.Instance.ShowModalWindow(typeof(AnonymousJoinMeetingViewModel), true, vm, typeof(AppWindowViewModel), 0, HorizontalPosition.Default, 0, true, true, true, false);
+					}
+					else
+					{
+						joinByPin(meeting_pin, meetingDisplayName);
+					}
+				}
+			}
+		}
+
+		/// <summary>
+		/// The retry callback calls this method again with the same arguments, so each retry the
+		/// error handler offers is a new anonymous login.
+		/// </summary>
+		private void joinByPin(string meeting_pin, string displayName)
+		{
+			UserManager.Instance.AnonymousLogin(meeting_pin, displayName, null, (IEvmevoRepositoryError err) =>
+				{
+					LoginHelper.HandleAnonymousLoginError(err, meeting_pin, () =>
+					{
+						joinByPin(meeting_pin, displayName);
+					});
+				}, false);
+		}
+	}
+
+	public class IPCErrorHandler : System.ServiceModel.Dispatcher.IErrorHandler
+	{
+
+		/// <summary>
+		/// Returning true tells WCF the error is handled, so the session and channel are not
+		/// aborted.
+		/// </summary>
+		public bool HandleError(Exception e)
+		{
+			LogManager.Instance.LogError("IPCErrorHandler.HandleError " + e.Message);
+			return true;
+		}
+
+		public void ProvideFault(Exception error, System.ServiceModel.Channels.MessageVersion version, ref System.ServiceModel.Channels.Message fault)
+		{
+			// A FaultException already carries its own fault and is passed through unchanged.
+			if (error is FaultException)
+			{
+				return;
+			}
+
+			FaultException faultException = new FaultException(string.Format("Exception caught at IPCErrorHandler. Method: {0}, Message:{1}", error.TargetSite.Name, error.Message));
+			System.ServiceModel.Channels.MessageFault messageFault = faultException.CreateMessageFault();
+			fault = System.ServiceModel.Channels.Message.CreateMessage(version, messageFault, faultException.Action);
+
+
+		}
+	}
+	/// <summary>
+	/// Attach it to a service class to add the given error handler to every channel dispatcher.
+	/// </summary>
+	public class ErrorHandlerAttribute : Attribute, IServiceBehavior
+	{
+		private readonly Type errorHandler;
+
+		public ErrorHandlerAttribute(Type errorHandler)
+		{
+			this.errorHandler = errorHandler;
+		}
+
+		public void AddBindingParameters(ServiceDescription serviceDescription, ServiceHostBase serviceHostBase,
+			System.Collections.ObjectModel.Collection<ServiceEndpoint> endpoints, System.ServiceModel.Channels.BindingParameterCollection bindingParameters)
+		{
+		}
+
+		public void ApplyDispatchBehavior(ServiceDescription serviceDescription, ServiceHostBase serviceHostBase)
+		{
+			// The type needs a public parameterless constructor and must implement IErrorHandler,
+			// or this cast throws. One instance is shared by all dispatchers.
+			System.ServiceModel.Dispatcher.IErrorHandler handler = (System.ServiceModel.Dispatcher.IErrorHandler)Activator.CreateInstance(errorHandler);
+			foreach (System.ServiceModel.Dispatcher.ChannelDispatcherBase dispatcherBase in serviceHostBase.ChannelDispatchers)
+			{
+				System.ServiceModel.Dispatcher.ChannelDispatcher dispatcher = dispatcherBase as System.ServiceModel.Dispatcher.ChannelDispatcher;
+				if (dispatcher != null)
+				{
+					dispatcher.ErrorHandlers.Add(handler);
+				}
+			}
+		}
+
+		public void Validate(ServiceDescription serviceDescription, ServiceHostBase serviceHostBase)
+		{
+		}
+	}
+}

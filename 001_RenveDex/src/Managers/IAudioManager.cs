@@ -1,0 +1,15 @@
+using System.Media;
+using System.Windows;
+using RenveDex.ViewModels.Managers.IServices;
+
+namespace RenveDex.Managers
+{
+    public interface IAudioManager
+    {
+        /// <summary>
+        /// When repeat is true, the cue loops until Stop is called.
+        /// </summary>
+        void Play(Audio cue, bool repeat);
+        void Stop(bool playBackQueued = true);
+    }
+}

@@ -1,0 +1,19 @@
+using RenveDex.Models;
+using RestSharp;
+using RenveDex.Models.RestObjects;
+using System.Net.Security;
+using RenveDex.Models.Security;
+using System.Security.Cryptography.X509Certificates;
+
+
+namespace RenveDex.Managers
+{
+    /// <summary>
+    /// Record types implementing this get the sending profile set before their channel handler
+    /// runs.
+    /// </summary>
+    public interface IJuggernautAction
+    {
+        Profile From { get; set; }        
+    } // end of IJuggernautAction
+}

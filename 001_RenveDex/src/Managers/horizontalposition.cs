@@ -1,0 +1,12 @@
+namespace RenveDex.Managers
+{
+    /// <summary>
+    /// Default is 0.
+    /// </summary>
+    public enum HorizontalPosition
+    {
+        Default,
+        Center,
+        Right
+    }
+}

@@ -1,0 +1,38 @@
+using RenveDex.Managers;
+using RenveDex.Models.Attributes;
+using RenveDex.Models.Repositories;
+using RenveDex.Models.Serialization;
+using System;
+
+namespace RenveDex.Models
+{
+    /// <summary>
+    /// ChatRoom must be set before Do, because its Id fills the {room_id} segment.
+    /// </summary>
+    [ResourceInfo("/chat_rooms/{room_id}/open_tab", URLParameterBindings = new string[] { "room_id", "ChatRoom.Id" }, RemoteType = "chat_room")]
+    public class ChatRoomOpenTabAction : EvmevoModel
+    {
+        public ChatRoomOpenTabAction() { }
+        public ChatRoomOpenTabAction(ChatRoom room)
+        {
+            this.ChatRoom = room;
+        }
+
+        /// <summary>
+        /// Sends the open tab request; the ok action is invoked when the request succeeds.
+        /// </summary>
+        /// <param name="ok"></param>
+        public void Do(Action ok = null) {
+            // Failures are only logged, so ok never runs on error and the caller is not told.
+            EvmevoRepository<ChatRoomOpenTabAction>.Instance.Create(this, x =>
+            {
+                LogManager.Instance.LogInfo("Sent Open Tab info for chat room ", this.Id);
+                if (ok != null) ok();
+            }, err => LogManager.Instance.LogError("Error sending Open Tab info..." + err.Message));
+        }
+
+        // The whole response body is read back into ChatRoom.
+        [DeserializeFrom("/")]
+        public ChatRoom ChatRoom { get; set; }
+    }
+}

@@ -1,0 +1,13 @@
+using RenveDex.Models.Serialization;
+
+namespace RenveDex.Models
+{
+    /// <summary>
+    /// Points DeserializeFrom at the "/RestUrl" path.
+    /// </summary>
+    public class ContactConfig : EvmevoModel
+    {
+        [DeserializeFrom("/RestUrl")]
+        public string RestUrl { get; set; }
+    }
+}

@@ -1,0 +1,17 @@
+using MahApps.Metro.Controls;
+using System.Windows;
+
+namespace RenveDex.Views
+{
+    /// <summary>
+    /// Interaction logic for ModeratedMeetingPasscodeView.xaml
+    /// </summary>
+    public partial class ModeratedMeetingPasscodeView : MetroWindow
+    {
+        public ModeratedMeetingPasscodeView()
+        {
+            // Builds the XAML tree; modPasscode, btnJoin and btnCancel stay null until this runs.
+            InitializeComponent();
+        }
+    }
+}
