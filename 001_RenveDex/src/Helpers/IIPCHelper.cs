@@ -11,5 +11,8 @@ namespace RenveDex.Helpers
     {
         [OperationContract]
         void JoinMeetingByPIN(string value, string meetingDisplayName);
+
+        [OperationContract]
+        void HandleArguments(string[] args);
     }
 }

@@ -1,9 +1,12 @@
 using RenveDex.ViewModels;
+using RenveDex.Events;
 using RenveDex.Managers;
 using RenveDex.Models.Repositories;
 using System;
 using System.ServiceModel;
 using System.ServiceModel.Description;
+using System.Web;
+using EventManager = RenveDex.Managers.EventManager;
 
 namespace RenveDex.Helpers
 {
@@ -33,6 +36,46 @@ namespace RenveDex.Helpers
 					else
 					{
 						joinByPin(meeting_pin, meetingDisplayName);
+					}
+				}
+			}
+		}
+
+		/// <summary>
+		/// The start's arguments, given to this instance or handed on by a second one: the jump list's /So and
+		/// /Q, the sign-in scheme carrying a session token, or a link of that scheme with a meeting's pin and name.
+		/// </summary>
+		public void HandleArguments(string[] args)
+		{
+			foreach (string arg in args)
+			{
+				if (string.Equals(arg, "/So", StringComparison.OrdinalIgnoreCase))
+				{
+					UIRunner.Instance.BeginInvoke(() => LogoutHelper.TryLogout(logoutAppEvent => EventManager.Instance.Send(logoutAppEvent)));
+				}
+				else if (string.Equals(arg, "/Q", StringComparison.OrdinalIgnoreCase))
+				{
+					EventManager.Instance.Send(new ShutdownAppEvent());
+				}
+				else if (Uri.TryCreate(arg, UriKind.Absolute, out Uri uri) && uri.Scheme == EnvironmentHelper.GetProtocolScheme())
+				{
+					var query = HttpUtility.ParseQueryString(uri.Query);
+					if (uri.Host == "sso_sessions")
+					{
+						string token = uri.Query.TrimStart('?');
+						string prefix = ConfigManager.AppSettings.SessionTokenPrefix;
+						if (!string.IsNullOrEmpty(prefix) && token.StartsWith(prefix))
+						{
+							token = token.Substring(prefix.Length);
+						}
+						UserManager.Instance.CreateIdentitySession(token, session => EventManager.Instance.Send(new LoginCompletedEvent()),
+							err => DialogHelper.Instance.ShowDialog(Properties.Resources.App_OnStartup_Auth_error,
+								Properties.Resources.App_OnStartup_Failed_to_authenticate_using_the_token_provided_by_ping, System.Windows.MessageBoxButton.OK, null));
+					}
+					else if (!string.IsNullOrEmpty(query["pin"]))
+					{
+						JsSessionCallbackHelper.Init(query["pin"], query["name"]);
+						UIRunner.Instance.BeginInvoke(() => JoinMeetingByPIN(query["pin"], query["name"]));
 					}
 				}
 			}

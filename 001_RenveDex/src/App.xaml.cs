@@ -1,0 +1,213 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.ServiceModel;
+using System.Threading;
+using System.Threading.Tasks;
+using System.Windows;
+using System.Windows.Threading;
+using RenveDex.ApplicationManagement.WINAPI;
+using RenveDex.Events;
+using RenveDex.Helpers;
+using RenveDex.Managers;
+using RenveDex.Managers.Reachability;
+using RenveDex.OnboardingTasks;
+using RenveDex.Properties;
+using RenveDex.Screen;
+using RenveDex.ViewModels;
+using RenveDex.Views;
+using EventManager = RenveDex.Managers.EventManager;
+
+namespace RenveDex
+{
+    /// <summary>
+    /// The client's start: one instance per user, the crash hooks, the checks, the window registry and the
+    /// first window; at exit, the duties that the window manager's shutdown leaves.
+    /// </summary>
+    public partial class App : Application
+    {
+        private static readonly string IpcAddress = "net.pipe://localhost/RenveDex/" + Environment.UserName;
+        private Mutex instanceMutex;
+        private ServiceHost ipcHost;
+
+        protected override void OnStartup(StartupEventArgs e)
+        {
+            base.OnStartup(e);
+            var runner = UIRunner.Instance;
+            DispatcherUnhandledException += (s, a) => { a.Handled = true; LogAndSendException(a.Exception); };
+            AppDomain.CurrentDomain.UnhandledException += (s, a) => LogAndSendException(a.ExceptionObject as Exception);
+            TaskScheduler.UnobservedTaskException += (s, a) => { a.SetObserved(); LogAndSendException(a.Exception); };
+
+            instanceMutex = new Mutex(true, "RenveDex.SingleInstance." + Environment.UserName, out bool firstInstance);
+            if (!firstInstance)
+            {
+                ForwardArguments(e.Args);
+                Shutdown();
+                return;
+            }
+            HostIpc();
+            SendSavedCrashReports();
+
+            if (!CheckPrerequisites() || !CheckConnectivity())
+            {
+                Shutdown();
+                return;
+            }
+
+            ScreenClient.Init();
+            UIHelper.Initialize();
+            RegisterWindows(WindowManager.Instance);
+            OnboardingTasksManager.Instance.Init();
+            OnboardingTasksManager.Instance.Add(new GetEvmevoMobileTask());
+            OnboardingTasksManager.Instance.Add(new SuggestedContactsTask());
+            WindowManager.Instance.CreateTaskBarIcon(true);
+            LogHelper.RemoveOutOfDateLogs();
+
+            var ipc = new IPCHelper();
+            LoginHelper.TryLogin(() =>
+            {
+                EventManager.Instance.Send(new LoginCompletedEvent());
+                ipc.HandleArguments(e.Args);
+            }, err => UIRunner.Instance.BeginInvoke(() =>
+            {
+                if (e.Args.Length > 0)
+                {
+                    ipc.HandleArguments(e.Args);
+                    return;
+                }
+                LogManager.Instance.LogInfo(Resources.App_OnStartup_Saved_Credentials_are_not_good__Login_in_could_not_be_completed___Showing_Login_screen_);
+                WindowManager.Instance.ShowWindow(typeof(IdentityLoginViewModel));
+            }));
+        }
+
+        protected override void OnExit(ExitEventArgs e)
+        {
+            ScreenClient.Terminate();
+            WindowManager.Instance.CloseTaskbarIcon();
+            ChimeClientManager.Instance.Dispose();
+            if (ipcHost != null)
+            {
+                ipcHost.Abort();
+            }
+            ConfigManager.AppSettings.Save();
+            instanceMutex?.Dispose();
+            base.OnExit(e);
+        }
+
+        private static void RegisterWindows(IWindowManager windows)
+        {
+            windows.Register(typeof(AppWindow), typeof(AppWindowViewModel));
+            windows.Register(typeof(ProxySettings), typeof(ProxySettingsViewModel));
+        }
+
+        private void HostIpc()
+        {
+            try
+            {
+                ipcHost = new ServiceHost(typeof(IPCHelper), new Uri(IpcAddress));
+                ipcHost.AddServiceEndpoint(typeof(IIPCHelper), new NetNamedPipeBinding(), "");
+                ipcHost.Open();
+            }
+            catch (Exception ex)
+            {
+                LogManager.Instance.LogError("App: could not host the instance channel: " + ex.Message);
+            }
+        }
+
+        private static void ForwardArguments(string[] args)
+        {
+            try
+            {
+                var factory = new ChannelFactory<IIPCHelper>(new NetNamedPipeBinding(), new EndpointAddress(IpcAddress));
+                factory.CreateChannel().HandleArguments(args);
+                factory.Close();
+            }
+            catch (Exception ex)
+            {
+                LogManager.Instance.LogError("App: could not reach the running instance: " + ex.Message);
+            }
+        }
+
+        private static bool CheckPrerequisites()
+        {
+            if (SystemHelper.Instance.IsNet45PlusInstalled(out string version, out int? release))
+            {
+                return true;
+            }
+            MessageBox.Show(Resources.App_OnStartup_NET_4_5_Or_Later_Not_Installed, Resources.App_OnStartup_Prerequisite_Check);
+            return false;
+        }
+
+        private static bool CheckConnectivity()
+        {
+            while (!NetworkReachability.Instance.Reachability().isSuccess)
+            {
+                var answer = MessageBox.Show(
+                    Resources.App_OnStartup_There_is_no_Internet_connection_at_this_time__Would_you_like_to_try_to_connect_again_,
+                    Resources.App_OnStartup_No_Internet_Connection, MessageBoxButton.YesNo);
+                if (answer != MessageBoxResult.Yes)
+                {
+                    return false;
+                }
+            }
+            return true;
+        }
+
+        private static void LogAndSendException(Exception ex)
+        {
+            if (ex == null)
+            {
+                return;
+            }
+            LogManager.Instance.LogError("Unhandled exception: " + HockeyAppHelper.StackTraceToString(ex));
+            try
+            {
+                Directory.CreateDirectory(DumpFilesHelper.GetDumpFolder());
+                string name = Path.Combine(DumpFilesHelper.GetDumpFolder(), DateTime.UtcNow.ToString("yyyyMMddHHmmss"));
+                using (var dump = new FileStream(name + ".dmp", FileMode.Create))
+                {
+                    Process self = Process.GetCurrentProcess();
+                    Dbghelp.MiniDumpWriteDump(self.Handle, self.Id, dump.SafeFileHandle.DangerousGetHandle(),
+                        Dbghelp.MINIDUMP_TYPE.MiniDumpNormal, IntPtr.Zero, IntPtr.Zero, IntPtr.Zero);
+                }
+                HockeyAppHelper.SaveToFile(ex, ex.Message, name + ".json");
+                new AppExceptionMetricHelper().SendMetrics("ExceptionName", ex.GetType().Name);
+            }
+            catch (Exception saveError)
+            {
+                LogManager.Instance.LogError("Could not save the crash report: " + saveError.Message);
+            }
+            MessageBox.Show(Resources.App_LogAndSendException_Please_uninstall_and_reinstall_Evmevo__If_that_does_not_solve_your_problem__please_contact_Evmevo_Support,
+                Resources.App_LogAndSendException_Ok);
+        }
+
+        /// <summary>
+        /// Crash reports saved by an earlier run are sent, then archived beside their dumps.
+        /// </summary>
+        private static void SendSavedCrashReports()
+        {
+            try
+            {
+                Directory.CreateDirectory(DumpFilesHelper.GetDumpFolder());
+                Directory.CreateDirectory(DumpFilesHelper.GetDumpArchiveFolder());
+                foreach (string report in Directory.GetFiles(DumpFilesHelper.GetDumpFolder(), "*.json"))
+                {
+                    try
+                    {
+                        HockeyAppHelper.SendFileToHockey(report);
+                    }
+                    catch (Exception ex)
+                    {
+                        LogManager.Instance.LogError(Resources.App_LogAndSendException_Bad_file + " " + ex.Message);
+                    }
+                    File.Move(report, Path.Combine(DumpFilesHelper.GetDumpArchiveFolder(), Path.GetFileName(report)));
+                }
+                DumpFilesHelper.RemoveOlderDumps();
+            }
+            catch (Exception ex)
+            {
+                LogManager.Instance.LogError("Could not send saved crash reports: " + ex.Message);
+            }
+        }
+    }
+}
