@@ -101,7 +101,7 @@ namespace RenveDex.Helpers
 
 				var ownerTypeName = null != ownerVm ? ownerVm.GetType() : null;
 				var ownerWindow = WindowManager.Instance.GetProperOwnerWindow( ownerTypeName );
-				dialog.DataContext = new NotificationDialogContext( () =>
+				dialog.DataContext = new EvmevoCustomDialogContext( () =>
 				 {
 					 // Guarded because the close action can run after the window is already
 					 // closed.
@@ -123,7 +123,7 @@ namespace RenveDex.Helpers
 					{
 						// Reads the clicked index from the dialog's own context on close; callback
 						// is skipped when null.
-						var ctx = (sender as NotificationDialog)?.DataContext as NotificationDialogContext;
+						var ctx = (sender as NotificationDialog)?.DataContext as EvmevoCustomDialogContext;
 						callback(ctx.ClickedButtonIndex);
 					}
 				};
@@ -186,7 +186,7 @@ namespace RenveDex.Helpers
 
 			var ownerTypeName = null != ownerVm ? ownerVm.GetType() : null;
 			dialog.Owner = WindowManager.Instance.GetProperOwnerWindow( ownerTypeName );
-			dialog.DataContext = new NotificationDialogContext( closeWindow )
+			dialog.DataContext = new EvmevoCustomDialogContext( closeWindow )
 			{
 				BaseViewModelType = ownerTypeName,
 				Title = title,
@@ -201,7 +201,7 @@ namespace RenveDex.Helpers
 			{
 				if (callback != null)
 				{
-					var ctx = (sender as NotificationDialog)?.DataContext as NotificationDialogContext;
+					var ctx = (sender as NotificationDialog)?.DataContext as EvmevoCustomDialogContext;
 					callback(ctx.ClickedButtonIndex);
 				}
 			};

@@ -1857,7 +1857,7 @@ namespace RenveDex.Managers
                     {
                         return false;
                     }
-                    var notifDialogCtx = w.DataContext as NotificationDialogContext;
+                    var notifDialogCtx = w.DataContext as EvmevoCustomDialogContext;
 
                     return (notifDialogCtx != null &&
                         (notifDialogCtx.BaseViewModelType == typeof(RosterViewModel)));

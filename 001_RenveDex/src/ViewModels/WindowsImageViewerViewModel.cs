@@ -25,7 +25,7 @@ namespace RenveDex.ViewModels
         private bool _isDownloading;
         private string _progressDescription = string.Empty;
         private int _progress;
-        private IDisposable _client;
+        protected IDisposable _client;
         private const int IMAGE_MIN_HEIGHT = 300;
         private const int IMAGE_MIN_WIDTH = 400;
         protected readonly IAttachment _attachment;
