@@ -2123,8 +2123,8 @@ namespace RenveDex.Managers
             Window win;
             RosterViewModel vm = null;
 
-            // In anonymous sessions the join-by-pin window's DataContext is read as a
-            // RosterViewModel, so the result is null unless that context derives from it.
+            // In anonymous sessions the roster is the one held by the join-by-pin window's view
+            // model.
             if (UserManager.Instance.GetAnonymousSession() == null)
             {
                 if (activeWindows.TryGetValue(typeof (RosterViewModel), out win))
@@ -2141,7 +2141,7 @@ namespace RenveDex.Managers
                 {
                     UIRunner.Instance.Invoke(() =>
                     {
-                        vm = win.DataContext as RosterViewModel;
+                        vm = (win.DataContext as JoinByPinViewModel)?.RosterViewModel;
                     });
                 }
             }

@@ -183,7 +183,7 @@ namespace RenveDex.ViewModels
             if (ConfigManager.AppSettings.PlayCallRingtone)
             {
                 isRinging = true;
-                AudioManager.Instance.Play(Managers.Audio.IncomingCall, true);
+                AudioManager.Instance.Play(RenveDex.Managers.Audio.IncomingCall, true);
             }
         }
 

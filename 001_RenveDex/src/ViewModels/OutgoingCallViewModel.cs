@@ -52,7 +52,7 @@ namespace RenveDex.ViewModels
                 {
                     meetingUpdateHandle = meeting.AddUpdateAction<Meeting>(OnMeetingUpdate);
                     isRinging = true;
-                    UIRunner.Instance.BeginInvoke(() => AudioManager.Instance.Play(Managers.Audio.RingBack, true));
+                    UIRunner.Instance.BeginInvoke(() => AudioManager.Instance.Play(RenveDex.Managers.Audio.RingBack, true));
                 }
             }
         }
