@@ -20,7 +20,8 @@ namespace RenveDex.ViewModels
             get { return _relationship; }
             private set
             {
-                SetValueAndRaiseEvent(ref _relationship, value, () => Relationship);
+                _relationship = value;
+                RaisePropertyChanged(() => Relationship);
                 RaisePropertyChanged(() => DisplayName);
             }
         }

@@ -27,7 +27,12 @@ namespace RenveDex.ViewModels
         public AbstractMessage Model
         {
             get { return _model; }
-            private set { SetValueAndRaiseEvent(ref _model, value, () => Model); }
+            private set
+            {
+                // Assigned even when equal: an update carries the same id with new details.
+                _model = value;
+                RaisePropertyChanged(() => Model);
+            }
         }
 
         public bool IsOwnMessage
