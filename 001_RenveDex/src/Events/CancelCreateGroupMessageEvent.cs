@@ -1,15 +1,15 @@
-using Evmevo.Message;
-using RenveDex.Common;
 
 namespace RenveDex.Events
 {
     /// <summary>
-    /// Carries no data of its own; the type alone is the signal.
+    /// NextConversationVM, when set, is the tab that takes the focus once the new-message tab closes.
     /// </summary>
     public class CancelCreateGroupMessageEvent : EvmevoBaseEvent
     {
         public CancelCreateGroupMessageEvent()
         {
         }
+
+        public RenveDex.ViewModels.ConversationViewModel NextConversationVM { get; set; }
     }
 }

@@ -21,5 +21,10 @@ namespace RenveDex.Events
         /// Text Message data
         /// </summary>
         public TextMessage TextMessage { get; private set; }
+
+        /// <summary>
+        /// The message as its handlers read it, which also accept room messages.
+        /// </summary>
+        public AbstractMessage Message => TextMessage;
     }
 }

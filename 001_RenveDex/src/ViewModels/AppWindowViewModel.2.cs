@@ -393,7 +393,7 @@ namespace RenveDex.ViewModels
                 }
             });
 
-            EventManager.Instance.Register<CancelCreateMessageEvent>(this, arg =>
+            EventManager.Instance.Register<CancelCreateGroupMessageEvent>(this, arg =>
             {
                 // A tab with no receivers and no display name is treated as the unsent new-message
                 // tab being cancelled.
@@ -406,7 +406,7 @@ namespace RenveDex.ViewModels
                 RefreshConversationList(arg.Conversation, arg.RequiresSelection, true);
             });
 
-            EventManager.Instance.Register<CreateMessageEvent>(this, arg =>
+            EventManager.Instance.Register<CreateGroupMessageEvent>(this, arg =>
             {
                 CreateMessage();
             });
@@ -457,7 +457,7 @@ namespace RenveDex.ViewModels
                         {
                             UIRunner.Instance.BeginInvoke(() =>
                             {
-                                EventManager.Instance.Send(new CancelCreateMessageEvent() { NextConversationVM = convVM });
+                                EventManager.Instance.Send(new CancelCreateGroupMessageEvent() { NextConversationVM = convVM });
                             });
                         }
                         else
@@ -649,7 +649,7 @@ namespace RenveDex.ViewModels
                 RaisePropertyChanged(() => IsMeetingPinEnabled);
             });
 
-            EventManager.Instance.Register<ShowMessageInAppEvent>(this, arg =>
+            EventManager.Instance.Register<ShowMessageInAppWindowEvent>(this, arg =>
             {
                 // Text messages open their conversation, room messages open their room by ID;
                 // other message types are ignored.

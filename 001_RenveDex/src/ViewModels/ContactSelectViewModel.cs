@@ -116,7 +116,7 @@ namespace RenveDex.ViewModels
         private void CreateMessage()
         {
             this.CloseWindow();
-            EventManager.Instance.Send(new CreateMessageEvent());
+            EventManager.Instance.Send(new CreateGroupMessageEvent());
         }
 
         #region " Loading Data "

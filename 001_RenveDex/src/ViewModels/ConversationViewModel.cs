@@ -363,7 +363,7 @@ namespace RenveDex.ViewModels
                 return new DelegateCommand(() =>
                 {
                     _isCancelled = true;
-                    EventManager.Instance.Send(new CancelCreateMessageEvent());
+                    EventManager.Instance.Send(new CancelCreateGroupMessageEvent());
                 });
             }
         }

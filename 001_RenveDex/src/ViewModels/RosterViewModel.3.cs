@@ -444,7 +444,7 @@ namespace RenveDex.ViewModels
             {
                 RaisePropertyChanged(() => this.UnreadMessageCount);
             });
-            EventManager.Instance.Register<ShowMessageInAppEvent>(this, delegate (ShowMessageInAppEvent arg)
+            EventManager.Instance.Register<ShowMessageInAppWindowEvent>(this, delegate (ShowMessageInAppWindowEvent arg)
             {
                 var chatMessage = arg.Message as ChatRoomMessage;
                 // Only chat messages for the room of the current meeting are acted on. Other

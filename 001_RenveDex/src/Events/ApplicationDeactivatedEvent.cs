@@ -1,0 +1,9 @@
+namespace RenveDex.Events
+{
+    /// <summary>
+    /// Sent when the application loses focus.
+    /// </summary>
+    public class ApplicationDeactivatedEvent : EvmevoBaseEvent
+    {
+    }
+}

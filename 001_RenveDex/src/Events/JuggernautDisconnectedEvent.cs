@@ -1,0 +1,9 @@
+namespace RenveDex.Events
+{
+    /// <summary>
+    /// The push connection was lost.
+    /// </summary>
+    public class JuggernautDisconnectedEvent : EvmevoBaseEvent
+    {
+    }
+}

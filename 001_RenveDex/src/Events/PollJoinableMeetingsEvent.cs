@@ -1,0 +1,9 @@
+namespace RenveDex.Events
+{
+    /// <summary>
+    /// Reloads the joinable meetings.
+    /// </summary>
+    public class PollJoinableMeetingsEvent : EvmevoBaseEvent
+    {
+    }
+}

@@ -1,0 +1,9 @@
+namespace RenveDex.Events
+{
+    /// <summary>
+    /// Reloads the web app.
+    /// </summary>
+    public class ReloadExpressEvent : EvmevoBaseEvent
+    {
+    }
+}

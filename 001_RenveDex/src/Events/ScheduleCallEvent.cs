@@ -1,0 +1,9 @@
+namespace RenveDex.Events
+{
+    /// <summary>
+    /// Opens meeting scheduling.
+    /// </summary>
+    public class ScheduleCallEvent : EvmevoBaseEvent
+    {
+    }
+}

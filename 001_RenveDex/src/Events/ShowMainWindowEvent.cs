@@ -1,0 +1,9 @@
+namespace RenveDex.Events
+{
+    /// <summary>
+    /// Shows the main window.
+    /// </summary>
+    public class ShowMainWindowEvent : EvmevoBaseEvent
+    {
+    }
+}

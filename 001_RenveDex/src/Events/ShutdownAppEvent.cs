@@ -1,0 +1,9 @@
+namespace RenveDex.Events
+{
+    /// <summary>
+    /// Quits the application.
+    /// </summary>
+    public class ShutdownAppEvent : EvmevoBaseEvent
+    {
+    }
+}

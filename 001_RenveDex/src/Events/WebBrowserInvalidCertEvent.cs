@@ -1,0 +1,9 @@
+namespace RenveDex.Events
+{
+    /// <summary>
+    /// The sign-in page has an invalid certificate.
+    /// </summary>
+    public class WebBrowserInvalidCertEvent : EvmevoBaseEvent
+    {
+    }
+}

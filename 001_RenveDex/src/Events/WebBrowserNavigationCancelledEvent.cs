@@ -1,0 +1,9 @@
+namespace RenveDex.Events
+{
+    /// <summary>
+    /// The sign-in browser cancelled a navigation.
+    /// </summary>
+    public class WebBrowserNavigationCancelledEvent : EvmevoBaseEvent
+    {
+    }
+}

@@ -1,0 +1,13 @@
+namespace RenveDex.ViewModels
+{
+    /// <summary>
+    /// What the contact picker picks contacts for.
+    /// </summary>
+    public enum DialogType
+    {
+        Call,
+        Message,
+        Room,
+        InviteOthers
+    }
+}
