@@ -8,15 +8,6 @@ using RenveDex.Properties;
 namespace RenveDex.ViewModels
 {
     /// <summary>
-    /// What the password protects on a conference-room computer.
-    /// </summary>
-    public enum PasswordRequiredTypeEnum
-    {
-        Quit,
-        SignOut
-    }
-
-    /// <summary>
     /// On a conference-room computer, quitting and signing out need the account's e-mail address
     /// and password; only a successful sign-in check lets the action go on.
     /// </summary>
