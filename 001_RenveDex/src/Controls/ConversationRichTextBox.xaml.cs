@@ -84,7 +84,7 @@ namespace RenveDex.Controls
         public static ConversationRichTextBox conversationRichTextBox = null;
         public static bool IsSearching = false;
         public static AbstractMessage CurrentMessage = null;
-		private static readonly ResourceDictionary resourceDictionary = new ResourceDictionary { Source = new Uri("pack://application:,,,/Chime;component/Resources/Brushes.xaml", UriKind.RelativeOrAbsolute) };
+		private static readonly ResourceDictionary resourceDictionary = new ResourceDictionary { Source = new Uri("pack://application:,,,/RenveDex;component/Resources/Brushes.xaml", UriKind.RelativeOrAbsolute) };
         private static readonly SolidColorBrush selfMessageBorderBrush = (SolidColorBrush)resourceDictionary["DarkAccentHighlightBrush"];
 		private static readonly SolidColorBrush otherMessageBorderBrush = (SolidColorBrush)resourceDictionary["GreyBrush"];
         private static readonly SolidColorBrush selectionBrush = (SolidColorBrush)resourceDictionary["DarkerAccentHighlightBrush"];
@@ -900,7 +900,7 @@ namespace RenveDex.Controls
 
             var topButton = new Button();
             ImageBrush topButtonBrush = new ImageBrush();
-            topButtonBrush.ImageSource = new BitmapImage(new Uri("pack://application:,,,/Chime;component/Images/message_room_join.png", UriKind.RelativeOrAbsolute));
+            topButtonBrush.ImageSource = new BitmapImage(new Uri("pack://application:,,,/RenveDex;component/Images/message_room_join.png", UriKind.RelativeOrAbsolute));
             topButton.ToolTip = new ToolTip { Content = Properties.Resources.Label_Jump_to_this_message };
             topButton.Width = 28;
             topButton.Height = 28;
@@ -911,17 +911,17 @@ namespace RenveDex.Controls
 			topButton.CommandParameter = topButton;
 			topButton.MouseEnter += (sender, e) =>
 			{
-				((Border)(sender as Button).Parent).Background = new ImageBrush() { ImageSource = new BitmapImage(new Uri("pack://application:,,,/Chime;component/Images/message_room_join_hover.png", UriKind.RelativeOrAbsolute)) };
+				((Border)(sender as Button).Parent).Background = new ImageBrush() { ImageSource = new BitmapImage(new Uri("pack://application:,,,/RenveDex;component/Images/message_room_join_hover.png", UriKind.RelativeOrAbsolute)) };
 			};
 
 			topButton.MouseLeave += (sender, e) =>
 			{
-				((Border)(sender as Button).Parent).Background = new ImageBrush() { ImageSource = new BitmapImage(new Uri("pack://application:,,,/Chime;component/Images/message_room_join.png", UriKind.RelativeOrAbsolute)) };
+				((Border)(sender as Button).Parent).Background = new ImageBrush() { ImageSource = new BitmapImage(new Uri("pack://application:,,,/RenveDex;component/Images/message_room_join.png", UriKind.RelativeOrAbsolute)) };
 			};
 
 			topButton.PreviewMouseLeftButtonDown += (sender, e) =>
 			{
-				((Border)(sender as Button).Parent).Background = new ImageBrush() { ImageSource = new BitmapImage(new Uri("pack://application:,,,/Chime;component/Images/message_room_join_press.png", UriKind.RelativeOrAbsolute)) };
+				((Border)(sender as Button).Parent).Background = new ImageBrush() { ImageSource = new BitmapImage(new Uri("pack://application:,,,/RenveDex;component/Images/message_room_join_press.png", UriKind.RelativeOrAbsolute)) };
 			};
 			// The button is invisible, so its border's image background shows through and the
 			// hover and press handlers swap that background.

@@ -44,10 +44,10 @@ namespace RenveDex.Helpers
 		#endregion
 
 
-		public static readonly ImageSource ErrorIcon = new BitmapImage( new Uri( "pack://application:,,,/Chime;component/Images/error_icon.png", UriKind.RelativeOrAbsolute ) );
-		public static readonly ImageSource InfoIcon = new BitmapImage( new Uri( "pack://application:,,,/Chime;component/Images/info_icon.png", UriKind.RelativeOrAbsolute ) );
-		public static readonly ImageSource QuestionIcon = new BitmapImage( new Uri( "pack://application:,,,/Chime;component/Images/question_icon.png", UriKind.RelativeOrAbsolute ) );
-		public static readonly ImageSource WarningIcon = new BitmapImage( new Uri( "pack://application:,,,/Chime;component/Images/warning_icon.png", UriKind.RelativeOrAbsolute ) );
+		public static readonly ImageSource ErrorIcon = new BitmapImage( new Uri( "pack://application:,,,/RenveDex;component/Images/error_icon.png", UriKind.RelativeOrAbsolute ) );
+		public static readonly ImageSource InfoIcon = new BitmapImage( new Uri( "pack://application:,,,/RenveDex;component/Images/info_icon.png", UriKind.RelativeOrAbsolute ) );
+		public static readonly ImageSource QuestionIcon = new BitmapImage( new Uri( "pack://application:,,,/RenveDex;component/Images/question_icon.png", UriKind.RelativeOrAbsolute ) );
+		public static readonly ImageSource WarningIcon = new BitmapImage( new Uri( "pack://application:,,,/RenveDex;component/Images/warning_icon.png", UriKind.RelativeOrAbsolute ) );
 		/// <summary>
 		/// Empty image for callers that need a non-null icon with nothing shown.
 		/// </summary>

@@ -1236,7 +1236,7 @@ namespace RenveDex.Helpers
             {
                 inlines.Add(new InlineUIContainer(new Image()
                 {
-                    Source = new BitmapImage(new Uri("pack://application:,,,/Chime;component/Images/Emoticons/" + Name + ".png")),
+                    Source = new BitmapImage(new Uri("pack://application:,,,/RenveDex;component/Images/Emoticons/" + Name + ".png")),
                     Stretch = Stretch.None,
                     Tag = Emoji,
                     ToolTip = Emoji,
