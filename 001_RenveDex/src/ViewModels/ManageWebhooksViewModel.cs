@@ -5,7 +5,6 @@ using RenveDex.Managers;
 using RenveDex.Models;
 using RenveDex.Models.Types;
 using RenveDex.Properties;
-using RenveDex.Settings;
 using RenveDex.Views;
 using System.Collections.ObjectModel;
 using System.ComponentModel;

@@ -14,7 +14,6 @@ using RenveDex.Events;
 using RenveDex.Helpers;
 using RenveDex.Models;
 using RenveDex.Models.Repositories;
-using RenveDex.Resources;
 using RenveDex.Audio;
 namespace RenveDex.ViewModels
 {
