@@ -454,7 +454,7 @@ namespace RenveDex.Properties {
         /// </summary>
         public static string CancelChimeLogin {
             get {
-                return ResourceManager.GetString("CancelChimeLogin", resourceCulture);
+                return ResourceManager.GetString("CancelEvmevoLogin", resourceCulture);
             }
         }
         

@@ -1068,7 +1068,7 @@ namespace RenveDex.Properties {
         
         public static string WelcomeToAmazonChime {
             get {
-                return ResourceManager.GetString("WelcomeToAmazonChime", resourceCulture);
+                return ResourceManager.GetString("WelcomeToEvmevo", resourceCulture);
             }
         }
         
