@@ -1,4 +1,3 @@
-using RenveDex.Themes;
 using RenveDex.ViewModels;
 using RenveDex.Models.Attributes;
 using RenveDex.Models.Repositories;

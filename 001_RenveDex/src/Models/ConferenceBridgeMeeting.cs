@@ -1,5 +1,4 @@
 using RenveDex.Managers;
-using RenveDex.Themes;
 using RenveDex.ViewModels;
 using RenveDex.Models.Attributes;
 using RenveDex.Models.Repositories;

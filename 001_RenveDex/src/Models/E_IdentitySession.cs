@@ -8,7 +8,6 @@ using RenveDex.Models.Repositories;
 using RenveDex.Models.Serialization;
 using RenveDex.Managers;
 using RenveDex.Utils;
-using RenveDex.Themes;
 
 namespace RenveDex.Models
 {

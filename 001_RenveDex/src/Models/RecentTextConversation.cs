@@ -1,6 +1,5 @@
 using System.Windows;
 
-using RenveDex.Themes;
 using RenveDex.Models.Attributes;
 using RenveDex.Models.Repositories;
 using RenveDex.Models.Serialization;
