@@ -199,31 +199,11 @@ namespace RenveDex.Chat
 		CHIME_MESSAGING_ERROR_INVALID_ARGUMENT_INSTRUMENTATION_CLIENT_REQUIRED,
 	}
 
-	/// <summary>
-	/// Values are passed straight to native calls as int, so member order fixes the wire value.
-	/// Here open_room is 0.
-	/// </summary>
-	public enum room_type_t : int
-	{
-		open_room,
-		presence_room
-	}
-
 	public enum filter_t : int
 	{
 		all_conversations,
 		recent_conversations,
 		favorite_conversations
-	}
-
-	/// <summary>
-	/// public_room is 0 and private_room is 1. These are sent as int to CreateRoomAsync and
-	/// GetRoomsAsync.
-	/// </summary>
-	public enum room_privacy_t : int
-	{
-		public_room,
-		private_room,
 	}
 
 	/// <summary>
@@ -361,34 +341,8 @@ namespace RenveDex.Chat
 	[UnmanagedFunctionPointer(CallingConvention.Cdecl)]
 	public delegate int ChatClientStartConversation(IntPtr peer, uint profile_count, IntPtr profile_ids, conversation_callback_t callback, IntPtr context);
 
-	/// <summary>
-	/// The callback is passed as a raw IntPtr rather than a typed delegate, so the caller must
-	/// supply a function pointer that stays alive.
-	/// </summary>
-	[UnmanagedFunctionPointer(CallingConvention.Cdecl)]
-	public delegate int ChatClientGetConversationsAsync(IntPtr peer, filter_t filter, IntPtr callback, IntPtr context);
-
 	[UnmanagedFunctionPointer(CallingConvention.Cdecl)]
 	public delegate int ChatClientSetConversationPositionInFavorites(IntPtr peer, string conversation_id, int position, messaging_callback_t callback, IntPtr context);
-
-	[UnmanagedFunctionPointer(CallingConvention.Cdecl)]
-	public delegate int ChatClientMarkConversationFavorite(IntPtr peer, string conversation_id, bool is_favorite, messaging_callback_t callback, IntPtr context);
-
-	/// <summary>
-	/// Dates and the next token travel as ANSI strings, and null leaves that bound unset.
-	/// </summary>
-	[UnmanagedFunctionPointer(CallingConvention.Cdecl)]
-	public delegate int ChatClientGetConversationMessages(IntPtr peer, string conversation_id, [MarshalAs(UnmanagedType.LPStr)]string before_date, [MarshalAs(UnmanagedType.LPStr)]string after_date, [MarshalAs(UnmanagedType.LPStr)]string next, uint limit, conversation_messages_list_callback_t callback, IntPtr context);
-
-	/// <summary>
-	/// Both the message and the callback are raw pointers here. The caller marshals the message
-	/// struct and keeps it valid for the call.
-	/// </summary>
-	[UnmanagedFunctionPointer(CallingConvention.Cdecl)]
-	public delegate int ChatClientSendConversationMessage(IntPtr peer, IntPtr message, IntPtr callback, IntPtr context);
-
-	[UnmanagedFunctionPointer(CallingConvention.Cdecl)]
-	public delegate int ChatClientMarkLastMessageRead(IntPtr peer, IntPtr conversation, IntPtr message, messaging_callback_t callback, IntPtr context);
 
 	[UnmanagedFunctionPointer(CallingConvention.Cdecl)]
 	public delegate int ChatClientSetTypingIndicatorOn(IntPtr peer, string conversation_id);
@@ -397,35 +351,7 @@ namespace RenveDex.Chat
 	public delegate int ChatClientSetTypingIndicatorOff(IntPtr peer, string conversation_id);
 
 	[UnmanagedFunctionPointer(CallingConvention.Cdecl)]
-	public delegate int ChatClientCreateRoomAsync(IntPtr peer, string name, room_privacy_t privacy, room_type_t type, room_callback_t callback, IntPtr context);
-
-	/// <summary>
-	/// roles is passed as an array with a separate role_count, and the two must agree. is_hidden is
-	/// an int flag rather than a bool.
-	/// </summary>
-	[UnmanagedFunctionPointer(CallingConvention.Cdecl)]
-	public delegate int ChatClientGetRoomsAsync(IntPtr peer, room_membership_role_t[] roles, uint role_count, room_privacy_t privacy, int is_hidden, room_list_callback_t callback, IntPtr context);
-
-	[UnmanagedFunctionPointer(CallingConvention.Cdecl)]
-	public delegate int ChatClientOpenRoomAsync(IntPtr peer, IntPtr room, room_callback_t callback, IntPtr context);
-
-	[UnmanagedFunctionPointer(CallingConvention.Cdecl)]
-	public delegate void ChatClientCloseRoom(IntPtr peer, IntPtr room);
-
-	[UnmanagedFunctionPointer(CallingConvention.Cdecl)]
-	public delegate int ChatClientSendRoomMessageAsync(IntPtr peer, IntPtr room_message, IntPtr callback, IntPtr context);
-
-	[UnmanagedFunctionPointer(CallingConvention.Cdecl)]
-	public delegate int ChatClientGetRoomMessagesAsync(IntPtr peer, string room_id, [MarshalAs(UnmanagedType.LPStr)]string before_date, [MarshalAs(UnmanagedType.LPStr)]string after_date, [MarshalAs(UnmanagedType.LPStr)]string next, uint limit, conversation_messages_list_callback_t callback, IntPtr context);
-
-	[UnmanagedFunctionPointer(CallingConvention.Cdecl)]
-	public delegate int ChatClientAddMemberToRoomAsync(IntPtr peer, [MarshalAs(UnmanagedType.LPStr)]string room_id, [MarshalAs(UnmanagedType.LPStr)]string profile_id, messaging_callback_t callback, IntPtr context);
-
-	[UnmanagedFunctionPointer(CallingConvention.Cdecl)]
 	public delegate int ChatClientUpdateRoomMembershipAsync(IntPtr peer, [MarshalAs(UnmanagedType.LPStr)]string room_id, [MarshalAs(UnmanagedType.LPStr)]string profile_id, room_membership_role_t role, messaging_callback_t callback, IntPtr context);
-
-	[UnmanagedFunctionPointer(CallingConvention.Cdecl)]
-	public delegate int ChatClientRemoveMembershipInRoomAsync(IntPtr peer, [MarshalAs(UnmanagedType.LPStr)]string room_id, [MarshalAs(UnmanagedType.LPStr)]string profile_id, messaging_callback_t callback, IntPtr context);
 
 	[UnmanagedFunctionPointer(CallingConvention.Cdecl)]
 	public delegate int ChatClientUpdateRoomAsync(IntPtr peer, IntPtr room, room_callback_t callback, IntPtr context);
@@ -437,96 +363,16 @@ namespace RenveDex.Chat
 	public delegate int ChatClientSetVisibileRoomPositionAsync(IntPtr peer, string room_id, uint position, messaging_callback_t callback, IntPtr context);
 
 	[UnmanagedFunctionPointer(CallingConvention.Cdecl)]
-	public delegate int ChatClientMarkLastRoomMessageReadAsync(IntPtr peer, IntPtr room, IntPtr message, messaging_callback_t callback, IntPtr context);
-
-	[UnmanagedFunctionPointer(CallingConvention.Cdecl)]
-	public delegate int ChatClientOpenConversation(IntPtr peer, [MarshalAs(UnmanagedType.LPStr)]string conversation_id);
-
-	[UnmanagedFunctionPointer(CallingConvention.Cdecl)]
-	public delegate void ChatClientCloseConversation(IntPtr peer, [MarshalAs(UnmanagedType.LPStr)]string conversation_id);
-
-	[UnmanagedFunctionPointer(CallingConvention.Cdecl)]
-	public delegate int ChatClientDeleteRoomAsync(IntPtr peer, [MarshalAs(UnmanagedType.LPStr)]string room_id, messaging_callback_t callback, IntPtr context);
-
-	[UnmanagedFunctionPointer(CallingConvention.Cdecl)]
-	public delegate int ChatClientGetConversationAsync(IntPtr peer, [MarshalAs(UnmanagedType.LPStr)]string conversation_id, conversation_callback_t callback, IntPtr context);
-
-	[UnmanagedFunctionPointer(CallingConvention.Cdecl)]
 	public delegate int ChatClientSetConversationVisibilityAsync(IntPtr peer, [MarshalAs(UnmanagedType.LPStr)]string conversation_id, visibility_t visibility, messaging_callback_t callback, IntPtr context);
-
-	/// <summary>
-	/// Counts mentions in text against names_count names. The all and present tallies come back
-	/// through the two out arguments.
-	/// </summary>
-	[UnmanagedFunctionPointer(CallingConvention.Cdecl)]
-	public delegate int ChatClientCalculateMentions(IntPtr peer, string text, bool all_emphasis, IntPtr names, uint names_count, out uint all_entries, out uint present_entries);
-
-	[UnmanagedFunctionPointer(CallingConvention.Cdecl)]
-	public delegate int ChatClientGetRoomAsync(IntPtr peer, [MarshalAs(UnmanagedType.LPStr)]string room_id, room_callback_t callback, IntPtr context);
-
-	/// <summary>
-	/// The progress delegate is marshalled as a function pointer and is called repeatedly during
-	/// the transfer. It must stay referenced until the transfer finishes, not just until this call
-	/// returns.
-	/// </summary>
-	[UnmanagedFunctionPointer(CallingConvention.Cdecl)]
-	public delegate int ChatClientDownloadConversationAttachment(IntPtr peer, [MarshalAs(UnmanagedType.LPStr)]string conversation_id, [MarshalAs(UnmanagedType.LPStr)]string message_id, [MarshalAs(UnmanagedType.LPStr)]string file_path, [MarshalAs(UnmanagedType.FunctionPtr)]attachment_progress_callback_t progressFunction, messaging_callback_t completed, IntPtr context);
-
-	[UnmanagedFunctionPointer(CallingConvention.Cdecl)]
-	public delegate int ChatClientDownloadRoomAttachment(IntPtr peer, [MarshalAs(UnmanagedType.LPStr)]string room_id, [MarshalAs(UnmanagedType.LPStr)]string message_id, [MarshalAs(UnmanagedType.LPStr)]string file_path, [MarshalAs(UnmanagedType.FunctionPtr)]attachment_progress_callback_t progressFunction, messaging_callback_t completed, IntPtr context);
 
 	[UnmanagedFunctionPointer(CallingConvention.Cdecl)]
 	public delegate void ChatClientSetSessionToken(IntPtr peer, [MarshalAs(UnmanagedType.LPStr)]string token);
-
-	/// <summary>
-	/// filter is an ANSI string here, while type_id and query are separate. resource_type picks
-	/// what kind of result is searched.
-	/// </summary>
-	[UnmanagedFunctionPointer(CallingConvention.Cdecl)]
-	public delegate int ChatClientSearchAsync(IntPtr peer, [MarshalAs(UnmanagedType.LPStr)]string query, [MarshalAs(UnmanagedType.LPStr)]string filter, [MarshalAs(UnmanagedType.LPStr)]string before_date, [MarshalAs(UnmanagedType.LPStr)]string after_date, [MarshalAs(UnmanagedType.LPStr)]string next, uint max_results, string type_id, resource_type_t resource_type, conversation_messages_list_callback_t callback, IntPtr context);
-
-	[UnmanagedFunctionPointer(CallingConvention.Cdecl)]
-	public delegate void ChatClientParseMobilePayload(IntPtr handle, string payload, parse_mobile_payload_callback_t callback, IntPtr context);
-
-	[UnmanagedFunctionPointer(CallingConvention.Cdecl)]
-	public delegate void ChatClientParseResourceIdentifier(IntPtr handle, string identifier, parse_resource_identifier_callback_t callback, IntPtr context);
-
-	[UnmanagedFunctionPointer(CallingConvention.Cdecl)]
-	public delegate void ChatClientSendCustomerFeedback(IntPtr handle, string comments, string filePath, customer_feedback_callback_t callback, IntPtr context);
-
-	/// <summary>
-	/// Returns a pointer to a native string rather than a marshalled string, so the caller must
-	/// read it itself.
-	/// </summary>
-	[UnmanagedFunctionPointer(CallingConvention.Cdecl)]
-	public delegate IntPtr ChatClientGetVersion(IntPtr client);
-
-	[UnmanagedFunctionPointer(CallingConvention.Cdecl)]
-	public delegate int ChatClientGetMaxMessageLength();
-
-	[UnmanagedFunctionPointer(CallingConvention.Cdecl)]
-	public delegate int ChatClientGetConversationNotificationPreferencesAsync(IntPtr handle, [MarshalAs(UnmanagedType.LPStr)]string conversation_id, notification_preferences_callback_t callback, IntPtr context);
 
 	[UnmanagedFunctionPointer(CallingConvention.Cdecl)]
 	public delegate int ChatClientSetConversationNotificationPreferencesAsync(IntPtr handle, [MarshalAs(UnmanagedType.LPStr)]string conversation_id, notification_preferences_options_t mobile_preferences, notification_preferences_options_t desktop_preferences, messaging_callback_t callback, IntPtr context);
 
 	[UnmanagedFunctionPointer(CallingConvention.Cdecl)]
-	public delegate int ChatClientGetRoomNotificationPreferencesAsync(IntPtr handle, [MarshalAs(UnmanagedType.LPStr)]string room_id, notification_preferences_callback_t callback, IntPtr context);
-
-	[UnmanagedFunctionPointer(CallingConvention.Cdecl)]
 	public delegate int ChatClientSetRoomNotificationPreferencesAsync(IntPtr handle, [MarshalAs(UnmanagedType.LPStr)]string room_id, notification_preferences_options_t mobile_preferences, notification_preferences_options_t desktop_preferences, messaging_callback_t callback, IntPtr context);
-
-	/// <summary>
-	/// Returns the bootstrap data synchronously as a JSON string through the out argument.
-	/// </summary>
-	[UnmanagedFunctionPointer(CallingConvention.Cdecl)]
-	public delegate int ChatClientBootstrapAsync(IntPtr handle, visibility_t visibility, [MarshalAs(UnmanagedType.LPStr)]out string json);
-
-	/// <summary>
-	/// Tears down the native handle. Calls through the same handle after this are not valid.
-	/// </summary>
-	[UnmanagedFunctionPointer(CallingConvention.Cdecl)]
-	public delegate void ChatClientDestroy(IntPtr handle);
 
 // Structs
 
@@ -787,33 +633,6 @@ namespace RenveDex.Chat
 		public ChatClientBootstrapAsync BootstrapAsync;
 	};
 
-	/// <summary>
-	/// Contains a conversation_message_t and a conversation_t by value, so its size depends on
-	/// both.
-	/// </summary>
-	[StructLayout(LayoutKind.Sequential, Pack=1)]
-	public struct room_t
-	{
-		[MarshalAs(UnmanagedType.LPStr)]
-		public string room_id;
-		[MarshalAs(UnmanagedType.LPStr)]
-		public string name;
-		public room_privacy_t privacy;
-		public room_type_t type;
-		[MarshalAs(UnmanagedType.LPStr)]
-		public string creator_profile_id;
-		public uint member_count;
-		/// <summary>
-		/// is_member and is_hidden are int flags, matching the int is_hidden argument of
-		/// GetRoomsAsync.
-		/// </summary>
-		public int is_member;
-		public int is_hidden;
-		public conversation_message_t latest_visible_message;
-		public conversation_t conversation;
-		public room_membership_role_t role;
-	}
-	
 	[StructLayout(LayoutKind.Sequential, Pack=1)]
 	public struct room_members_list_t
 	{
@@ -823,30 +642,6 @@ namespace RenveDex.Chat
 		/// </summary>
 		public uint member_count;
 		public IntPtr members;
-		[MarshalAs(UnmanagedType.LPStr)]
-		public string next;
-	}
-
-	[StructLayout(LayoutKind.Sequential, Pack=1)]
-	public struct room_member_t
-	{
-		public room_membership_role_t role;
-		/// <summary>
-		/// A 32-bit flag that marks whether invited_by_role holds a value.
-		/// </summary>
-		public uint invited_by_present;
-		public room_membership_role_t invited_by_role;
-		public profile_t profile;
-	}
-
-	[StructLayout(LayoutKind.Sequential, Pack=1)]
-	public struct rooms_list_t
-	{
-		/// <summary>
-		/// rooms points to rooms_count entries of room_t.
-		/// </summary>
-		public uint rooms_count;
-		public IntPtr rooms;
 		[MarshalAs(UnmanagedType.LPStr)]
 		public string next;
 	}
