@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
-using AudioClient;
+using static RenveDex.Audio.AudioClient;
 
 namespace RenveDex.Audio
 {

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.InteropServices;
-using AudioClient;
+using static RenveDex.Audio.AudioClient;
 using RenveDex.Managers;
 
 using Action = System.Action;

@@ -1,5 +1,5 @@
 using System;
-using AudioClient;
+using static RenveDex.Audio.AudioClient;
 
 namespace RenveDex.Audio
 {

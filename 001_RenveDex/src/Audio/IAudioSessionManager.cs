@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using AudioClient;
+using static RenveDex.Audio.AudioClient;
 
 namespace RenveDex.Audio
 {

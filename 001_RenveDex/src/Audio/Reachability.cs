@@ -3,10 +3,8 @@ using System.Linq;
 using System.Runtime.InteropServices;
 using RenveDex.Helpers;
 using RenveDex.Managers;
-using AudioClient;
+using static RenveDex.Audio.AudioClient;
 
-using Instant_Messaging_client_cs;
-using Bifrost.Model;
 
 namespace RenveDex.Audio
 {

@@ -1,12 +1,7 @@
 using RenveDex.Audio;
-using RenveDex.Enums;
-using RenveDex.Extensions;
 using RenveDex.Helpers;
 using RenveDex.Instrumentation;
 using RenveDex.Managers;
-using RenveDex.Service;
-using RenveDex.UserModel;
-using RenveDex.Views.settings;
 using Microsoft.CSharp.RuntimeBinder;
 using System;
 using System.Diagnostics;

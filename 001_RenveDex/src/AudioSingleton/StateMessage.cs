@@ -5,7 +5,6 @@ using RenveDex.Managers;
 using RenveDex.Events;
 using RenveDex.Helpers;
 
-using RenveDex.DataModel;
 
 namespace RenveDex.AudioSingleton {
     internal sealed class StateMessage {

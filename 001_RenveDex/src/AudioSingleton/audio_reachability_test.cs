@@ -3,7 +3,6 @@ using System.Runtime.InteropServices;
 using RenveDex.Managers;
 using RenveDex.Helpers;
 using RenveDex.Managers.Reachability;
-using RenveDex.Control;
 
 namespace RenveDex.AudioSingleton
 {

@@ -1,5 +1,6 @@
 using RenveDex.Controls;
 using RenveDex.Managers;
+using EventManager = RenveDex.Managers.EventManager;
 
 using RenveDex.ViewModels;
 using System.Windows;

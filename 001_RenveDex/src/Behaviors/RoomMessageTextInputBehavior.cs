@@ -14,7 +14,6 @@ using System.IO;
 using RenveDex.Controls;
 using RenveDex.Events;
 using RenveDex.Helpers;
-using RenveDex.Messaging;
 using RenveDex.Models;
 using RenveDex.Properties;
 

@@ -4,7 +4,6 @@ using System.Runtime.InteropServices;
 using RenveDex.Models;
 using Newtonsoft.Json;
 using RestSharp;
-using RenveDex.Messaging;
 
 namespace RenveDex.Chat
 {

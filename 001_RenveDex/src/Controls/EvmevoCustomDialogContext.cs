@@ -7,8 +7,6 @@ using RenveDex.Events;
 using RenveDex.Helpers;
 using RenveDex.Managers;
 using RenveDex.ViewModels;
-using Evmevo.Message;
-using RenveDex.Common;
 
 namespace RenveDex.Controls
 {

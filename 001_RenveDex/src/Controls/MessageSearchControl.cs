@@ -13,6 +13,7 @@ using RenveDex.Events;
 using RenveDex.Models;
 using RenveDex.Helpers;
 using RenveDex.Managers;
+using EventManager = RenveDex.Managers.EventManager;
 using RenveDex.Models.Repositories;
 using Newtonsoft.Json;
 using System.Windows.Controls.Primitives;

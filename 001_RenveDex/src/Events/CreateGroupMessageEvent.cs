@@ -1,5 +1,3 @@
-using Evmevo.Message;
-using RenveDex.Common;
 
 namespace RenveDex.Events
 {

@@ -4,7 +4,6 @@ using System.Text;
 using System.Threading;
 using RenveDex.Chat;
 using RenveDex.ChimeServices;
-using RenveDex.CustomTypes;
 using RenveDex.Managers;
 using RenveDex.Models;
 using RenveDex.Properties;

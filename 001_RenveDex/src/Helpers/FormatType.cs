@@ -1,5 +1,4 @@
 using System.Windows;
-using RenveDex.Data;
 
 namespace RenveDex.Helpers
 {

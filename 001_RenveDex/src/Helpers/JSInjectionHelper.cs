@@ -5,14 +5,11 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using CefSharp;
-using AppLogWriter;
 
 using RenveDex.Managers;
-using RenveDex.Script.JS.Helpers;
 using RenveDex.Models;
 using Newtonsoft.Json;
 
-using static RenveDex.Models.FileNameShare;
 
 namespace RenveDex.Helpers
 {

@@ -7,6 +7,7 @@ using System.Windows;
 using RenveDex.Models;
 using RenveDex.Models.Repositories;
 using RenveDex.Managers;
+using EventManager = RenveDex.Managers.EventManager;
 using RenveDex.Events;
 using RenveDex.Controls;
 using RenveDex.Properties;

@@ -1,7 +1,6 @@
 using RenveDex.Controls;
 using RenveDex.Helpers;
 using RenveDex.Meetings;
-using RenveDex.MessageBoxes;
 using RenveDex.Models;
 using RenveDex.Models.Repositories;
 using RenveDex.Properties;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using RenveDex;
 
 using Newtonsoft.Json.Linq;
-using Newtonsoft.Json.Linq.JsonPathExtensions;
 using System.Windows.Threading;
 using System.Windows.Interop;
 using System.Windows.Controls;

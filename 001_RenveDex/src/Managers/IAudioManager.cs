@@ -1,6 +1,5 @@
 using System.Media;
 using System.Windows;
-using RenveDex.ViewModels.Managers.IServices;
 
 namespace RenveDex.Managers
 {

@@ -12,18 +12,14 @@ using Newtonsoft.Json;
 using RenveDex.ViewModels;
 using CefSharp.Internals;
 using Newtonsoft.Json.Linq;
-using Newtonsoft.Json.Linq.JsonPathExtensions;
-using RenveDex.Communications;
 using GalaSoft.MvvmLight.Threading;
 using System.Windows.Documents.Serialization;
 using System.Windows.Xps.Packaging;
 using System.Windows.Xps.Serialization;
 
-using iTextSharp;
 using RenveDex.Models;
 using RenveDex.Models.Repositories;
 using RenveDex.Meetings;
-using System.Reactive.Concurrency;
 
 namespace RenveDex.Managers
 {

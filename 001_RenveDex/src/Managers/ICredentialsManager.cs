@@ -1,5 +1,4 @@
 using System;
-using RenveDex.Models.Repositories.Idp;
 using RenveDex.Models;
 using System.Security;
 

@@ -3,7 +3,6 @@ using System;
 using RenveDex.Controls;
 using RenveDex.Helpers;
 using RenveDex.Meetings;
-using RenveDex.MessageBoxes;
 using RenveDex.Models;
 using RenveDex.Models.Repositories;
 using RenveDex.ViewModels;

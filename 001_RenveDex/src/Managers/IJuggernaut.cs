@@ -3,9 +3,7 @@ using RenveDex.Models;
 using RenveDex.Models.Serialization;
 using System.Collections.Specialized;
 using RestSharp;
-using RenveDex.Models.RestObjects;
 using System.Net.Security;
-using RenveDex.Models.Security;
 
 namespace RenveDex.Managers
 {

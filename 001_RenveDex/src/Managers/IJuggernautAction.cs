@@ -1,8 +1,6 @@
 using RenveDex.Models;
 using RestSharp;
-using RenveDex.Models.RestObjects;
 using System.Net.Security;
-using RenveDex.Models.Security;
 using System.Security.Cryptography.X509Certificates;
 
 

@@ -4,8 +4,6 @@ using System.Collections.Generic;
 using System.Net.Http.Headers;
 using RenveDex.Models.Repositories;
 using RenveDex.Helpers;
-using RenveDex.Models.Repositories.Idp;
-using RenveDex.MessageBoxes;
 
 namespace RenveDex.Managers
 {

@@ -12,7 +12,6 @@ using RenveDex.Helpers;
 using RenveDex.Models.Repositories;
 using System.Collections.Specialized;
 using SocketIOClient.Messages;
-using RenveDex.Interop;
 using RenveDex.Resolver;
 
 using Client = SocketIOClient.Client;

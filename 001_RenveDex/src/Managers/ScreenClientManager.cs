@@ -6,7 +6,6 @@ using RenveDex.Screen;
 using Microsoft.VisualBasic.ApplicationServices;
 using System;
 using System.Windows.Threading;
-using AudioDevice;
 using CefSharp;
 using Application = System.Windows.Application;
 

@@ -5,6 +5,7 @@ using Newtonsoft.Json;
 using RenveDex.Models.Attributes;
 using RenveDex.Models.Serialization;
 using RenveDex.Managers;
+using EventManager = RenveDex.Managers.EventManager;
 using RenveDex.Events;
 using RenveDex.Helpers;
 using System.Windows;

@@ -1,9 +1,7 @@
-using RenveDex.Themes;
 using RenveDex.ViewModels;
 using RenveDex.Models.Attributes;
 using RenveDex.Models.Repositories;
 using RenveDex.Models.Serialization;
-using RenveDex.Utils;
 using RenveDex.Views;
 using System.Windows;
 

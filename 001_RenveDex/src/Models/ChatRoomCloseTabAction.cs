@@ -2,7 +2,6 @@ using RenveDex.Managers;
 using RenveDex.Models.Attributes;
 using RenveDex.Models.Repositories;
 using RenveDex.Models.Serialization;
-using RenveDex.Utils;
 using System;
 
 namespace RenveDex.Models

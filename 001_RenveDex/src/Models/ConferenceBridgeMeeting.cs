@@ -1,10 +1,8 @@
 using RenveDex.Managers;
-using RenveDex.Themes;
 using RenveDex.ViewModels;
 using RenveDex.Models.Attributes;
 using RenveDex.Models.Repositories;
 using RenveDex.Models.Serialization;
-using RenveDex.Utils;
 using RenveDex.Views;
 using System.Windows;
 

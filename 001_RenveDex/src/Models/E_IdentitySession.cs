@@ -7,8 +7,6 @@ using RenveDex.Models.Attributes;
 using RenveDex.Models.Repositories;
 using RenveDex.Models.Serialization;
 using RenveDex.Managers;
-using RenveDex.Utils;
-using RenveDex.Themes;
 
 namespace RenveDex.Models
 {

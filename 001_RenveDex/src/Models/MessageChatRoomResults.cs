@@ -7,8 +7,6 @@ using RenveDex.ViewModels;
 using RenveDex.Models.Attributes;
 using RenveDex.Models.Repositories;
 using RenveDex.Models.Serialization;
-using RenveDex.Themes;
-using RenveDex.Utils;
 
 namespace RenveDex.Models
 {

@@ -5,7 +5,6 @@ using RenveDex.ViewModels;
 using RenveDex.Models.Attributes;
 using RenveDex.Models.Repositories;
 using RenveDex.Models.Serialization;
-using RenveDex.Utils;
 
 namespace RenveDex.Models
 {

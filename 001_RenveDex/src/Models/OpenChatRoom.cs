@@ -1,7 +1,6 @@
 using RenveDex.Models.Attributes;
 using RenveDex.Models.Repositories;
 using RenveDex.Models.Serialization;
-using RenveDex.Utils;
 
 namespace RenveDex.Models
 {

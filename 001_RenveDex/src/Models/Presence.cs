@@ -5,7 +5,7 @@ using System.Linq;
 using RenveDex.Models.Attributes;
 using RenveDex.Models.Repositories;
 using RenveDex.Models.Serialization;
-using RenveDex.Utils;
+using RenveDex.Managers;
 
 
 namespace RenveDex.Models

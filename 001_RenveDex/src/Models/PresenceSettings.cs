@@ -5,7 +5,7 @@ using RenveDex.Models.Attributes;
 using System.Windows;
 
 using RenveDex.ViewModels;
-using RenveDex.Utils;
+using RenveDex.Managers;
 
 namespace RenveDex.Models
 {

@@ -1,10 +1,8 @@
 using System.Windows;
 
-using RenveDex.Themes;
 using RenveDex.Models.Attributes;
 using RenveDex.Models.Repositories;
 using RenveDex.Models.Serialization;
-using RenveDex.Utils;
 using RenveDex.Views;
 using RenveDex.Managers;
 

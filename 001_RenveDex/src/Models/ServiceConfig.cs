@@ -7,7 +7,6 @@ using RenveDex.Managers;
 
 using RenveDex.ViewModels;
 using System.Windows;
-using RenveDex.Utils;
 
 
 namespace RenveDex.Models

@@ -1,6 +1,5 @@
 using System.Windows;
 using System.Windows.Controls;
-using RenveDex.AudioDevice;
 using RenveDex.Helpers;
 using RenveDex.Managers;
 using RenveDex.Models;

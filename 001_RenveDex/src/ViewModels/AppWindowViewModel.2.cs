@@ -2,18 +2,17 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using RenveDex.Managers;
+using EventManager = RenveDex.Managers.EventManager;
 using RenveDex.Models;
 using RenveDex.Views;
 using RenveDex.Helpers;
 using System.Windows;
 using System.Windows.Controls;
-using Message = RenveDex.Models.Message;
 using RenveDex.Events;
 using RenveDex.Managers.Juggernaut;
 using RenveDex.Controls;
 using System.Windows.Threading;
 using RenveDex.Managers.Reachability;
-using RenveDex.NimbusAPI;
 using RenveDex.Properties;
 
 namespace RenveDex.ViewModels

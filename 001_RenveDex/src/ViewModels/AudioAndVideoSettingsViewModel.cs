@@ -7,11 +7,7 @@ namespace RenveDex.ViewModels
     using Models.Repositories;
     using System.Windows;
     using System.Windows.Input;
-    using RenveDex.Models.Api;
-    using RenveDex.Models.Api.ErrorHanlders;
     using Controls;
-    using Core.Logging;
-    using Models.Meetings;
 
     /// <summary>
     /// View model for the audio and video settings dialog

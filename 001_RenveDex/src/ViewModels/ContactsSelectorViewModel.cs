@@ -1,7 +1,6 @@
 namespace RenveDex.ViewModels
 {
     using Controls;
-    using Core.Logging;
     using Helpers;
     using Managers;
     using Models;

@@ -7,6 +7,7 @@ using System.Runtime.CompilerServices;
 using RenveDex.Events;
 using RenveDex.Helpers;
 using RenveDex.Managers;
+using EventManager = RenveDex.Managers.EventManager;
 using RenveDex.Models;
 using RenveDex.Models.Repositories;
 using RenveDex.Properties;

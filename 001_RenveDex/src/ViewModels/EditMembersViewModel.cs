@@ -8,6 +8,7 @@ using RenveDex.Models;
 using RenveDex.Helpers;
 using RenveDex.Events;
 using RenveDex.Managers;
+using EventManager = RenveDex.Managers.EventManager;
 using RenveDex.Controls;
 using RenveDex.ViewModels;
 

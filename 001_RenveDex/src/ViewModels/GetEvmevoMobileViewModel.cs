@@ -7,8 +7,6 @@ namespace RenveDex.ViewModels
     using Models.Repositories;
     using System;
     using System.Windows.Input;
-    using RenveDex.Models.Api;
-    using RenveDex.Models.Api.ErrorHanlders;
 
     /// <summary>
     /// Texts a download link for the mobile app to the number entered.

@@ -9,7 +9,6 @@ using RenveDex.Events;
 using RenveDex.Helpers;
 using RenveDex.Managers;
 using RenveDex.Models;
-using RenveDex.Helpers.About;
 using RenveDex.Models.Repositories;
 using RenveDex.Properties;
 using AppLimit.NetSparkle;

@@ -4,6 +4,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
 using RenveDex.Managers;
+using EventManager = RenveDex.Managers.EventManager;
 using RenveDex.Helpers;
 using RenveDex.Models;
 using RenveDex.Properties;

@@ -2,11 +2,11 @@ using System;
 using RenveDex.Helpers;
 using RenveDex.Models;
 using RenveDex.Managers;
+using EventManager = RenveDex.Managers.EventManager;
 using RenveDex.Events;
 using System.Windows.Input;
 
 using System.Windows;
-using Office = Microsoft.Office.Interop.Outlook;
 
 namespace RenveDex.ViewModels
 {

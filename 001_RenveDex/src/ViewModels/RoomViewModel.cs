@@ -11,13 +11,11 @@ using System.Windows.Input;
 using System.Windows.Threading;
 using RenveDex.ChimeServices;
 using RenveDex.Chat;
-using RenveDex.ClientProxies;
 using RenveDex.Controls;
 using RenveDex.Events;
 using RenveDex.Helpers;
 using RenveDex.Managers;
 using RenveDex.Models;
-using RenveDex.Models.Facades;
 using RenveDex.Models.Repositories;
 using RenveDex.Properties;
 

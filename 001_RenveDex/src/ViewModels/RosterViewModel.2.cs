@@ -11,23 +11,15 @@ using System.Windows;
 using System.Windows.Input;
 using System.Windows.Interop;
 using System.Windows.Threading;
-using RenveDex.ViewModelBinding;
 using RenveDex.Controls;
 using RenveDex.Screen;
 using RenveDex.Video;
 using RenveDex.Audio;
 using RenveDex.Models;
-using RenveDex.Actions;
-using RenveDex.Services;
 using RenveDex.Helpers;
 using RenveDex.Managers;
-using RenveDex.Utils;
-using RenveDex.Clients.IM;
-using RenveDex.Listeners;
 using System.Windows.Controls;
 using System.Media;
-using RenveDex.Annotations;
-using RenveDex.CallAndMeetingUtils;
 
 namespace RenveDex.ViewModels
 {

@@ -8,13 +8,10 @@ using System.Windows.Input;
 using RenveDex.Managers;
 using RenveDex.Controls;
 using RenveDex.Video;
-using RenveDex.Managers.AnalyticsHelpers;
-using RenveDex.HelperClasses;
 using RenveDex.Events;
 using RenveDex.Helpers;
 using RenveDex.Models;
 using RenveDex.Models.Repositories;
-using RenveDex.Resources;
 using RenveDex.Audio;
 namespace RenveDex.ViewModels
 {

@@ -9,17 +9,13 @@ using System.Windows;
 using System.Windows.Interop;
 using System.Windows.Media.Animation;
 using System.Windows.Threading;
-using RenveDex.Commands;
 using RenveDex.Controls;
-using RenveDex.Enums;
 using RenveDex.Helpers;
 using RenveDex.Managers;
 using RenveDex.Managers.Juggernaut;
 using RenveDex.Models;
-using RenveDex.Services;
 using RenveDex.Views;
 using RenveDex.Video;
-using RenveDex.Managers.Audio;
 using CefSharp;
 using System.Windows.Controls;
 

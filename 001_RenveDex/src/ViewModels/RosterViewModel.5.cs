@@ -6,13 +6,12 @@ using System.Windows.Threading;
 using System.Threading;
 using System.ComponentModel;
 using RenveDex.Managers;
+using EventManager = RenveDex.Managers.EventManager;
 using RenveDex.Models;
 using RenveDex.Helpers;
 using RenveDex.Events;
 using RenveDex.Audio;
-using RenveDex.Alert;
 using RenveDex.Controls;
-using RenveDex.WebLogin;
 
 namespace RenveDex.ViewModels
 {

@@ -1,7 +1,6 @@
 using System.Drawing;
 using System.Windows.Input;
 using RenveDex.Controls;
-using RenveDex.Enumerations;
 using RenveDex.Events;
 using RenveDex.Helpers;
 using RenveDex.Managers;

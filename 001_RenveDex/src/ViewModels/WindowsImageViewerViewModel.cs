@@ -6,7 +6,6 @@ using System.Windows.Media.Imaging;
 using RenveDex.Chat;
 using RenveDex.Controls;
 using RenveDex.Converters;
-using RenveDex.Enumerations;
 using RenveDex.Helpers;
 using RenveDex.Managers;
 using RenveDex.Models;

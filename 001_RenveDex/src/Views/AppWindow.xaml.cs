@@ -1,12 +1,11 @@
 using MahApps.Metro.Controls;
-using RenveDex.Api;
 using System.Windows;
 using RenveDex.Managers;
+using EventManager = RenveDex.Managers.EventManager;
 using RenveDex.Events;
 using System.Windows.Input;
 using RenveDex.Helpers;
 using System.Windows.Controls;
-using RenveDex.Model;
 
 namespace RenveDex.Views {
     /// <summary>

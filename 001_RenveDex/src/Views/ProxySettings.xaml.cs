@@ -1,8 +1,6 @@
 using MahApps.Metro.Controls;
 using RenveDex.Managers;
 using System.Windows;
-using RenveDex.Api;
-using RenveDex.Model;
 
 
 namespace RenveDex.Views {

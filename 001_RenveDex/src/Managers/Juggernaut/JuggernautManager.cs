@@ -7,9 +7,7 @@ using Newtonsoft.Json.Linq;
 using System;
 using System.Threading.Tasks;
 using System.Web;
-using static RenveDex.Managers.LinkHandler.GEOHostResolveManager;
 using RenveDex.Resolver;
-using RenveDex.Helpers.CefHelpers.EvmevoWebAPI;
 
 namespace RenveDex.Managers.Juggernaut
 {

@@ -9,6 +9,9 @@ using RenveDex.Helpers;
 using RenveDex.Models;
 using RenveDex.Models.Repositories;
 using RenveDex.AudioSingleton;
+using AudioClient = RenveDex.Audio.AudioClient;
+using AudioResult = RenveDex.AudioSingleton.AudioResult;
+using IAudioReachability = RenveDex.AudioSingleton.IAudioReachability;
 
 namespace RenveDex.Managers.Reachability
 {

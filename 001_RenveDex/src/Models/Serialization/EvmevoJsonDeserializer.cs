@@ -5,7 +5,6 @@ using System.Reflection;
 using System.Text;
 using RenveDex.Models;
 using RenveDex.Models.Attributes;
-using RenveDex.Extensions;
 using LitJson;
 
 namespace RenveDex.Models.Serialization
