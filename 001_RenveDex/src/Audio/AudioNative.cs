@@ -56,6 +56,7 @@ namespace RenveDex.Audio
     public enum audio_client_status_t
     {
         AUDIO_CLIENT_OK = 0,
+        AUDIO_CLIENT_STATUS_OK = 0,
         AUDIO_CLIENT_ERR = 1,
         AUDIO_CLIENT_ERR_NO_MEM = 2,
         AUDIO_CLIENT_ERR_NULL_PTR = 3,

@@ -37,7 +37,8 @@ namespace RenveDex.ChimeServices
         CHIME_ERROR_NULL_MOBILE_PUSH_PAYLOAD = 21,
         // Channel message failed to process because session_id has errors
         CHIME_ERROR_JUGG_SESSION_ID_ERROR = 22,
-        // Reserved 23-199
+        CHIME_ERROR_INVALID_JUGGERNAUT_EVENT = 23,
+        // Reserved 24-199
         CHIME_ERROR_GLOBAL_ERRORS_END = 199,
         /// <summary>
         /// 200-299 is unassigned here, so a native code in that range has no member of this enum.

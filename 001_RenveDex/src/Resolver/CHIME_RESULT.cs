@@ -8,6 +8,7 @@ namespace RenveDex.Resolver
     public enum CHIME_RESULT : int
     {
         CHIME_ERROR_OK = 0,
+        CHIME_RESULT_SUCCESS = 0,
         CHIME_ERROR_FAILED = 1,
         CHIME_ERROR_NOT_IMPLEMENTED = 2,
         CHIME_ERROR_INVALID_ARGUMENT = 3,
