@@ -104,4 +104,89 @@ namespace RenveDex.Screen
 
     [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
     public delegate Int32 ScreenClientRemoteControlCancelJoin(/*struct ScreenClient*/ IntPtr peer);
+
+    [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
+    public delegate Int32 ScreenClientStart(IntPtr peer);
+    [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
+    public delegate Int32 ScreenClientStop(IntPtr peer);
+    [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
+    public delegate Int32 ScreenClientSelectWindow(IntPtr peer, IntPtr selectionCallback, IntPtr ctx);
+    [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
+    public delegate Int32 ScreenClientSelectVirtualDesktop(IntPtr peer, IntPtr selectionCallback, IntPtr ctx);
+    [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
+    public delegate Int32 ScreenClientShare(IntPtr peer, IntPtr source);
+    [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
+    public delegate Int32 ScreenClientUnShare(IntPtr peer);
+    [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
+    public delegate Int32 ScreenClientView(IntPtr peer);
+    [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
+    public delegate Int32 ScreenClientUnView(IntPtr peer);
+
+    /// <summary>
+    /// Called by a Select call with the chosen source, which is then handed to Share as it is.
+    /// </summary>
+    [UnmanagedFunctionPointer(CallingConvention.Cdecl)]
+    public delegate void SelectionCallback(IntPtr source, IntPtr ctx);
+
+    /// <summary>
+    /// The native peer starts with this table of function pointers; ScreenClient copies it with
+    /// Marshal.PtrToStructure. Field order must match the native struct.
+    /// </summary>
+    [StructLayout(LayoutKind.Sequential)]
+    public struct screen_client_interface_t
+    {
+        public ScreenClientStart Start;
+        public ScreenClientSelectDefault SelectDefault;
+        public ScreenClientSelectDesktop SelectDesktop;
+        public ScreenClientSelectVirtualDesktop SelectVirtualDesktop;
+        public ScreenClientSelectWindow SelectWindow;
+        public ScreenClientShare Share;
+        public ScreenClientUnShare UnShare;
+        public ScreenClientView View;
+        public ScreenClientUnView UnView;
+        public ScreenClientStop Stop;
+        public ScreenClientCleanUp CleanUp;
+        public ScreenClientDestroy Destroy;
+        public ScreenClientRemoteControlSetCallbacks RemoteControlSetCallbacks;
+        public ScreenClientRemoteControlJoinRequest RemoteControlJoinRequest;
+        public ScreenClientRemoteControlCancelJoin RemoteControlCancelJoin;
+        public ScreenClientRemoteControlLeave RemoteControlLeave;
+        public ScreenClientRemoteControlEnd RemoteControlEnd;
+    }
+
+    /// <summary>
+    /// The reachability peer starts with these two function pointers.
+    /// </summary>
+    [StructLayout(LayoutKind.Sequential)]
+    public struct screen_client_reachability_s
+    {
+        public Reachable reachable;
+        public Destroy destroy;
+    }
+
+    public enum screen_client_loglevel_t
+    {
+        SCREEN_CLIENT_LOG_LEVEL_TRACE = 1,
+        SCREEN_CLIENT_LOG_LEVEL_DEBUG = 2,
+        SCREEN_CLIENT_LOG_LEVEL_INFO = 3,
+        SCREEN_CLIENT_LOG_LEVEL_WARNING = 4,
+        SCREEN_CLIENT_LOG_LEVEL_ERROR = 5,
+        SCREEN_CLIENT_LOG_LEVEL_FATAL = 6,
+    }
+
+    /// <summary>
+    /// The values of these three enums come from the native side as they are; no managed code
+    /// reads a particular value.
+    /// </summary>
+    public enum ScreenClientState
+    {
+    }
+
+    public enum remote_control_host_dialog_type_t
+    {
+    }
+
+    public enum remote_control_join_request_response_t
+    {
+    }
 }

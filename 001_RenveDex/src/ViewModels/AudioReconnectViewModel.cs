@@ -3,6 +3,7 @@ namespace RenveDex.ViewModels
     using Events;
     using Helpers;
     using Managers;
+    using EventManager = RenveDex.Managers.EventManager;
     using System.Windows;
     using System.Windows.Input;
 

@@ -2,6 +2,7 @@ namespace RenveDex.ViewModels
 {
     using Events;
     using Managers;
+    using EventManager = RenveDex.Managers.EventManager;
     using System.Windows;
     using System.Windows.Controls.Primitives;
 
