@@ -2,7 +2,6 @@ using RenveDex.ViewModels;
 using RenveDex.Models.Attributes;
 using RenveDex.Models.Repositories;
 using RenveDex.Models.Serialization;
-using RenveDex.Utils;
 using RenveDex.Views;
 using System.Windows;
 

@@ -7,7 +7,6 @@ using RenveDex.Models.Attributes;
 using RenveDex.Models.Repositories;
 using RenveDex.Models.Serialization;
 using RenveDex.Managers;
-using RenveDex.Utils;
 
 namespace RenveDex.Models
 {

@@ -3,7 +3,6 @@ using System.Windows;
 using RenveDex.Models.Attributes;
 using RenveDex.Models.Repositories;
 using RenveDex.Models.Serialization;
-using RenveDex.Utils;
 using RenveDex.Views;
 using RenveDex.Managers;
 

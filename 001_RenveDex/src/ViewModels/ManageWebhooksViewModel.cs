@@ -3,7 +3,6 @@ using RenveDex.Events;
 using RenveDex.Helpers;
 using RenveDex.Managers;
 using RenveDex.Models;
-using RenveDex.Models.Types;
 using RenveDex.Properties;
 using RenveDex.Views;
 using System.Collections.ObjectModel;

@@ -8,8 +8,6 @@ using System.Windows.Input;
 using RenveDex.Managers;
 using RenveDex.Controls;
 using RenveDex.Video;
-using RenveDex.Managers.AnalyticsHelpers;
-using RenveDex.HelperClasses;
 using RenveDex.Events;
 using RenveDex.Helpers;
 using RenveDex.Models;
