@@ -14,7 +14,8 @@ namespace RenveDex.Managers
             Production, 
             Alpha,
             Beta,
-            Gamma
+            Gamma,
+            Development = Alpha, Integration = Beta, Staging = Gamma
         }
         private const string HybridFolderName = "CefSharp";
         private static Settings settings = Settings.Default;

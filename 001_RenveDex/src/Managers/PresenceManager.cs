@@ -2,7 +2,6 @@ using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
-using Amazon;
 
 using RenveDex.Events;
 using RenveDex.Models;

@@ -157,7 +157,7 @@ namespace RenveDex.Models
         /// <summary>
         /// The general error dialog is shown before the caller's error callback runs.
         /// </summary>
-        public virtual void SendMuteAll(Action<CallMuteAllAction> ok, Action<IEvmevoRepositoryError> error)
+        public virtual void SendMuteAll(Action<CallMuteAllAction> ok = null, Action<IEvmevoRepositoryError> error = null)
         {
             LogManager.Instance.LogInfo("Call ", this.Id, ": Sending mute all to server...");
             CallMuteAllAction cma = new CallMuteAllAction(this);

@@ -55,7 +55,8 @@ namespace RenveDex.Models
     public enum MembershipRole
     {
         Admin,
-        Participant
+        Participant,
+        Standard = Participant
     }
 
     /// <summary>
@@ -95,6 +96,8 @@ namespace RenveDex.Models
         declined,
 
         inactive,
+
+        online,
     }
 
     //indicates the type of meeting this is

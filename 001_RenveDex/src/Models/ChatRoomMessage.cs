@@ -185,7 +185,6 @@ namespace RenveDex.Models
             }
         }
 
-        public bool IsLast { get; set; }
 
         public String ChatRoomName { get; set; }
 

@@ -40,6 +40,9 @@ namespace RenveDex.Models
         Normal = 0,
         Muted = 1,
         Full = 2,
+        OnlyDirect = 3,
+        None = Normal,
+        Mute = Muted,
     }
 
 }

@@ -22,7 +22,9 @@ namespace RenveDex.Models
             AdHocMeeting,
             GoogleCalendarMeeting,
             ConferenceBridgeMeeting,
-            Webinar
+            Webinar,
+            Scheduled,
+            Adhoc = AdHocMeeting
         };
 
         /// <summary>

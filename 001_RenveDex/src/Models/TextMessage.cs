@@ -75,7 +75,6 @@ namespace RenveDex.Models
             }
         }
 
-        public bool IsLast { get; set; }
 
         public string ConversationId { get; private set; }
 

@@ -302,7 +302,7 @@ namespace RenveDex.Managers.Juggernaut
                             if (!String.IsNullOrEmpty(Host))
                             {
                                 LogManager.Instance.LogInfo("Instantiating SocketIO client with BaseUri: " + BaseUriString);
-                                Client client = new Client(BaseUriString, headers);
+                                SocketIOClient.Client client = new SocketIOClient.Client(BaseUriString, headers);
                                 client.JuggernautUri = JuggernautUri;
                                 client.JuggernautUuid = _juggernautUuid;
                                 client.UserAgent = SystemHelper.Instance.UserAgent;

@@ -45,6 +45,8 @@ namespace RenveDex.Models.Repositories
         private const int RoomForAllCode = 7001;
         private const int RoomForPresentCode = 7002;
         private const int LoginDeviceCode = 3006;
+        private const int EmailNotVerifiedCode = 3001;
+        private const string EmailIdKey = "email_id";
 
         private const int PaywallCode = 10001;
         private const int PaywallForHostCode = 10002;
@@ -352,6 +354,32 @@ namespace RenveDex.Models.Repositories
         public bool IsLimitedLoginDevices()
         {
             return IsUnprocessableEntityError() && HasErrorCodeForKey(LoginDeviceCode, BaseKey);
+        }
+
+        public bool IsEmailNeedsVerificationError()
+        {
+            return IsUnprocessableEntityError() && HasErrorCodeForKey(EmailNotVerifiedCode, BaseKey);
+        }
+
+        /// <summary>
+        /// The id of the address awaiting verification, from the not-verified entry under
+        /// errors.base; empty when absent.
+        /// </summary>
+        public string EmailIdToVerify()
+        {
+            var jsonObj = LitJson.JsonMapper.ToObject(Message);
+            if (jsonObj.Keys.Contains(ErrorsKey) && jsonObj[ErrorsKey].Keys.Contains(BaseKey) && jsonObj[ErrorsKey][BaseKey].IsArray)
+            {
+                foreach (JsonData baseObj in jsonObj[ErrorsKey][BaseKey])
+                {
+                    if (baseObj.Keys.Contains(CodeKey) && (int)baseObj[CodeKey] == EmailNotVerifiedCode && baseObj.Keys.Contains(EmailIdKey) && baseObj[EmailIdKey] != null)
+                    {
+                        return baseObj[EmailIdKey].ToString();
+                    }
+                }
+            }
+
+            return String.Empty;
         }
 
         public bool IsRolePermissionDisabled()

@@ -29,6 +29,10 @@ namespace RenveDex.Models.Repositories
         bool IsRoomTooBigForPresentMention();
 
         bool IsLimitedLoginDevices();
+
+        bool IsEmailNeedsVerificationError();
+
+        string EmailIdToVerify();
  
         /// <summary>
         /// ignoreErrorCode lets the paywall check match without requiring the usual error code.
