@@ -10,7 +10,7 @@ namespace RenveDex.Models
     /// What text and room messages share: sender, content, attachment and, for search results,
     /// where the hit lives (parent) and which message it is (target).
     /// </summary>
-    public abstract class AbstractMessage : EvmevoModel, IAttachable
+    public class AbstractMessage : EvmevoModel, IAttachable
     {
         [DeserializeFrom("client_uuid")]
         [SerializeTo("client_uuid")]

@@ -143,7 +143,6 @@ namespace RenveDex.Models
 
 		private AvailabilityEnum _availability;
 		[JsonIgnore]
-		[DeserializeFrom("presence_status")]
 		public AvailabilityEnum Availability
 		{
 			get { return _availability; }
@@ -171,9 +170,18 @@ namespace RenveDex.Models
 		[JsonIgnore]
 		public bool IsAllPresents { get; private set; }
 
+		private ProfileSettings _profileSettings;
+		/// <summary>
+		/// Created on first read, so the settings screens can copy values onto it before the
+		/// server has sent any.
+		/// </summary>
 		[JsonIgnore]
-		[DeserializeFrom("settings")]
-		public ProfileSettings ProfileSettings { get; set; }
+		[DeserializeFrom("profile_settings")]
+		public ProfileSettings ProfileSettings
+		{
+			get { return _profileSettings ?? (_profileSettings = new ProfileSettings { Profile = this }); }
+			set { _profileSettings = value; }
+		}
 
 		[JsonIgnore]
 		[DeserializeFrom("permissions")]
@@ -278,13 +286,13 @@ namespace RenveDex.Models
 		/// </summary>
 		public void EnableMeetAtEvmevo(Action<ProfileSettings> ok = null, Action<IEvmevoRepositoryError> error = null)
 		{
-			var settings = new ProfileSettings { Profile = this };
-			if (ProfileSettings != null)
+			var settings = new ProfileSettings
 			{
-				settings.InviteUnregisteredAttendeesSetting = ProfileSettings.InviteUnregisteredAttendeesSetting;
-				settings.UsePersonalizedPINSetting = ProfileSettings.UsePersonalizedPINSetting;
-			}
-			settings.Features = new List<string> { MeetAtEvmevoFeature };
+				Profile = this,
+				InviteUnregisteredAttendeesSetting = ProfileSettings.InviteUnregisteredAttendeesSetting,
+				UsePersonalizedPINSetting = ProfileSettings.UsePersonalizedPINSetting,
+				Features = new List<string> { MeetAtEvmevoFeature }
+			};
 			EvmevoRepository<ProfileSettings>.Instance.Put(settings, result =>
 			{
 				if (Features == null) Features = new List<string>();

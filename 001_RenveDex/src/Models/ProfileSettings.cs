@@ -57,6 +57,7 @@ namespace RenveDex.Models
         public string ClientWhitelistToken { get; set; }
 
         [DeserializeFrom("features")]
+        [SerializeTo("features", Required = false)]
         public List<string> Features { get; set; }
 
         [DeserializeFrom("manual_availability")]
