@@ -204,10 +204,10 @@ namespace RenveDex.Models
 		public string TollFreeDialIn { get; set; }
 
 		[JsonIgnore]
-		public string DefaultTollDialIn { get; set; }
+		public DialIn DefaultTollDialIn { get; set; }
 
 		[JsonIgnore]
-		public string DefaultTollFreeDialIn { get; set; }
+		public DialIn DefaultTollFreeDialIn { get; set; }
 
 		[JsonIgnore]
 		[DeserializeFrom("international_dialin_info_url")]
