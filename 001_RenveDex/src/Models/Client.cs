@@ -9,9 +9,6 @@ namespace RenveDex.Models
     [ResourceInfo("/clients", ServiceEndpoint = Managers.Endpoint.CCP, RemoteType = "client")]
     public class Client : EvmevoModel
     {
-        [DeserializeFrom("platform")]
-        public string Platform { get; set; }
-
         [DeserializeFrom("mobile?")]
         public bool IsMobile { get; set; }
     }
