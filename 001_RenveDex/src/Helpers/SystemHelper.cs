@@ -3,7 +3,6 @@ using RenveDex.Controls;
 using RenveDex.Events;
 using RenveDex.Managers;
 using RenveDex.ViewModels;
-using CefSharp.Internals;
 using Hardcodet.Wpf.TaskbarNotification;
 using Microsoft.Win32;
 using System;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using MahApps.Metro.Converters;
 
 namespace RenveDex.Managers
 {

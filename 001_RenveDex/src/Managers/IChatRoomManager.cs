@@ -10,7 +10,6 @@ using CefSharp;
 
 using Newtonsoft.Json;
 using RenveDex.ViewModels;
-using CefSharp.Internals;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json.Linq.JsonPathExtensions;
 using RenveDex.Communications;

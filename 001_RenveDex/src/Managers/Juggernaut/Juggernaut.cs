@@ -11,6 +11,8 @@ using System.Net.Sockets;
 using RenveDex.Events;
 using RenveDex.Helpers;
 using RenveDex.Models;
+using Client = SocketIOClient.Client;
+using TextMessage = SocketIOClient.Messages.TextMessage;
 
 namespace RenveDex.Managers.Juggernaut
 {
