@@ -238,8 +238,10 @@ namespace SocketIOClient
                     }
                 }
             }
-            catch (WebSocketException) { }
-            catch (ObjectDisposedException) { }
+            catch (Exception e) when (closing || e is WebSocketException || e is IOException)
+            {
+                // A closed or broken socket ends the loop; a closure this client did not start is reported below.
+            }
             if (!closing)
             {
                 closing = true;
