@@ -10,7 +10,6 @@ using CefSharp;
 
 using Newtonsoft.Json;
 using RenveDex.ViewModels;
-using CefSharp.Internals;
 using Newtonsoft.Json.Linq;
 using GalaSoft.MvvmLight.Threading;
 using System.Windows.Documents.Serialization;
