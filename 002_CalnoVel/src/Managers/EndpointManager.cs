@@ -1,5 +1,5 @@
 using RenveDex.Managers;
-using CalnoVel.Events;
+using RenveDex.Events;
 using CalnoVel.Models;
 using CalnoVel.Properties;
 using System;

@@ -3,7 +3,7 @@ using Amazon.CognitoIdentity;
 using Amazon.MobileAnalytics.MobileAnalyticsManager;
 using Amazon.Runtime;
 using Amazon.Runtime.Internal;
-using CalnoVel.Helpers;
+using RenveDex.Helpers;
 using CalnoVel.Models;
 using CalnoVel.Properties;
 using System;

@@ -4,8 +4,9 @@ using System.Linq;
 using System.Text;
 using CalnoVel.Properties;
 using System.Net;
-using CalnoVel.Helpers;
+using RenveDex.Helpers;
 using RestSharp;
+using RestSharp.Authenticators;
 using CalnoVel.Models;
 using System.Diagnostics;
 using Newtonsoft.Json.Linq;
@@ -233,7 +234,7 @@ namespace CalnoVel.Managers
 
         private IRestRequest SetupDirectRequest(IRestClient client, int method, string resourceUrl)
         {
-            client.BaseUrl = DefaultUrl.ToString();
+            client.BaseUrl = DefaultUrl;
             if (UserAgent != null)
             {
                 client.UserAgent = UserAgent;
@@ -282,7 +283,7 @@ namespace CalnoVel.Managers
             IDictionary<string, object> urlSegmentParameters)
         {
             // With a mock client this overwrites BaseUrl shared by every request.
-            client.BaseUrl = url.ToString();
+            client.BaseUrl = url;
             return CreateRequest(client, method, resourceUrl,
                 headers,
                 urlSegmentParameters);
@@ -347,7 +348,7 @@ namespace CalnoVel.Managers
             Action<int, string> failure)
         {
             // Proxy and cookies are set on each attempt, not once per client.
-            client.Proxy = ProxyHelper.GetWebProxy(new Uri(client.BaseUrl));
+            client.Proxy = ProxyHelper.GetWebProxy(client.BaseUrl);
             client.CookieContainer = CookieContainer;
             LogManager.Instance.LogInfo("RestRequestManager: ", request.Method, " ", client.BaseUrl, request.Resource);
 
@@ -463,7 +464,7 @@ namespace CalnoVel.Managers
                     var dimensions = new List<KeyValuePair<string, string>>()
                     {
                         new KeyValuePair<string, string>("rest_request_id", rest_request_id),
-                        new KeyValuePair<string, string>("rest_endpoint", client.BaseUrl),
+                        new KeyValuePair<string, string>("rest_endpoint", client.BaseUrl.ToString()),
                         new KeyValuePair<string, string>("rest_path", request.Resource),
                         new KeyValuePair<string, string>("rest_method", request.Method.ToString())
                     };

@@ -1,9 +1,6 @@
-using CalnoVel.Helpers;
+using RenveDex.Helpers;
 using CalnoVel.Models;
-using CalnoVel.Models.Enterprise;
 using CalnoVel.Models.Repositories;
-using CalnoVel.Models.WebSocket;
-using CalnoVel.Models.WebSocket.Events;
 using System;
 using System.Collections.Generic;
 using System.Windows;

@@ -1,4 +1,3 @@
-using CalnoVel.Helpers;
 using CalnoVel.Models.Serialization;
 
 namespace CalnoVel.Models

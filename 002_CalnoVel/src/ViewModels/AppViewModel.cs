@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using CalnoVel.Helpers;
+using RenveDex.Helpers;
 using CalnoVel.Managers;
 using System.Windows.Input;
 using Microsoft.Office.Interop.Outlook;
@@ -15,7 +15,7 @@ using System.Reflection;
 using System.Windows;
 using System.Net.Mail;
 using System.Diagnostics;
-using CalnoVel.Events;
+using RenveDex.Events;
 using TaskDialogInterop;
 using EventManager = RenveDex.Managers.EventManager;
 
@@ -462,8 +462,9 @@ namespace CalnoVel.ViewModels
                                     ds.Close();
                                 });
                                 
-                                dsVM.SelectDelegatorCommand = new DelegateCommand(() =>
+                                dsVM.SelectDelegatorCommand = new DelegateCommandWithParam<Profile>((delegator) =>
                                 {
+                                    dsVM.SelectedDelegator = delegator;
                                     cancelMeeting = false;
                                     ds.Close();
                                 });
@@ -513,19 +514,19 @@ namespace CalnoVel.ViewModels
                             meetingInfo.Message = err;
                             onMeetingInfoAdded(meetingInfo);
                         }
-                    }, isShowManaged: true);
+                    }, fetchServer: true);
                 }
                 else
                 {
                     // Webinars skip the delegator picker and its callbacks, and go straight to
                     // CreateMeeting.
-                    dsVM = new DelegateSelectionViewModel(myProfile, null, null, isShowManaged: false);
+                    dsVM = new DelegateSelectionViewModel(myProfile, null, null, fetchServer: false);
                     CreateMeeting(appointmentItem, meetingInfo, pasteByWordEditor, inspector, myProfile, dsVM, isFromApp, isWebinar, onMeetingInfoAdded);
                 }
             }
             else
             {
-                dsVM = new DelegateSelectionViewModel(myProfile, null, null, isShowManaged: false);
+                dsVM = new DelegateSelectionViewModel(myProfile, null, null, fetchServer: false);
                 // create a oneTimePin meeting
                 CreateMeeting(appointmentItem, meetingInfo, pasteByWordEditor, inspector, myProfile, dsVM, isFromApp, isWebinar, onMeetingInfoAdded);
             }

@@ -2,9 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using RenveDex.Events;
-using RenveDex.Managers;
-using CalnoVel.Events;
-using CalnoVel.Helpers;
+using EventManager = RenveDex.Managers.EventManager;
+using RenveDex.Helpers;
 using CalnoVel.Managers;
 using CalnoVel.Models;
 using GalaSoft.MvvmLight.Messaging;
@@ -25,7 +24,7 @@ namespace CalnoVel.ViewModels
 
         public DelegateCommand CloseWindowCommand { get; set; }
 
-        public DelegateCommand SelectDelegatorCommand { get; set; }
+        public DelegateCommandWithParam<Profile> SelectDelegatorCommand { get; set; }
 
         // when fetchServer == true, delegators will be fetched by an async api call to the server
         public DelegateSelectionViewModel(Profile session, Action onSuccess = null, Action<string> onError = null, bool fetchServer = true)

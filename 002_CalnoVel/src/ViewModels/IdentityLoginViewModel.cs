@@ -1,15 +1,13 @@
 using System;
 using System.Windows.Forms;
 using RenveDex.Events;
-using RenveDex.Managers;
-using CalnoVel.Events;
-using CalnoVel.Helpers;
+using EventManager = RenveDex.Managers.EventManager;
+using RenveDex.Helpers;
 using CalnoVel.Managers;
 using CalnoVel.Properties;
 using System.Web;
 using System.Security.Principal;
 using CalnoVel.Models;
-using CalnoVel.Services;
 using Microsoft.Win32;
 using System.Windows.Input;
 

@@ -3,7 +3,7 @@ using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Linq;
 using System.Windows;
-using CalnoVel.Helpers;
+using RenveDex.Helpers;
 using CalnoVel.Managers;
 using CalnoVel.Models;
 using Newtonsoft.Json;

@@ -3,7 +3,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media.Animation;
 using RenveDex.Managers;
-using CalnoVel.Helpers;
 using CalnoVel.Managers;
 using CalnoVel.Models.Repositories;
 using CalnoVel.Properties;

@@ -1,8 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
-using RenveDex.Managers;
-using CalnoVel.Events;
+using EventManager = RenveDex.Managers.EventManager;
+using RenveDex.Events;
 using CalnoVel.Managers;
 using CalnoVel.Models.Serialization;
 
