@@ -32,7 +32,7 @@ namespace RenveDex.Helpers
     /// <summary>
     /// Provides method to retrieve/monitor system information
     /// </summary>
-    class SystemHelper : ISystemHelper
+    public class SystemHelper : ISystemHelper
     {
         #region interop
         [StructLayout(LayoutKind.Sequential)]

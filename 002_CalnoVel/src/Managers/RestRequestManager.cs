@@ -12,6 +12,7 @@ using System.Diagnostics;
 using Newtonsoft.Json.Linq;
 using System.Collections;
 using CalnoVel.Models.Repositories;
+using Endpoint = RenveDex.Managers.Endpoint;
 
 namespace CalnoVel.Managers
 {
@@ -30,6 +31,11 @@ namespace CalnoVel.Managers
         public const int METHOD_POST = 2;
         public const int METHOD_PUT = 3;
         public const int METHOD_DELETE = 4;
+
+        /// <summary>
+        /// The method codes above by name, as the repositories pass them.
+        /// </summary>
+        public enum HTTPVerb { HTTPVerbGet = METHOD_GET, HTTPVerbPost = METHOD_POST, HTTPVerbPut = METHOD_PUT, HTTPVerbDelete = METHOD_DELETE }
 
         /// <summary>
         /// These are cast straight to DataFormat in Execute, so they must keep the same numbering

@@ -4,6 +4,7 @@ using CalnoVel.Models.Repositories;
 using System;
 using System.Collections.Generic;
 using System.Windows;
+using ScheduleMeetingInfoPath = RenveDex.Models.ScheduleMeetingInfoPath;
 
 namespace CalnoVel.Managers
 {

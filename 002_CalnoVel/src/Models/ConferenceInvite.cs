@@ -2,6 +2,7 @@ using CalnoVel.Managers;
 using CalnoVel.Models.Attributes;
 using CalnoVel.Models.Serialization;
 using System.Collections.Generic;
+using Endpoint = RenveDex.Managers.Endpoint;
 
 namespace CalnoVel.Models {
 	/// <summary>

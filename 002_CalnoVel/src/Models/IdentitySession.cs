@@ -2,6 +2,7 @@ using CalnoVel.Models.Attributes;
 using CalnoVel.Models.Serialization;
 using CalnoVel.Managers;
 using Newtonsoft.Json;
+using Endpoint = RenveDex.Managers.Endpoint;
 
 namespace CalnoVel.Models
 {

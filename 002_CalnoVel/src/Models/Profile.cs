@@ -3,6 +3,7 @@ using CalnoVel.Models.Attributes;
 using CalnoVel.Models.Serialization;
 using Newtonsoft.Json;
 using System.Collections.Generic;
+using Endpoint = RenveDex.Managers.Endpoint;
 
 namespace CalnoVel.Models
 {

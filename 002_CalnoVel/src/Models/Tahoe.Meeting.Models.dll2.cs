@@ -2,6 +2,8 @@ using System.Collections.Generic;
 using CalnoVel.Managers;
 using CalnoVel.Models.Attributes;
 using CalnoVel.Models.Serialization;
+using Endpoint = RenveDex.Managers.Endpoint;
+using ScheduleMeetingInfoPath = RenveDex.Models.ScheduleMeetingInfoPath;
 
 namespace CalnoVel.Models
 {

@@ -26,7 +26,7 @@ namespace CalnoVel.Models.Attributes
                 return Managers.EndpointManager.Instance.GetUri(ServiceEndpoint);
             }
         }
-        public Managers.Endpoint ServiceEndpoint { get; set;}
+        public RenveDex.Managers.Endpoint ServiceEndpoint { get; set;}
         public string RemoteType { get; set; }
         public string ResourceURL { get; set; }
 
