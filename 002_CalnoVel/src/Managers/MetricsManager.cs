@@ -190,7 +190,7 @@ namespace CalnoVel.Managers
                 string appTypeLabel = "chime_app_type";
                 string appTypeValue = "Contoso Chime Plugin";
 
-                Profile profile = UserManager.Instance.GetUser();
+                Models.Profile profile = UserManager.Instance.GetUser();
                 // Profile and device ids are added only when UserManager returns them. Version and
                 // app type are always added.
                 if (profile != null)

@@ -13,6 +13,7 @@ using Newtonsoft.Json.Linq;
 using System.Collections;
 using CalnoVel.Models.Repositories;
 using Endpoint = RenveDex.Managers.Endpoint;
+using Credentials = RenveDex.Managers.Credentials;
 
 namespace CalnoVel.Managers
 {

@@ -18,6 +18,7 @@ using System.Diagnostics;
 using RenveDex.Events;
 using TaskDialogInterop;
 using EventManager = RenveDex.Managers.EventManager;
+using MeetingPinHelper = CalnoVel.Helpers.MeetingPinHelper;
 
 namespace CalnoVel.ViewModels
 {

@@ -7,6 +7,7 @@ using RenveDex.Helpers;
 using CalnoVel.Managers;
 using CalnoVel.Models;
 using Newtonsoft.Json;
+using MeetingPinHelper = CalnoVel.Helpers.MeetingPinHelper;
 
 namespace CalnoVel.ViewModels
 {
