@@ -2,7 +2,7 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Text;
-using RenveDex.Managers;
+using ILogManager = RenveDex.Managers.ILogManager;
 
 namespace CalnoVel.Managers
 {
