@@ -4,13 +4,16 @@ using System.Linq;
 using System.Text;
 using CalnoVel.Properties;
 using System.Net;
-using CalnoVel.Helpers;
+using RenveDex.Helpers;
 using RestSharp;
+using RestSharp.Authenticators;
 using CalnoVel.Models;
 using System.Diagnostics;
 using Newtonsoft.Json.Linq;
 using System.Collections;
 using CalnoVel.Models.Repositories;
+using Endpoint = RenveDex.Managers.Endpoint;
+using Credentials = RenveDex.Managers.Credentials;
 
 namespace CalnoVel.Managers
 {
@@ -29,6 +32,11 @@ namespace CalnoVel.Managers
         public const int METHOD_POST = 2;
         public const int METHOD_PUT = 3;
         public const int METHOD_DELETE = 4;
+
+        /// <summary>
+        /// The method codes above by name, as the repositories pass them.
+        /// </summary>
+        public enum HTTPVerb { HTTPVerbGet = METHOD_GET, HTTPVerbPost = METHOD_POST, HTTPVerbPut = METHOD_PUT, HTTPVerbDelete = METHOD_DELETE }
 
         /// <summary>
         /// These are cast straight to DataFormat in Execute, so they must keep the same numbering
@@ -233,7 +241,7 @@ namespace CalnoVel.Managers
 
         private IRestRequest SetupDirectRequest(IRestClient client, int method, string resourceUrl)
         {
-            client.BaseUrl = DefaultUrl.ToString();
+            client.BaseUrl = DefaultUrl;
             if (UserAgent != null)
             {
                 client.UserAgent = UserAgent;
@@ -282,7 +290,7 @@ namespace CalnoVel.Managers
             IDictionary<string, object> urlSegmentParameters)
         {
             // With a mock client this overwrites BaseUrl shared by every request.
-            client.BaseUrl = url.ToString();
+            client.BaseUrl = url;
             return CreateRequest(client, method, resourceUrl,
                 headers,
                 urlSegmentParameters);
@@ -347,7 +355,7 @@ namespace CalnoVel.Managers
             Action<int, string> failure)
         {
             // Proxy and cookies are set on each attempt, not once per client.
-            client.Proxy = ProxyHelper.GetWebProxy(new Uri(client.BaseUrl));
+            client.Proxy = ProxyHelper.GetWebProxy(client.BaseUrl);
             client.CookieContainer = CookieContainer;
             LogManager.Instance.LogInfo("RestRequestManager: ", request.Method, " ", client.BaseUrl, request.Resource);
 
@@ -463,7 +471,7 @@ namespace CalnoVel.Managers
                     var dimensions = new List<KeyValuePair<string, string>>()
                     {
                         new KeyValuePair<string, string>("rest_request_id", rest_request_id),
-                        new KeyValuePair<string, string>("rest_endpoint", client.BaseUrl),
+                        new KeyValuePair<string, string>("rest_endpoint", client.BaseUrl.ToString()),
                         new KeyValuePair<string, string>("rest_path", request.Resource),
                         new KeyValuePair<string, string>("rest_method", request.Method.ToString())
                     };

@@ -1,12 +1,10 @@
-using CalnoVel.Helpers;
+using RenveDex.Helpers;
 using CalnoVel.Models;
-using CalnoVel.Models.Enterprise;
 using CalnoVel.Models.Repositories;
-using CalnoVel.Models.WebSocket;
-using CalnoVel.Models.WebSocket.Events;
 using System;
 using System.Collections.Generic;
 using System.Windows;
+using ScheduleMeetingInfoPath = RenveDex.Models.ScheduleMeetingInfoPath;
 
 namespace CalnoVel.Managers
 {
