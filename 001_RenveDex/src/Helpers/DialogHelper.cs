@@ -71,7 +71,7 @@ namespace RenveDex.Helpers
 
 		public void ShowDialog( string caption, string description, MessageBoxButton button, Action<MessageBoxResult> action )
 		{
-			var dialogMessage = new GalaSoft.MvvmLight.Messaging.DialogMessage( description, action )
+			var dialogMessage = new DialogMessage( description, action )
 			{
 				Button = button,
 				Caption = caption,

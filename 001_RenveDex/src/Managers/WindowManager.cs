@@ -710,7 +710,7 @@ namespace RenveDex.Managers
             EventManager.Instance.Register<ShutdownAppEvent>(this, (arg) => HandleShutdown());
             EventManager.Instance.Register<ShowMainWindowEvent>(this, (arg) => ShowWindow(typeof(AppWindowViewModel)));
             EventManager.Instance.Register<LogoutAppEvent>(this, (arg) => HandleLogoutEvent(arg));
-            EventManager.Instance.Register<GalaSoft.MvvmLight.Messaging.DialogMessage>(this, (arg) => HandleDialogEvent(arg));
+            EventManager.Instance.Register<DialogMessage>(this, (arg) => HandleDialogEvent(arg));
             EventManager.Instance.Register<DeclinedCallEvent>(this, (arg) => SendDeclineToServer(arg.Meeting.Call));
             EventManager.Instance.Register<RunningLateEvent>(this, (arg) => SendRunningLateToServer(arg.RunningLateSeconds, arg.Meeting.Call));
             EventManager.Instance.Register<ReachabilityCompletedEvent>(this, (arg) => HandleReachabilityCompletedEvent(arg));
@@ -835,7 +835,7 @@ namespace RenveDex.Managers
             ((Call)obj).SendDeclineToServer();
         }
 
-        private void HandleDialogEvent(GalaSoft.MvvmLight.Messaging.DialogMessage msg)
+        private void HandleDialogEvent(DialogMessage msg)
         {
             UIRunner.Instance.Invoke(DispatcherPriority.Normal, () =>
             {
