@@ -102,6 +102,11 @@ namespace RenveDex.Managers
             ConfigManager.Save();
         }
 
+        /// <summary>
+        /// Times a task's notification is shown before the task counts as complete.
+        /// </summary>
+        public const int ONBOARD_MAX_VIEWS = 3;
+
         private static object _lock = new object();
         private static IOnboardingTasksManager _instance;
 

@@ -182,7 +182,7 @@ namespace RenveDex.OnboardingTasks
             rejectedCount = 1;
 
             //otherwise, we would get an append-only config file and never be able (without modification) to determine if we're done or not
-            isComplete = displayCount >= OnBoardingTasks.OnboardingTaskManager.ONBOARD_MAX_VIEWS;
+            isComplete = displayCount >= OnboardingTasksManager.ONBOARD_MAX_VIEWS;
         }
     }
 }
