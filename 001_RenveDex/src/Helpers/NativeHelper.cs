@@ -9,7 +9,7 @@ namespace RenveDex.Helpers
     /// <summary>
     /// Win32 calls, UTF-8 marshalling and struct marshalling for the native clients.
     /// </summary>
-    public static class NativeHelper
+    public static partial class NativeHelper
     {
         public const int SW_RESTORE = 9;
         public const uint FLASHW_CAPTION = 0x1;
@@ -34,13 +34,6 @@ namespace RenveDex.Helpers
         public enum TokenInformationClass
         {
             TokenElevationType = 18
-        }
-
-        public enum TokenElevationType
-        {
-            TokenElevationTypeDefault = 1,
-            TokenElevationTypeFull,
-            TokenElevationTypeLimited
         }
 
         [DllImport("user32.dll")]

@@ -1,3 +1,4 @@
+using RenveDex.Helpers;
 using RenveDex.Managers;
 using System.Windows.Input;
 

@@ -1,5 +1,6 @@
 using RenveDex.Events;
 using RenveDex.Managers;
+using RenveDex.Helpers;
 using System.Windows.Input;
 
 namespace RenveDex.ViewModels
