@@ -24,7 +24,11 @@ namespace RenveDex.Helpers
                 Header = "Sign out of this computer only, or of every device you are signed in on?",   // LOC
                 Callback = logout
             };
-            WindowManager.Instance.ShowModalWindow(typeof(SignOutViewModel), true, viewModel);
+            // Without a registered sign-out window the user still signs out, of this device.
+            if (WindowManager.Instance.ShowModalWindow(typeof(SignOutViewModel), true, viewModel) == null)
+            {
+                logout(new LogoutAppEvent { IsLogoutAllDevices = false });
+            }
         }
 
         public static void ShowLogoutFail()

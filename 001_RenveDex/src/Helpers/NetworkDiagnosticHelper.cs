@@ -14,8 +14,7 @@ namespace RenveDex.Helpers
         {
             var window = WindowManager.Instance.FindActiveWindow(typeof(NetworkDiagnosticViewModel));
             var viewModel = (window == null ? null : window.DataContext as NetworkDiagnosticViewModel) ?? new NetworkDiagnosticViewModel();
-            WindowManager.Instance.ShowWindow(typeof(NetworkDiagnosticViewModel), viewModel);
-            if (!viewModel.Diagnosing)
+            if (WindowManager.Instance.ShowWindow(typeof(NetworkDiagnosticViewModel), viewModel) != null && !viewModel.Diagnosing)
             {
                 viewModel.SetProperties();
             }
