@@ -95,6 +95,7 @@ namespace RenveDex.Helpers
         {
             var conversations = TextConversationManager.Instance.GetConversationViewModels()
                 .Where(vm => vm.Conversation != null && !string.IsNullOrEmpty(vm.Conversation.Id)).Select(vm => vm.Conversation.Id);
+            // The unread map is keyed by the ids of the open rooms.
             var rooms = ChatRoomManager.Instance.GetUnreadCountsMention().Keys;
             lock (_lock)
             {
