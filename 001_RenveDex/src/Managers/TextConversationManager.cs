@@ -55,13 +55,14 @@ namespace RenveDex.Managers
         }
 
         /// <summary>
-        /// Tells the tray the unread total of conversations and rooms.
+        /// Tells the tray the unread total of conversations and rooms, on the UI thread since the
+        /// tray icon changes with it.
         /// </summary>
         internal static void SendUnreadCount()
         {
             int total = Instance.GetUnreadCounts().Values.Sum()
                 + (int)ChatRoomManager.Instance.GetUnreadCountsMention().Values.Sum(t => t.Item1);
-            EventManager.Instance.Send(new UnreadCountEvent { TotalUnreadCount = total });
+            UIRunner.Instance.BeginInvoke(() => EventManager.Instance.Send(new UnreadCountEvent { TotalUnreadCount = total }));
         }
 
         private void SendListChange(ConversationListChangedEvent.ChangeAction action, ConversationViewModel viewModel, int position)
