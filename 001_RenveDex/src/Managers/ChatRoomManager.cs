@@ -171,7 +171,7 @@ namespace RenveDex.Managers
 
         /// <summary>
         /// Takes the room out of the open rooms (closed, left, deleted or lost); the main window
-        /// removes its tab on the Removed event.
+        /// removes its tab, and disposes its view model, on the Removed event.
         /// </summary>
         public void DeleteActiveRoom(ChatRoom room)
         {
@@ -201,7 +201,6 @@ namespace RenveDex.Managers
                     Position = Math.Max(viewModel.Position, 0),
                     RoomVM = viewModel
                 });
-                viewModel.Unsubscribe();
             }
             TextConversationManager.SendUnreadCount();
         }
