@@ -114,7 +114,7 @@ namespace RenveDex.Managers
         /// </summary>
         void ShowNotificationWindow(Type windowType, Action<Window> action, Action<string> err, int timeout = -1, bool modal = false, Type vmType = null);
 
-        void CloseNotificationWindow(Window window, Action<bool> success);
+        void CloseNotificationWindow(Window window, Action<bool> success = null);
 
         Window FindNotificationWindow(Predicate<Window> pred);
 

@@ -452,7 +452,7 @@ namespace RenveDex.Managers
             }
         }
 
-        public void CloseNotificationWindow(Window window, Action<bool> success)
+        public void CloseNotificationWindow(Window window, Action<bool> success = null)
         {
             if (window != null)
             {

@@ -657,7 +657,7 @@ namespace RenveDex.ViewModels
 
                 ViewingEnabled = true;
                 scvm.ResetScreenShareImage();
-                scvm.SetProperties(this);
+                scvm.SetProperties(this, false);
                 sc.View();
 
                 if (screenPan != null)

@@ -784,7 +784,7 @@ namespace RenveDex.ViewModels
             if (tempM != null)
             {
                 // Dial-in details are sent once to each participant who is not Present.
-                foreach (var p in tempM.Call.Participations.Where(x => x.Status != ParticipationStatus.Present))
+                foreach (var p in tempM.Call.Participations.Where(x => x.Status != CallParticipationStatus.present))
                 {
                     SendDialInInfo(p.Profile);
                 }

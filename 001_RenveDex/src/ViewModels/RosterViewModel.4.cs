@@ -364,7 +364,7 @@ namespace RenveDex.ViewModels
                        buttons, DialogHelper.ErrorIcon, (result) =>
                        {
                            ShowScreenClientConnectionFailed = true;
-                       }, defaultResult: 0);
+                       }, defaultButtonIndex: 0);
             }
             else
             {
@@ -383,7 +383,7 @@ namespace RenveDex.ViewModels
                             {
                                 ShowScreenClientConnectionFailed = true;
                             }
-                        }, defaultResult: 0);
+                        }, defaultButtonIndex: 0);
             }
         }
 
@@ -397,7 +397,7 @@ namespace RenveDex.ViewModels
                    buttons, DialogHelper.ErrorIcon, (result) =>
                    {
                        ShowVideoConnectionFailed = true;
-                   }, defaultResult: 0);
+                   }, defaultButtonIndex: 0);
         }
 
         public bool ShowVideoConnectionFailed

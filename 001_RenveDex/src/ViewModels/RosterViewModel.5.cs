@@ -487,7 +487,7 @@ namespace RenveDex.ViewModels
                                     }
                                 }
                             });
-                        });
+                        }, null);
                     })).Start();
                     break;
 

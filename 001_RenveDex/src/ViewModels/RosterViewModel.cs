@@ -130,7 +130,7 @@ namespace RenveDex.ViewModels
         public bool IsAudioSingletonEnabled { get { return FeatureManager.Instance.GetIsSingletonAudioClientEnabled(); } }
 
         public IScreenClient ScreenClient { get { return screenClient; } }
-        public IVideoClient VideoClient { get { return videoClient; } }
+        public VideoClient VideoClient { get { return videoClient as VideoClient; } }
 
         public VideoClientViewModel Vcvm { get { return this.vcvm; } set { SetValueAndRaiseEvent(ref this.vcvm, value, () => Vcvm); } }
 
@@ -552,7 +552,7 @@ namespace RenveDex.ViewModels
                 || AudioSessionManager.Instance == null)
             {
                 DialogHelper.Instance.ShowDialog(Resources.RosterViewModel_Refresh_Audio_Error,
-                    RenveDex.Properties.Resources.RosterViewModel_Refresh_Failed_to_initialize_Audio__Audio_library_or_one_of_its_dependencies_is_missing__Please_install_Windows_Media_feature_pack_or_contact_Evmevo_support_, MessageBoxButton.OK);
+                    RenveDex.Properties.Resources.RosterViewModel_Refresh_Failed_to_initialize_Audio__Audio_library_or_one_of_its_dependencies_is_missing__Please_install_Windows_Media_feature_pack_or_contact_Evmevo_support_, MessageBoxButton.OK, null);
                 return;
             }
             // A null meeting leaves only the view flags and commands reset.
