@@ -490,10 +490,11 @@ namespace RenveDex.ViewModels
                 CurrentParticipant = self;
                 isCurrentUserSpeaker = self.IsSpeaker;
                 IsCurrentUserPresent = self.Status == CallParticipationStatus.present;
-                if (self.Muted != isCurrentUserMuted)
+                // A mute set on the server (for example by the host) mutes the microphone here.
+                if (self.Muter != null && !isCurrentUserMuted)
                 {
-                    SetValueAndRaiseEvent(ref isCurrentUserMuted, self.Muted, () => IsCurrentUserMuted, mutedLock);
-                    SetAudioMuted(self.Muted);
+                    SetValueAndRaiseEvent(ref isCurrentUserMuted, true, () => IsCurrentUserMuted, mutedLock);
+                    SetAudioMuted(true);
                 }
             }
             var presenter = present.FirstOrDefault(p => p.SharedScreenIndicator == "present");
@@ -734,6 +735,8 @@ namespace RenveDex.ViewModels
             if (vcvm != null)
                 vcvm.Dispose();
             scvm.Dispose();
+            loggingDispatchThread.Dispose();
+            remoteControlCC.Dispose();
         }
 
         #endregion
@@ -1053,10 +1056,16 @@ namespace RenveDex.ViewModels
         private void StopAndDestroyVideoClientService(IVideoClient vc)
         {
             LogManager.Instance.LogInfo("RosterViewModel:: stopping the video client");
-            vc.Stop();
-            vc.Destroy();
-            if (videoClient == vc)
-                videoClient = null;
+            try
+            {
+                vc.Stop();
+            }
+            finally
+            {
+                vc.Destroy();
+                if (videoClient == vc)
+                    videoClient = null;
+            }
         }
 
         #endregion
