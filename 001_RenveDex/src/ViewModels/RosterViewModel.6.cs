@@ -47,11 +47,7 @@ namespace RenveDex.ViewModels
             }
         }
 
-        public RoomViewModel CurrentMeetingRoom
-        {
-            get { return _currentMeetingRoom; }
-            set { SetValueAndRaiseEvent(ref _currentMeetingRoom, value, () => CurrentMeetingRoom); }
-        }
+        public RoomViewModel CurrentMeetingRoom { get { return _currentMeetingRoom; } set { SetValueAndRaiseEvent(ref _currentMeetingRoom, value, () => CurrentMeetingRoom); } }
 
         public string CurrentMeetingRoomID
         {
@@ -62,162 +58,33 @@ namespace RenveDex.ViewModels
             }
         }
 
-        public string HostedBrowserID
-        {
-            get { return _hostedBrowserID; }
-            set { SetValueAndRaiseEvent(ref _hostedBrowserID, value, () => HostedBrowserID); }
-        }
-
-        public string Title
-        {
-            get { return title; }
-            set { SetValueAndRaiseEvent(ref title, value, () => Title, titleLock); }
-        }
-
-        public string HeaderAttendees
-        {
-            get { return headerAttendees; }
-            set { SetValueAndRaiseEvent(ref headerAttendees, value, () => HeaderAttendees); }
-        }
-
-        public string MeetingSummary
-        {
-            get { return meetingSummary; }
-            set { SetValueAndRaiseEvent(ref meetingSummary, value, () => MeetingSummary); }
-        }
-
-        public bool UseMyAudio
-        {
-            get { return useMyAudio; }
-            set { SetValueAndRaiseEvent(ref useMyAudio, value, () => UseMyAudio, useMyAudioLock); }
-        }
-
-        public bool IsCurrentUserPresent
-        {
-            get { return isCurrentUserPresent; }
-            set { SetValueAndRaiseEvent(ref isCurrentUserPresent, value, () => IsCurrentUserPresent, presentLock); }
-        }
-
-        public bool IsCurrentUserMeetingAdmin
-        {
-            get { return isCurrentUserMeetingAdmin; }
-            set { SetValueAndRaiseEvent(ref isCurrentUserMeetingAdmin, value, () => IsCurrentUserMeetingAdmin); }
-        }
-
-        public bool IsCallAdmin
-        {
-            get { return CurrentParticipant != null && CurrentParticipant.IsCallAdmin; }
-        }
-
-        public bool IsCurrentUserMeetingOrganizerOrAdminOrSpeaker
-        {
-            get { return IsCurrentUserMeetingOrganizerOrAdmin || isCurrentUserSpeaker; }
-        }
-
-        public bool DisplayCurrentUserPromotionDialog
-        {
-            get { return displayCurrentUserPromotionDialog; }
-            set { SetValueAndRaiseEvent(ref displayCurrentUserPromotionDialog, value, () => DisplayCurrentUserPromotionDialog); }
-        }
-
-        public bool IsMultipersonOrScheduled
-        {
-            get { return isMultipersonOrScheduled; }
-            set { SetValueAndRaiseEvent(ref isMultipersonOrScheduled, value, () => IsMultipersonOrScheduled); }
-        }
-
-        public bool IsP2p
-        {
-            get { return isP2p; }
-            set { SetValueAndRaiseEvent(ref isP2p, value, () => IsP2p); }
-        }
-
-        public bool IsLargeCall
-        {
-            get { return isLargeCall; }
-            set { SetValueAndRaiseEvent(ref isLargeCall, value, () => IsLargeCall); }
-        }
-
-        public bool IsMeetingRecorded
-        {
-            get { return isMeetingRecorded; }
-            set { SetValueAndRaiseEvent(ref isMeetingRecorded, value, () => IsMeetingRecorded); }
-        }
-
-        public bool IsEventModeEnabled
-        {
-            get { return isEventModeEnabled; }
-            set { SetValueAndRaiseEvent(ref isEventModeEnabled, value, () => IsEventModeEnabled); }
-        }
-
-        public bool IsAttendeeUnmuteEnabled
-        {
-            get { return isAttendeeUnmuteEnabled; }
-            set { SetValueAndRaiseEvent(ref isAttendeeUnmuteEnabled, value, () => IsAttendeeUnmuteEnabled); }
-        }
-
-        public bool IsMuteMenuChecked
-        {
-            get { return isMuteMenuChecked; }
-            set { SetValueAndRaiseEvent(ref isMuteMenuChecked, value, () => IsMuteMenuChecked); }
-        }
-
-        public bool IsDetailedMeetingInfoExpended
-        {
-            get { return isDetailedMeetingInfoExpended; }
-            set { SetValueAndRaiseEvent(ref isDetailedMeetingInfoExpended, value, () => IsDetailedMeetingInfoExpended); }
-        }
-
-        public bool IsAttendeesSidebarExpanded
-        {
-            get { return isAttendeesSidebarExpanded; }
-            set { SetValueAndRaiseEvent(ref isAttendeesSidebarExpanded, value, () => IsAttendeesSidebarExpanded); }
-        }
-
-        public bool IsFullScreenMode
-        {
-            get { return _isFullScreenMode; }
-            set { SetValueAndRaiseEvent(ref _isFullScreenMode, value, () => IsFullScreenMode); }
-        }
-
-        public bool IsVideoWindowManuallyClosed
-        {
-            get { return _isVideoWindowManuallyClosed; }
-            set { SetValueAndRaiseEvent(ref _isVideoWindowManuallyClosed, value, () => IsVideoWindowManuallyClosed); }
-        }
-
-        public bool NeedShowPreviewForMyVideo
-        {
-            get { return ConfigManager.AppSettings.ShowPreviewForMyVideo; }
-        }
-
-        public bool NeedNotifyForAllCallEvents
-        {
-            get { return ConfigManager.AppSettings.NotifyForAllCallEvents; }
-        }
-
-        public bool EnableShareButton
-        {
-            get { return enableShareButton; }
-            set { SetValueAndRaiseEvent(ref enableShareButton, value, () => EnableShareButton, shareButtonLock); }
-        }
-
-        public bool ViewingEnabled
-        {
-            get { return _viewingEnabled; }
-            set { SetValueAndRaiseEvent(ref _viewingEnabled, value, () => ViewingEnabled, viewingEnabledLock); }
-        }
-
-        public Profile SomeonePresenting
-        {
-            get { return someonePresenting; }
-            set { SetValueAndRaiseEvent(ref someonePresenting, value, () => SomeonePresenting, someoneLock); }
-        }
-
-        public ScreenClientViewModel Scvm
-        {
-            get { return scvm; }
-        }
+        public string HostedBrowserID { get { return _hostedBrowserID; } set { SetValueAndRaiseEvent(ref _hostedBrowserID, value, () => HostedBrowserID); } }
+        public string Title { get { return title; } set { SetValueAndRaiseEvent(ref title, value, () => Title, titleLock); } }
+        public string HeaderAttendees { get { return headerAttendees; } set { SetValueAndRaiseEvent(ref headerAttendees, value, () => HeaderAttendees); } }
+        public string MeetingSummary { get { return meetingSummary; } set { SetValueAndRaiseEvent(ref meetingSummary, value, () => MeetingSummary); } }
+        public bool UseMyAudio { get { return useMyAudio; } set { SetValueAndRaiseEvent(ref useMyAudio, value, () => UseMyAudio, useMyAudioLock); } }
+        public bool IsCurrentUserPresent { get { return isCurrentUserPresent; } set { SetValueAndRaiseEvent(ref isCurrentUserPresent, value, () => IsCurrentUserPresent, presentLock); } }
+        public bool IsCurrentUserMeetingAdmin { get { return isCurrentUserMeetingAdmin; } set { SetValueAndRaiseEvent(ref isCurrentUserMeetingAdmin, value, () => IsCurrentUserMeetingAdmin); } }
+        public bool IsCallAdmin { get { return CurrentParticipant != null && CurrentParticipant.IsCallAdmin; } }
+        public bool IsCurrentUserMeetingOrganizerOrAdminOrSpeaker { get { return IsCurrentUserMeetingOrganizerOrAdmin || isCurrentUserSpeaker; } }
+        public bool DisplayCurrentUserPromotionDialog { get { return displayCurrentUserPromotionDialog; } set { SetValueAndRaiseEvent(ref displayCurrentUserPromotionDialog, value, () => DisplayCurrentUserPromotionDialog); } }
+        public bool IsMultipersonOrScheduled { get { return isMultipersonOrScheduled; } set { SetValueAndRaiseEvent(ref isMultipersonOrScheduled, value, () => IsMultipersonOrScheduled); } }
+        public bool IsP2p { get { return isP2p; } set { SetValueAndRaiseEvent(ref isP2p, value, () => IsP2p); } }
+        public bool IsLargeCall { get { return isLargeCall; } set { SetValueAndRaiseEvent(ref isLargeCall, value, () => IsLargeCall); } }
+        public bool IsMeetingRecorded { get { return isMeetingRecorded; } set { SetValueAndRaiseEvent(ref isMeetingRecorded, value, () => IsMeetingRecorded); } }
+        public bool IsEventModeEnabled { get { return isEventModeEnabled; } set { SetValueAndRaiseEvent(ref isEventModeEnabled, value, () => IsEventModeEnabled); } }
+        public bool IsAttendeeUnmuteEnabled { get { return isAttendeeUnmuteEnabled; } set { SetValueAndRaiseEvent(ref isAttendeeUnmuteEnabled, value, () => IsAttendeeUnmuteEnabled); } }
+        public bool IsMuteMenuChecked { get { return isMuteMenuChecked; } set { SetValueAndRaiseEvent(ref isMuteMenuChecked, value, () => IsMuteMenuChecked); } }
+        public bool IsDetailedMeetingInfoExpended { get { return isDetailedMeetingInfoExpended; } set { SetValueAndRaiseEvent(ref isDetailedMeetingInfoExpended, value, () => IsDetailedMeetingInfoExpended); } }
+        public bool IsAttendeesSidebarExpanded { get { return isAttendeesSidebarExpanded; } set { SetValueAndRaiseEvent(ref isAttendeesSidebarExpanded, value, () => IsAttendeesSidebarExpanded); } }
+        public bool IsFullScreenMode { get { return _isFullScreenMode; } set { SetValueAndRaiseEvent(ref _isFullScreenMode, value, () => IsFullScreenMode); } }
+        public bool IsVideoWindowManuallyClosed { get { return _isVideoWindowManuallyClosed; } set { SetValueAndRaiseEvent(ref _isVideoWindowManuallyClosed, value, () => IsVideoWindowManuallyClosed); } }
+        public bool NeedShowPreviewForMyVideo { get { return ConfigManager.AppSettings.ShowPreviewForMyVideo; } }
+        public bool NeedNotifyForAllCallEvents { get { return ConfigManager.AppSettings.NotifyForAllCallEvents; } }
+        public bool EnableShareButton { get { return enableShareButton; } set { SetValueAndRaiseEvent(ref enableShareButton, value, () => EnableShareButton, shareButtonLock); } }
+        public bool ViewingEnabled { get { return _viewingEnabled; } set { SetValueAndRaiseEvent(ref _viewingEnabled, value, () => ViewingEnabled, viewingEnabledLock); } }
+        public Profile SomeonePresenting { get { return someonePresenting; } set { SetValueAndRaiseEvent(ref someonePresenting, value, () => SomeonePresenting, someoneLock); } }
+        public ScreenClientViewModel Scvm { get { return scvm; } }
 
         /// <summary>
         /// Unmuting is refused while attendee unmute is off for anyone who is not organizer, admin
@@ -269,20 +136,9 @@ namespace RenveDex.ViewModels
 
         #region Commands
 
-        public ICommand LeaveCall
-        {
-            get { return new DelegateCommand(() => LeaveMeeting(), CanExecute); }
-        }
-
-        public ICommand DisableAudioCommand
-        {
-            get { return new DelegateCommand(DisableAudio, CanExecute); }
-        }
-
-        public ICommand ShowMeetingInfoCommand
-        {
-            get { return _showMeetingInfoCommand ?? (_showMeetingInfoCommand = new DelegateCommand(ShowMeetingInfo, CanExecute)); }
-        }
+        public ICommand LeaveCall { get { return new DelegateCommand(() => LeaveMeeting(), CanExecute); } }
+        public ICommand DisableAudioCommand { get { return new DelegateCommand(DisableAudio, CanExecute); } }
+        public ICommand ShowMeetingInfoCommand { get { return _showMeetingInfoCommand ?? (_showMeetingInfoCommand = new DelegateCommand(ShowMeetingInfo, CanExecute)); } }
 
         private bool CanExecute()
         {
