@@ -765,8 +765,45 @@ namespace RenveDex.ViewModels
                 EnableShareButton = false;
                 return;
             }
+            SetRemoteControlCallbacks(screenClient);
             screenClient.Start();
             EnableShareButton = true;
+        }
+
+        /// <summary>
+        /// Host side of remote control: a request asks the presenter to allow it, and the start
+        /// and end of a session are announced to the presenter controls.
+        /// </summary>
+        private void SetRemoteControlCallbacks(IScreenClient sc)
+        {
+            displayDialogCallback = RemoteControlDisplayDialog;
+            beginSessionCallback = (client, localEventCallback, localEventCallbackCtx, clientCtx) =>
+            {
+                remoteControlEventCallback = localEventCallback;
+                remoteControlEventCallbackCtx = localEventCallbackCtx;
+                IsControlled = true;
+                EventManager.Instance.Send(new RemoteControlStartEvent());
+            };
+            addParticipantCallback = (client, participant, clientCtx) => LogManager.Instance.LogInfo("RosterViewModel:: remote control participant added");
+            removeParticipantCallback = (client, participant, clientCtx) => LogManager.Instance.LogInfo("RosterViewModel:: remote control participant removed");
+            renderParticipantEventCallback = (client, participant, theEvent, clientCtx) => LogManager.Instance.LogInfo("RosterViewModel:: remote control participant event");
+            sessionEndedCallback = (client, clientCtx) =>
+            {
+                remoteControlEventCallback = null;
+                remoteControlEventCallbackCtx = IntPtr.Zero;
+                IsControlled = false;
+                EventManager.Instance.Send(new RemoteControlEndEvent());
+            };
+            sc.RemoteControlSetCallbacks(displayDialogCallback, beginSessionCallback, addParticipantCallback, removeParticipantCallback, renderParticipantEventCallback, sessionEndedCallback);
+        }
+
+        private void RemoteControlDisplayDialog(remote_control_host_dialog_type_t type, IntPtr arg1, IntPtr ctx, RemoteControlHostDisplayDialogCallback callback, IntPtr callbackCtx)
+        {
+            string requester = NativeHelper.StringFromNativeUtf8(arg1);
+            DialogHelper.Instance.ShowDialogEx(this, Resources.RosterViewModel_RemoteControlDisplayDialog_Remote_Control_Request, Resources.RosterViewModel_RemoteControlDisplayDialog_Remote_Control_Request,
+                string.Format(Resources.RosterViewModel_RemoteControlDisplayDialog__0__is_requesting_control_of_your_shared_screen_, requester),
+                new string[] { Resources.RosterViewModel_RemoteControlDisplayDialog_Allow, Resources.RosterViewModel_RemoteControlDisplayDialog_Deny }, DialogHelper.QuestionIcon,
+                result => callback(result == 0 ? 1 : 0, callbackCtx));
         }
 
         /// <summary>
@@ -830,6 +867,11 @@ namespace RenveDex.ViewModels
             scvm.IsRequestingControl = false;
             scvm.IsControlling = participant != IntPtr.Zero;
             RaisePropertyChanged(() => IsControlling);
+            if (participant == IntPtr.Zero)
+            {
+                DialogHelper.Instance.ShowDialogEx(this, Resources.RosterViewModel_RemoteControlJoinCallback_Request_Denied, Resources.RosterViewModel_RemoteControlJoinCallback_Request_Denied,
+                    Resources.RosterViewModel_RemoteControlJoinCallback_Your_request_for_control_was_denied_, new string[] { Resources.RosterViewModel_IsCurrentUserMuted_OK }, DialogHelper.InfoIcon, null);
+            }
         }
 
         public void CancelRequestControl()
