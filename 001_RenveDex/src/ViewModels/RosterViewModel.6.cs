@@ -11,6 +11,7 @@ using RenveDex.Helpers;
 using RenveDex.Managers;
 using RenveDex.Models;
 using RenveDex.Models.Repositories;
+using RenveDex.Notifications;
 using RenveDex.Properties;
 using RenveDex.Screen;
 using RenveDex.Video;
@@ -150,10 +151,16 @@ namespace RenveDex.ViewModels
             var meeting = CurrentMeeting;
             if (meeting == null)
                 return;
-            var viewModel = new MeetingInfoViewModel { CurrentMeeting = meeting };
-            WindowManager.Instance.ShowWindow(typeof(MeetingInfoViewModel), viewModel, typeof(RosterViewModel));
-            if (WindowManager.Instance.ActiveWindows.TryGetValue(typeof(MeetingInfoViewModel), out meetingInfoWindow))
-                viewModel.window = meetingInfoWindow;
+            WindowManager.Instance.ShowNotificationWindow(typeof(MeetingInfo), win =>
+            {
+                meetingInfoWindow = win;
+                UIRunner.Instance.Invoke(() =>
+                {
+                    var viewModel = win.DataContext as MeetingInfoViewModel;
+                    if (viewModel != null)
+                        viewModel.CurrentMeeting = meeting;
+                });
+            }, null, -1, false, typeof(RosterViewModel));
         }
 
         /// <summary>
@@ -353,9 +360,33 @@ namespace RenveDex.ViewModels
                     SetAudioMuted(true);
                 }
             }
+            // Someone else starting to share is offered for viewing; a share that ends stops viewing.
             var presenter = present.FirstOrDefault(p => p.SharedScreenIndicator == "present");
-            SomeonePresenting = presenter == null ? null : presenter.Profile;
+            var presenterProfile = presenter == null ? null : presenter.Profile;
+            bool newPresenter = presenterProfile != null && !presenter.IsCurrentUser && (someonePresenting == null || someonePresenting.Id != presenterProfile.Id);
+            SomeonePresenting = presenterProfile;
+            if (newPresenter && !isViewing)
+                ShowScreenNotification(presenterProfile);
+            else if (presenterProfile == null && isViewing)
+                IsViewing = false;
             RaisePropertyChanged(() => IsCallAdmin);
+        }
+
+        private void ShowScreenNotification(Profile presenter)
+        {
+            WindowManager.Instance.ShowNotificationWindow(typeof(ScreenNotification), win =>
+            {
+                _screenNotificationWindow = win;
+                UIRunner.Instance.Invoke(() =>
+                {
+                    var viewModel = win.DataContext as ScreenNotificationViewModel;
+                    if (viewModel != null)
+                    {
+                        viewModel.Profile = presenter;
+                        viewModel.RosterViewModel = this;
+                    }
+                });
+            }, null);
         }
 
         /// <summary>
@@ -499,6 +530,8 @@ namespace RenveDex.ViewModels
             WindowManager.Instance.CloseMutedBanner();
             if (reconnectingStatusDialog != null)
                 WindowManager.Instance.CloseNotificationWindow(reconnectingStatusDialog, null);
+            if (_screenNotificationWindow != null)
+                WindowManager.Instance.CloseNotificationWindow(_screenNotificationWindow, null);
             CurrentParticipant = null;
             SomeonePresenting = null;
             CurrentMeetingRoom = null;
