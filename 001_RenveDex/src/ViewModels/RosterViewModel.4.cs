@@ -360,7 +360,7 @@ namespace RenveDex.ViewModels
                        buttons, DialogHelper.ErrorIcon, (result) =>
                        {
                            ShowScreenClientConnectionFailed = true;
-                       }, defaultResult: 0);
+                       }, defaultButtonIndex: 0);
             }
             else
             {
@@ -379,7 +379,7 @@ namespace RenveDex.ViewModels
                             {
                                 ShowScreenClientConnectionFailed = true;
                             }
-                        }, defaultResult: 0);
+                        }, defaultButtonIndex: 0);
             }
         }
 
@@ -393,7 +393,7 @@ namespace RenveDex.ViewModels
                    buttons, DialogHelper.ErrorIcon, (result) =>
                    {
                        ShowVideoConnectionFailed = true;
-                   }, defaultResult: 0);
+                   }, defaultButtonIndex: 0);
         }
 
         public bool ShowVideoConnectionFailed

@@ -486,7 +486,7 @@ namespace RenveDex.ViewModels
                                     }
                                 }
                             });
-                        });
+                        }, null);
                     })).Start();
                     break;
 
