@@ -12,7 +12,7 @@ using RenveDex.Helpers;
 using RenveDex.Managers;
 using RenveDex.Managers.Reachability;
 using RenveDex.OnboardingTasks;
-using RenveDex.Properties;
+using Strings = RenveDex.Properties.Resources;
 using RenveDex.Screen;
 using RenveDex.ViewModels;
 using RenveDex.Views;
@@ -75,7 +75,7 @@ namespace RenveDex
                     ipc.HandleArguments(e.Args);
                     return;
                 }
-                LogManager.Instance.LogInfo(Resources.App_OnStartup_Saved_Credentials_are_not_good__Login_in_could_not_be_completed___Showing_Login_screen_);
+                LogManager.Instance.LogInfo(Strings.App_OnStartup_Saved_Credentials_are_not_good__Login_in_could_not_be_completed___Showing_Login_screen_);
                 WindowManager.Instance.ShowWindow(typeof(IdentityLoginViewModel));
             }));
         }
@@ -134,7 +134,7 @@ namespace RenveDex
             {
                 return true;
             }
-            MessageBox.Show(Resources.App_OnStartup_NET_4_5_Or_Later_Not_Installed, Resources.App_OnStartup_Prerequisite_Check);
+            MessageBox.Show(Strings.App_OnStartup_NET_4_5_Or_Later_Not_Installed, Strings.App_OnStartup_Prerequisite_Check);
             return false;
         }
 
@@ -143,8 +143,8 @@ namespace RenveDex
             while (!NetworkReachability.Instance.Reachability().isSuccess)
             {
                 var answer = MessageBox.Show(
-                    Resources.App_OnStartup_There_is_no_Internet_connection_at_this_time__Would_you_like_to_try_to_connect_again_,
-                    Resources.App_OnStartup_No_Internet_Connection, MessageBoxButton.YesNo);
+                    Strings.App_OnStartup_There_is_no_Internet_connection_at_this_time__Would_you_like_to_try_to_connect_again_,
+                    Strings.App_OnStartup_No_Internet_Connection, MessageBoxButton.YesNo);
                 if (answer != MessageBoxResult.Yes)
                 {
                     return false;
@@ -177,8 +177,8 @@ namespace RenveDex
             {
                 LogManager.Instance.LogError("Could not save the crash report: " + saveError.Message);
             }
-            MessageBox.Show(Resources.App_LogAndSendException_Please_uninstall_and_reinstall_Evmevo__If_that_does_not_solve_your_problem__please_contact_Evmevo_Support,
-                Resources.App_LogAndSendException_Ok);
+            MessageBox.Show(Strings.App_LogAndSendException_Please_uninstall_and_reinstall_Evmevo__If_that_does_not_solve_your_problem__please_contact_Evmevo_Support,
+                Strings.App_LogAndSendException_Ok);
         }
 
         /// <summary>
@@ -198,7 +198,7 @@ namespace RenveDex
                     }
                     catch (Exception ex)
                     {
-                        LogManager.Instance.LogError(Resources.App_LogAndSendException_Bad_file + " " + ex.Message);
+                        LogManager.Instance.LogError(Strings.App_LogAndSendException_Bad_file + " " + ex.Message);
                     }
                     File.Move(report, Path.Combine(DumpFilesHelper.GetDumpArchiveFolder(), Path.GetFileName(report)));
                 }

@@ -16,7 +16,7 @@ namespace RenveDex.Helpers
             // A FreeAt time takes precedence. BusyAt is used only when FreeAt is null.
             if (freeAtTime.HasValue)
             {
-                LogManager.Instance.LogInfo(string.Format("Profile({0}) has FreeAt time: {1}", profileId, freeAtTime.Value.ToString()), logToAgent: false);
+                LogManager.Instance.LogInfo(string.Format("Profile({0}) has FreeAt time: {1}", profileId, freeAtTime.Value.ToString()));
                 TimeSpan timeSpan = freeAtTime.Value - DateTime.Now;
                 double minuteDif = timeSpan.TotalMinutes;
                 // Within the next hour the text is relative. For example, 25.4 minutes ahead gives
@@ -31,7 +31,7 @@ namespace RenveDex.Helpers
             }
             else if (busyAtTime.HasValue)
             {
-                LogManager.Instance.LogInfo(string.Format("Profile({0}) has BusyAt time: {1}", profileId, busyAtTime.Value.ToString()), logToAgent: false);
+                LogManager.Instance.LogInfo(string.Format("Profile({0}) has BusyAt time: {1}", profileId, busyAtTime.Value.ToString()));
                 TimeSpan timeSpan = busyAtTime.Value - DateTime.Now;
                 double minuteDif = timeSpan.TotalMinutes;
                 if (minuteDif > 0 && minuteDif <= 60)

@@ -63,7 +63,7 @@ namespace RenveDex.Helpers
                 return;
             }
 
-            LogManager.Instance.LogInfo("JSInjectionHelper::SendPendingDefaultBrowserMessages:: Sending pending messages... Count: ", _pendingDefaultBrowserMessages.Count, writeToAWS: false);
+            LogManager.Instance.LogInfo("JSInjectionHelper::SendPendingDefaultBrowserMessages:: Sending pending messages... Count: ", _pendingDefaultBrowserMessages.Count);
 
             while (!_pendingDefaultBrowserMessages.IsEmpty)
             {
@@ -118,7 +118,7 @@ namespace RenveDex.Helpers
                     return _defaultResponse;
                 }
 
-                LogManager.Instance.LogInfo("JSInjectionHelper::EvaluateScriptAsync Evaluating script on browser ", browserID, writeToAWS: false);
+                LogManager.Instance.LogInfo("JSInjectionHelper::EvaluateScriptAsync Evaluating script on browser ", browserID);
 
                 response = await webBrowser.GetMainFrame().EvaluateScriptAsync(js);
 
@@ -161,7 +161,7 @@ namespace RenveDex.Helpers
                 return;
             }
 
-            LogManager.Instance.LogInfo("JSInjectionHelper::OnBrowserReady:: browser ID = ", browserID, writeToAWS: false);
+            LogManager.Instance.LogInfo("JSInjectionHelper::OnBrowserReady:: browser ID = ", browserID);
             _activeBrowsers[browserID] = browser;
 
             if (isDefault)
@@ -185,11 +185,11 @@ namespace RenveDex.Helpers
             var browsers = _activeBrowsers.Values.ToList();
             if (browsers.Count == 0)
             {
-                LogManager.Instance.LogInfo("JSInjectionHelper:: no browsers to be disposed", writeToAWS: false);
+                LogManager.Instance.LogInfo("JSInjectionHelper:: no browsers to be disposed");
                 return;
             }
             _activeBrowsers.Clear();
-            LogManager.Instance.LogInfo("JSInjectionHelper:: about to remove all browsers", writeToAWS: false);
+            LogManager.Instance.LogInfo("JSInjectionHelper:: about to remove all browsers");
             if (useUIRunner)
             {
                 UIRunner.Instance.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, new Action(() => _DisposeBrowser(browsers)));
@@ -207,9 +207,9 @@ namespace RenveDex.Helpers
                 // The keyboard handler is detached before Dispose so no key events reach it during
                 // teardown.
                 b.KeyboardHandler = null;
-                LogManager.Instance.LogInfo("JSInjectionHelper:: successfully set browser KeyboardHandler to null, ", b.Address, writeToAWS: false);
+                LogManager.Instance.LogInfo("JSInjectionHelper:: successfully set browser KeyboardHandler to null, ", b.Address);
                 b.Dispose();
-                LogManager.Instance.LogInfo("JSInjectionHelper:: successfully disposed browser = ", b.Address, writeToAWS: false);
+                LogManager.Instance.LogInfo("JSInjectionHelper:: successfully disposed browser = ", b.Address);
             }
         }
 
@@ -217,7 +217,7 @@ namespace RenveDex.Helpers
         public static void RemoveBrowser(string browserID, bool disposeBrowserOnUIThread = true)
         {
             IWebBrowser browser;
-            LogManager.Instance.LogInfo("JSInjectionHelper::RemoveBrowser:: Request to remove the browser ", browserID, " from active browsers...", writeToAWS: false);
+            LogManager.Instance.LogInfo("JSInjectionHelper::RemoveBrowser:: Request to remove the browser ", browserID, " from active browsers...");
             if (string.IsNullOrEmpty(browserID) || !_activeBrowsers.TryGetValue(browserID, out browser))
             {
                 LogManager.Instance.LogWarning("JSInjectionHelper::RemoveBrowser:: Browser not included in the dictionary; browser ID: ", browserID);
@@ -231,7 +231,7 @@ namespace RenveDex.Helpers
             {
                 if (disposeBrowserOnUIThread)
                 {
-                    LogManager.Instance.LogInfo("JSInjectionHelper:: dispatch dispose browser = ", browserID, writeToAWS: false);
+                    LogManager.Instance.LogInfo("JSInjectionHelper:: dispatch dispose browser = ", browserID);
                     UIRunner.Instance.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, new Action(() => DisposeBrowser(browserID, browser)));
                 }
                 else
@@ -252,9 +252,9 @@ namespace RenveDex.Helpers
         {
             try
             {
-                LogManager.Instance.LogInfo("JSInjectionHelper:: start to dispose browser = ", browserID, writeToAWS: false);
+                LogManager.Instance.LogInfo("JSInjectionHelper:: start to dispose browser = ", browserID);
                 browser.Dispose();
-                LogManager.Instance.LogInfo("JSInjectionHelper:: successfully dispose browser = ", browserID, writeToAWS: false);
+                LogManager.Instance.LogInfo("JSInjectionHelper:: successfully dispose browser = ", browserID);
             }
             catch (Exception e)
             {
@@ -281,7 +281,7 @@ namespace RenveDex.Helpers
                 if (enqueueIfNoBrowser)
                 {
                     _pendingDefaultBrowserMessages.Enqueue(script);
-                    LogManager.Instance.LogInfo("JSInjectionHelper::EvaluateScriptAsync:: The browser is not ready yet; delay executing the script", writeToAWS: false);
+                    LogManager.Instance.LogInfo("JSInjectionHelper::EvaluateScriptAsync:: The browser is not ready yet; delay executing the script");
                 }
 
                 response = _defaultResponse;

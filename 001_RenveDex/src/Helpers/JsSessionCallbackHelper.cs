@@ -27,7 +27,7 @@ namespace RenveDex.Helpers
         {
             if (String.IsNullOrWhiteSpace(sessionState))
             {
-                LogManager.Instance.LogInfo("JsSessionCallbackHelper::onSessionStateUpdate, sessionState is empty", writeToAWS: false);
+                LogManager.Instance.LogInfo("JsSessionCallbackHelper::onSessionStateUpdate, sessionState is empty");
                 return;
             }
         }

@@ -19,7 +19,7 @@ namespace RenveDex.Helpers
         /// </summary>
         public object getStorage(string key)
         {
-            LogManager.Instance.LogInfo("JsStorageCallbackHelper::getStorage, key = ", key, writeToAWS: false);
+            LogManager.Instance.LogInfo("JsStorageCallbackHelper::getStorage, key = ", key);
 
             switch (key)
             {
@@ -42,7 +42,7 @@ namespace RenveDex.Helpers
 
         public object setStorage(string key, object value)
         {
-            LogManager.Instance.LogInfo("JsStorageCallbackHelper::setStorage, key = ", key, writeToAWS: false);
+            LogManager.Instance.LogInfo("JsStorageCallbackHelper::setStorage, key = ", key);
 
             // Non-string values are stored by their ToString() form, and null becomes an empty
             // string.
@@ -70,7 +70,7 @@ namespace RenveDex.Helpers
 
         public void removeStorage(string key)
         {
-            LogManager.Instance.LogInfo("JsStorageCallbackHelper::removeStorage, key = ", key, writeToAWS: false);
+            LogManager.Instance.LogInfo("JsStorageCallbackHelper::removeStorage, key = ", key);
 
             // Only the auth token key can be removed. Other keys are logged and left unchanged.
             if (key == CHIME_AUTH_TOKEN_KEY)

@@ -12,7 +12,7 @@ namespace RenveDex.Helpers
         /// </summary>
         public void onTokenRefreshed(bool ok)
         {
-            LogManager.Instance.LogInfo("JsTokenCallbackHelper::onTokenRefreshed, result = ", ok.ToString(), writeToAWS: false);
+            LogManager.Instance.LogInfo("JsTokenCallbackHelper::onTokenRefreshed, result = ", ok.ToString());
             Token.OnTokenRefreshed(ok);
         }
     }

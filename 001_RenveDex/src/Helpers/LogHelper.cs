@@ -108,7 +108,7 @@ namespace RenveDex.Helpers
             {
                 var maxSize = ConfigManager.AppSettings.MaxLogSize;
 
-                LogManager.Instance.LogInfo("Start getting hardware information...", logToAgent: false);
+                LogManager.Instance.LogInfo("Start getting hardware information...");
                 var appInfo = GetHardWareInfo();
 
                 // Log content and hardware info together are capped at MaxLogSize. Install logs
@@ -126,7 +126,7 @@ namespace RenveDex.Helpers
                         using (var logFile = new FileStream(fileInfo.FullName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
                         {
                             fileLength = (int)logFile.Length;
-                            LogManager.Instance.LogInfo(string.Format("Start reading log file; stream length: {0}", fileLength), logToAgent: false);
+                            LogManager.Instance.LogInfo(string.Format("Start reading log file; stream length: {0}", fileLength));
                             // When the file would overflow the cap, only its last bytes that fit
                             // are read. For example, with a cap of 1000, 100 bytes of hardware
                             // info, 600 bytes collected and a 500-byte file, this reads 300 bytes
@@ -148,17 +148,17 @@ namespace RenveDex.Helpers
                     }
                 }
 
-                LogManager.Instance.LogInfo(string.Format("Writing hardware info contents to stream {0} bytes", appInfo.Length), logToAgent: false);
+                LogManager.Instance.LogInfo(string.Format("Writing hardware info contents to stream {0} bytes", appInfo.Length));
                 ms.Write(appInfo, 0, appInfo.Length);
 
                 // Install logs go after the hardware info.
                 GetAllInstallLogs(ms);
 
-                LogManager.Instance.LogInfo(string.Format("Pre-compressed file content is {0} bytes", ms.Length), logToAgent: false);
+                LogManager.Instance.LogInfo(string.Format("Pre-compressed file content is {0} bytes", ms.Length));
 
                 byte[] res = CompressionHelper.Compress(ms.ToArray());
                 ms.Dispose();
-                LogManager.Instance.LogInfo(string.Format("Total compressed contents {0} bytes", res.Length), logToAgent: false);
+                LogManager.Instance.LogInfo(string.Format("Total compressed contents {0} bytes", res.Length));
                 return res;
             }
             catch (Exception ex)
@@ -216,7 +216,7 @@ namespace RenveDex.Helpers
             if (File.Exists(pluginHelperLogPath))
             {
                 FileInfo pluginHelperLogInfo = new FileInfo(pluginHelperLogPath);
-                LogManager.Instance.LogInfo("Start reading log file: " + pluginHelperLog, logToAgent: false);
+                LogManager.Instance.LogInfo("Start reading log file: " + pluginHelperLog);
                 pluginHelperLogContents = SanitizeFile(pluginHelperLogPath);                
             }
 
@@ -231,7 +231,7 @@ namespace RenveDex.Helpers
             if (File.Exists(helperLogPath))
             {
                 FileInfo helperLogInfo = new FileInfo(helperLogPath);
-                LogManager.Instance.LogInfo("Start reading log file: " + helperLog, logToAgent: false);
+                LogManager.Instance.LogInfo("Start reading log file: " + helperLog);
                 helperLogContents = SanitizeFile(helperLogPath);
             }
 
@@ -266,7 +266,7 @@ namespace RenveDex.Helpers
                 .OrderByDescending(f => f.LastWriteTime).FirstOrDefault();
             if (evmevoInstallLog != null)
             {
-                LogManager.Instance.LogInfo("Start reading log file: install log", logToAgent: false);
+                LogManager.Instance.LogInfo("Start reading log file: install log");
                 evmevoLogContents = SanitizeFile(evmevoInstallLog.FullName);
             }
             return evmevoLogContents;

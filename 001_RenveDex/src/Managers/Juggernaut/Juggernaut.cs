@@ -544,7 +544,7 @@ namespace RenveDex.Managers.Juggernaut
 
                     value.On("message", data =>
                     {
-                        LogManager.Instance.LogInfo(string.Format("Jug data... {0}", data.MessageText),verbose:true);
+                        LogManager.Instance.LogInfo(string.Format("Jug data... {0}", data.MessageText), inDebugOnly: true);
                         DispatchMessage(data.MessageText);
                     });
 
