@@ -12,7 +12,7 @@ namespace RenveDex.Controls
 {
     
     /// <summary>
-    /// View model for EvmevoCustomDialog. Title, Icon, Buttons and Topmost raise no change
+    /// View model for NotificationDialog. Title, Icon, Buttons and Topmost raise no change
     /// notification, so set them before the window binds.
     /// </summary>
     public class EvmevoCustomDialogContext : BaseViewModel

@@ -12,11 +12,13 @@ namespace RenveDex.Notifications
     public partial class AnswerCallPopup : MetroWindow
     {
         /// <summary>
-        /// Shell window; its contents are declared in the XAML and nothing is wired up here.
+        /// Opened by type through WindowManager.ShowNotificationWindow, which fills in the view model
+        /// it finds in DataContext; the audio choices are bound to its commands.
         /// </summary>
         public AnswerCallPopup()
         {
             InitializeComponent();
+            DataContext = new IncomingCallViewModel();
         }
     }
 }

@@ -9,11 +9,13 @@ namespace RenveDex.Notifications
     public partial class IncomingCallPopup : MetroWindow
     {
         /// <summary>
-        /// Menu items come only from the XAML, with no handlers attached here.
+        /// Opened by type through WindowManager.ShowNotificationWindow, which fills in the view model
+        /// it finds in DataContext; the menu items are bound to its commands.
         /// </summary>
         public IncomingCallPopup()
         {
             InitializeComponent();
+            DataContext = new IncomingCallViewModel();
         }
     }
 }

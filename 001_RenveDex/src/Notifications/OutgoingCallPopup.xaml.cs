@@ -1,6 +1,7 @@
 using System.Timers;
 using RenveDex.Managers;
 using MahApps.Metro.Controls;
+using RenveDex.ViewModels;
 
 namespace RenveDex.Notifications
 {
@@ -10,11 +11,13 @@ namespace RenveDex.Notifications
     public partial class OutgoingCallPopup : MetroWindow
     {
         /// <summary>
-        /// Holds an empty grid; nothing here sets up timers or call state.
+        /// Opened by type through WindowManager.ShowNotificationWindow, which fills in the view model
+        /// it finds in DataContext.
         /// </summary>
         public OutgoingCallPopup()
         {
             InitializeComponent();
+            DataContext = new OutgoingCallViewModel();
         }
     }
 }

@@ -1,5 +1,6 @@
 using MahApps.Metro.Controls;
 using System.Windows;
+using RenveDex.ViewModels;
 
 namespace RenveDex.Views
 {
@@ -12,6 +13,9 @@ namespace RenveDex.Views
         {
             // Builds the XAML tree; modPasscode, btnJoin and btnCancel stay null until this runs.
             InitializeComponent();
+            // Opened by type through WindowManager.ShowNotificationWindow, which reads the view model
+            // back from DataContext.
+            DataContext = new IncomingCallViewModel();
         }
     }
 }

@@ -1,5 +1,6 @@
 using MahApps.Metro.Controls;
 using RenveDex.Managers;
+using RenveDex.ViewModels;
 using System.Windows;
 
 
@@ -14,6 +15,16 @@ namespace RenveDex.Views {
         public ProxySettings() {
             //Initialize the component
             InitializeComponent();
+        }
+
+        /// <summary>
+        /// A PasswordBox cannot be bound, so its text is handed to the view model as it is typed.
+        /// </summary>
+        private void EvmevoPassword_PasswordChanged(object sender, RoutedEventArgs e) {
+            var vm = DataContext as ProxySettingsViewModel;
+            if (vm != null) {
+                vm.Password = evmevoPassword.Password;
+            }
         }
     }
 }

@@ -4,12 +4,12 @@ using RenveDex.ViewModels;
 
 namespace RenveDex.Controls
 {
-	public partial class EvmevoCustomDialog : MahApps.Metro.Controls.MetroWindow
+	public partial class NotificationDialog : MahApps.Metro.Controls.MetroWindow
 	{
 		/// <summary>
 		/// Sets no DataContext; the bindings work only after the caller assigns one.
 		/// </summary>
-		public EvmevoCustomDialog()
+		public NotificationDialog()
 		{
 			InitializeComponent();
 		}
