@@ -89,7 +89,7 @@ namespace RenveDex.Managers
 		/// useBeginInvoke posts the show to the dispatcher instead of running it inline, so a modal
 		/// call made that way does not block the caller.
 		/// </summary>
-		BaseViewModel ShowModalWindow(Type vmType, bool isModal, BaseViewModel viewModel = null, Type ownerType = null
+		BaseViewModel ShowModalWindow(Type vmType, bool isModal = true, BaseViewModel viewModel = null, Type ownerType = null
 			, double top = 0, 
 			HorizontalPosition pos = HorizontalPosition.Default,
             double right = 0,
@@ -114,7 +114,7 @@ namespace RenveDex.Managers
         /// </summary>
         void ShowNotificationWindow(Type windowType, Action<Window> action, Action<string> err, int timeout = -1, bool modal = false, Type vmType = null);
 
-        void CloseNotificationWindow(Window window, Action<bool> success);
+        void CloseNotificationWindow(Window window, Action<bool> success = null);
 
         Window FindNotificationWindow(Predicate<Window> pred);
 

@@ -162,7 +162,7 @@ namespace RenveDex.Managers
                        pos, right, flagShowWindowInCaptures, flagIsValidShareWindow, needOwnerWindow, false);
         }
 
-        public BaseViewModel ShowModalWindow(Type vmType, bool isModal, BaseViewModel viewModel = null, Type ownerType = null, double top = 0, 
+        public BaseViewModel ShowModalWindow(Type vmType, bool isModal = true, BaseViewModel viewModel = null, Type ownerType = null, double top = 0, 
             HorizontalPosition pos = HorizontalPosition.Default, double right = 0,
             bool flagShowWindowInCaptures = true, bool flagIsValidShareWindow = true, bool needOwnerWindow = true, bool useBeginInvoke = false)
         {
@@ -452,7 +452,7 @@ namespace RenveDex.Managers
             }
         }
 
-        public void CloseNotificationWindow(Window window, Action<bool> success)
+        public void CloseNotificationWindow(Window window, Action<bool> success = null)
         {
             if (window != null)
             {

@@ -190,7 +190,7 @@ namespace RenveDex.Models
         /// Reloads the call first so the action is built on the server's current state. ok and
         /// error are never invoked, and a failure to post is only logged.
         /// </summary>
-        public virtual void SendRunningLate(Int32 runningLateSeconds, Action<Call> ok, Action<IEvmevoRepositoryError> error)
+        public virtual void SendRunningLate(Int32 runningLateSeconds, Action<Call> ok = null, Action<IEvmevoRepositoryError> error = null)
         {
             EvmevoRepository<Call>.Instance.LoadById(this,
                 (call) =>
@@ -211,7 +211,7 @@ namespace RenveDex.Models
                 }, true
             );            
         }
-        public virtual void SendDeclineToServer(Action<Call> ok, Action<IEvmevoRepositoryError> error)
+        public virtual void SendDeclineToServer(Action<Call> ok = null, Action<IEvmevoRepositoryError> error = null)
         {
             // Reload the Call from Server and check participation again, because multi-device, the partiticipation might be userJoined and user cannot decline.
             EvmevoRepository<Call>.Instance.LoadById(this,

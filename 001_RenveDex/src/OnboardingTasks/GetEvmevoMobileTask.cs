@@ -110,7 +110,7 @@ namespace RenveDex.OnboardingTasks
                 taskNotification.DataContext = vm;
             });
 
-            WindowManager.Instance.LaunchNotification(taskNotification);
+            WindowManager.Instance.LaunchNotification(taskNotification, null);
 
             // Relies on LaunchNotification having set AssociatedPopup on the view model.
             vm.AssociatedPopup.Closed += (o, e) => { isBeingShown = false; };

@@ -209,7 +209,7 @@ namespace RenveDex.ViewModels
                         LogManager.Instance.LogError("Error loading presence_settings..." + err.Message);
                         err.ShowGeneralError(false);
                     },
-                    showInternalErrorMessage: true);
+                    useSessionID: true);
 
                 });
             }

@@ -340,7 +340,7 @@ namespace RenveDex.ViewModels
             {
                 if (result.IsMeetAtEvmevoEnabled)
                 {
-                    WindowManager.Instance.ShowModalWindow(typeof(ScheduleDialogViewModel), true, null, typeof(AppWindowViewModel), width: 300, horizontalPosition: HorizontalPosition.Center);
+                    WindowManager.Instance.ShowModalWindow(typeof(ScheduleDialogViewModel), true, null, typeof(AppWindowViewModel), pos: HorizontalPosition.Center);
                 }
                 else
                 {
@@ -352,7 +352,7 @@ namespace RenveDex.ViewModels
                     result = UserManager.Instance.GetUser();
                     if (result != null && result.IsMeetAtEvmevoEnabled == true)
                     {
-                        WindowManager.Instance.ShowModalWindow(typeof(ScheduleDialogViewModel), true, null, typeof(AppWindowViewModel), width: 300, horizontalPosition: HorizontalPosition.Center);
+                        WindowManager.Instance.ShowModalWindow(typeof(ScheduleDialogViewModel), true, null, typeof(AppWindowViewModel), pos: HorizontalPosition.Center);
                     }
                 }
             }

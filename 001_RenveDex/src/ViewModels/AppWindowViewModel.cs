@@ -179,7 +179,7 @@ namespace RenveDex.ViewModels
                             viewModel.IsLoadingMessage = false;
                             viewModel.IsSearchResult = false;
                         });
-                    }, toDate: textMessage.CreatedAt.AddDays(1));
+                    }, beforeDate: textMessage.CreatedAt.AddDays(1));
             }
         }
         /// <summary>
@@ -237,7 +237,7 @@ namespace RenveDex.ViewModels
                         viewModel.IsLoadingMessage = false;
                         viewModel.IsSearchResult = false;
                     });
-                }, toDate: roomMesaage.CreatedAt.AddDays(1));
+                }, beforeDate: roomMesaage.CreatedAt.AddDays(1));
             }
         }
         /// <summary>
@@ -649,12 +649,12 @@ namespace RenveDex.ViewModels
 
         private void LaunchFeedbackWindow()
         {
-            WindowManager.Instance.ShowWindow(typeof(FeedbackViewModel), parentViewModelType: typeof(AppWindowViewModel));
+            WindowManager.Instance.ShowWindow(typeof(FeedbackViewModel), ownerType: typeof(AppWindowViewModel));
         }
 
         private void LaunchSendLogsWindow()
         {
-            WindowManager.Instance.ShowWindow(typeof(DiagnosticLogsViewModel), parentViewModelType: typeof(AppWindowViewModel));
+            WindowManager.Instance.ShowWindow(typeof(DiagnosticLogsViewModel), ownerType: typeof(AppWindowViewModel));
         }
 
         private void LaunchNetworkDiagnosticWindow()

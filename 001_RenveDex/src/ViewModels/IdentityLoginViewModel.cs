@@ -99,13 +99,13 @@ namespace RenveDex.ViewModels
         private void LaunchAboutWindow()
         {
             WindowManager.Instance.ShowModalWindow(typeof (AboutViewModel), true, null, typeof (AppWindowViewModel),
-                horzOffset: 0,
-                horzPos: HorizontalPosition.Default,
-                vertOffset: 0,
-                launchNearMainWindow: true,
-                centerOnMainWindow: true,
-                fadeMainWindow: true,
-                fadeOverlappedWindowsOnly: false
+                0,
+                HorizontalPosition.Default,
+                0,
+                true,
+                true,
+                true,
+                false
                 );
         }
 

@@ -54,7 +54,7 @@ namespace RenveDex.ViewModels
                     if (_suggestedContacts != null && _suggestedContacts.Count > 0)
                     {
                         WindowManager.Instance.ShowModalWindow(typeof(SuggestedContactsViewModel),
-                            viewModelInstance: new SuggestedContactsViewModel(_suggestedContacts));
+                            viewModel: new SuggestedContactsViewModel(_suggestedContacts));
                     }
                     else
                     {

@@ -74,10 +74,10 @@ namespace RenveDex.ViewModels
                         EditWebhookViewModel vm = new EditWebhookViewModel(_room.Name);
                         WindowManager.Instance.ShowModalWindow(
                             typeof(EditWebhookViewModel), true, vm, typeof(ManageWebhooksViewModel),
-                            horzOffset: 0,
-                            horzPos: HorizontalPosition.Default,
-                            vertOffset: 0,
-                            launchNearMainWindow: true);
+                            0,
+                            HorizontalPosition.Default,
+                            0,
+                            true);
                     });
 
                 return _createWebhookCommand;
@@ -100,10 +100,10 @@ namespace RenveDex.ViewModels
                         EditWebhookViewModel vm = new EditWebhookViewModel(_room.Name, _selectedWebhook);
                         WindowManager.Instance.ShowModalWindow(
                             typeof(EditWebhookViewModel), true, vm, typeof(ManageWebhooksViewModel),
-                            horzOffset: 0,
-                            horzPos: HorizontalPosition.Default,
-                            vertOffset: 0,
-                            launchNearMainWindow: true);
+                            0,
+                            HorizontalPosition.Default,
+                            0,
+                            true);
                     });
                 }
 

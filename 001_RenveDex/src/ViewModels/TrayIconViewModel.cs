@@ -163,7 +163,7 @@ namespace RenveDex.ViewModels
             if (ConfigManager.AppSettings.IsConferenceRoomComputer)
             {
                 var passwordRequiredVM = new PasswordRequiredViewModel(PasswordRequiredTypeEnum.SignOut);
-                WindowManager.Instance.ShowModalWindow(typeof (PasswordRequiredViewModel), parameter: passwordRequiredVM);
+                WindowManager.Instance.ShowModalWindow(typeof (PasswordRequiredViewModel), viewModel: passwordRequiredVM);
             }
             else
             {
