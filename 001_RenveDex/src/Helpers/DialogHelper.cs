@@ -79,7 +79,7 @@ namespace RenveDex.Helpers
 			Managers.EventManager.Instance.Send( dialogMessage );
 		}
 
-		public void ShowDialogEx( BaseViewModel ownerVm, string title, string header, string maintext, string[] buttons, System.Drawing.Icon icon, Action<int> callback, Action<NotificationDialog> dialogCallback = null, int? defaultButtonIndex = null, double buttonWidth = double.NaN, bool topmost = false )
+		public void ShowDialogEx( BaseViewModel ownerVm, string title, string header, string maintext, string[] buttons, System.Drawing.Icon icon, Action<int> callback = null, Action<NotificationDialog> dialogCallback = null, int? defaultButtonIndex = null, double buttonWidth = double.NaN, bool topmost = false )
 		{
 			ShowDialogEx( ownerVm, title, header, maintext, buttons, ConvertIconToImageSource( icon ), callback, dialogCallback, defaultButtonIndex, buttonWidth, topmost );
 		}
@@ -88,7 +88,7 @@ namespace RenveDex.Helpers
 		/// Runs on the UI thread through UIRunner. ShowDialog is modal, so the closure blocks until
 		/// the dialog closes.
 		/// </summary>
-		public void ShowDialogEx( BaseViewModel ownerVm, string title, string header, string maintext, string[] buttons, ImageSource icon, Action<int> callback, Action<NotificationDialog> dialogCallback = null, int? defaultButtonIndex = null, double buttonWidth = double.NaN, bool topmost = false )
+		public void ShowDialogEx( BaseViewModel ownerVm, string title, string header, string maintext, string[] buttons, ImageSource icon, Action<int> callback = null, Action<NotificationDialog> dialogCallback = null, int? defaultButtonIndex = null, double buttonWidth = double.NaN, bool topmost = false )
 		{
 			UIRunner.Instance.Invoke( System.Windows.Threading.DispatcherPriority.Normal, () =>
 			{

@@ -1479,7 +1479,7 @@ namespace RenveDex.Managers
             {
                 Application.Current.ShutdownMode = ShutdownMode.OnExplicitShutdown;
             });
-            ReachabilityManager.Instance.executeTestsSilently();
+            ReachabilityManager.Instance.executeTestsSilently(null);
             ConfigManager.AppSettings.VerifyEmail = false;
             ConfigManager.Save();
 

@@ -281,7 +281,7 @@ namespace RenveDex.ViewModels
                         // falls through to show it.
                         return;
                     }
-                    else if (JuggernautManager.Instance.State == Juggernaut.JuggernautConnectionState.reconnecting)
+                    else if (JuggernautManager.Instance.State == Juggernaut.JuggernautConnectionState.connecting)
                     {
                         ConnectingStatus = Resources.AppWindowViewModel_Init_Connecting;
                     }

@@ -201,7 +201,7 @@ namespace RenveDex.ViewModels
 
         private void StartAdHocMeeting(List<Profile> profiles)
         {
-            AdHocMeeting.StartAdHocMeeting(profiles);
+            AdHocMeeting.StartAdHocMeeting(profiles, profiles.Count == 1);
         }
 
         public ICommand ShowCreateRoomCommand { get; private set; }
