@@ -16,8 +16,8 @@ namespace RenveDex.Helpers
         /// callback receives the index of the button pressed within buttons; defaultButtonIndex is
         /// null when there is no default; the NaN width leaves sizing to the layout.
         /// </summary>
-        void ShowDialogEx(BaseViewModel ownerVm, string title, string header, string maintext, string[] buttons, System.Windows.Media.ImageSource icon, Action<int> callback, Action<NotificationDialog> dialogCallback = null, int? defaultButtonIndex = null, double buttonWidth = Double.NaN, bool topmost = false);
-        void ShowDialogEx(BaseViewModel ownerVm, string title, string header, string maintext, string[] buttons, System.Drawing.Icon icon, Action<int> callback, Action<NotificationDialog> dialogCallback = null, int? defaultButtonIndex = null, double buttonWidth = Double.NaN, bool topmost = false);
+        void ShowDialogEx(BaseViewModel ownerVm, string title, string header, string maintext, string[] buttons, System.Windows.Media.ImageSource icon, Action<int> callback = null, Action<NotificationDialog> dialogCallback = null, int? defaultButtonIndex = null, double buttonWidth = Double.NaN, bool topmost = false);
+        void ShowDialogEx(BaseViewModel ownerVm, string title, string header, string maintext, string[] buttons, System.Drawing.Icon icon, Action<int> callback = null, Action<NotificationDialog> dialogCallback = null, int? defaultButtonIndex = null, double buttonWidth = Double.NaN, bool topmost = false);
         string ShowFileDialog();
         /// <summary>
         /// closeWindow lets the caller close the dialog that this method fills in and returns.
