@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq.Expressions;
 using System.Threading;
-using System.Windows.Input;
 using RenveDex.Events;
 using RenveDex.Helpers;
 using RenveDex.Managers;
