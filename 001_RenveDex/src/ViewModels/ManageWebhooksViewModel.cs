@@ -72,10 +72,10 @@ namespace RenveDex.ViewModels
                         EditWebhookViewModel vm = new EditWebhookViewModel(_room.Name);
                         WindowManager.Instance.ShowModalWindow(
                             typeof(EditWebhookViewModel), true, vm, typeof(ManageWebhooksViewModel),
-                            horzOffset: 0,
-                            horzPos: HorizontalPosition.Default,
-                            vertOffset: 0,
-                            launchNearMainWindow: true);
+                            0,
+                            HorizontalPosition.Default,
+                            0,
+                            true);
                     });
 
                 return _createWebhookCommand;
@@ -98,10 +98,10 @@ namespace RenveDex.ViewModels
                         EditWebhookViewModel vm = new EditWebhookViewModel(_room.Name, _selectedWebhook);
                         WindowManager.Instance.ShowModalWindow(
                             typeof(EditWebhookViewModel), true, vm, typeof(ManageWebhooksViewModel),
-                            horzOffset: 0,
-                            horzPos: HorizontalPosition.Default,
-                            vertOffset: 0,
-                            launchNearMainWindow: true);
+                            0,
+                            HorizontalPosition.Default,
+                            0,
+                            true);
                     });
                 }
 
