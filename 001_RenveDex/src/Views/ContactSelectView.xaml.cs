@@ -1,0 +1,12 @@
+using System.Windows;
+
+namespace RenveDex.Views
+{
+    public partial class ContactSelectView : Window
+    {
+        public ContactSelectView()
+        {
+            InitializeComponent();
+        }
+    }
+}

@@ -1,0 +1,12 @@
+using System.Windows;
+
+namespace RenveDex.Views
+{
+    public partial class ManageWebhooksView : Window
+    {
+        public ManageWebhooksView()
+        {
+            InitializeComponent();
+        }
+    }
+}
