@@ -98,6 +98,40 @@ namespace RenveDex
         {
             windows.Register(typeof(AppWindow), typeof(AppWindowViewModel));
             windows.Register(typeof(ProxySettings), typeof(ProxySettingsViewModel));
+            windows.Register(typeof(AboutView), typeof(AboutViewModel));
+            windows.Register(typeof(AnonymousJoinMeetingView), typeof(AnonymousJoinMeetingViewModel));
+            windows.Register(typeof(ContactCustomerCareView), typeof(ContactCustomerCareViewModel));
+            windows.Register(typeof(ContactSelectView), typeof(ContactSelectViewModel));
+            windows.Register(typeof(ContactsSelectorView), typeof(ContactsSelectorViewModel));
+            windows.Register(typeof(ContactsView), typeof(ContactsViewModel));
+            windows.Register(typeof(CreateRoomView), typeof(CreateRoomViewModel));
+            windows.Register(typeof(DiagnosticLogsView), typeof(DiagnosticLogsViewModel));
+            windows.Register(typeof(EditMembersView), typeof(EditMembersViewModel));
+            windows.Register(typeof(EditRoomView), typeof(EditRoomViewModel));
+            windows.Register(typeof(EditWebhookView), typeof(EditWebhookViewModel));
+            windows.Register(typeof(EnableMeetAtEvmevoComView), typeof(EnableMeetAtEvmevoComViewModel));
+            windows.Register(typeof(FeedbackView), typeof(FeedbackViewModel));
+            windows.Register(typeof(GetEvmevoMobileView), typeof(GetEvmevoMobileViewModel));
+            windows.Register(typeof(IdentityLoginView), typeof(IdentityLoginViewModel));
+            windows.Register(typeof(InviteView), typeof(InviteViewModel));
+            windows.Register(typeof(JoinByPinView), typeof(JoinByPinViewModel));
+            windows.Register(typeof(JoinMeetingView), typeof(JoinMeetingViewModel));
+            windows.Register(typeof(ManageWebhooksView), typeof(ManageWebhooksViewModel));
+            windows.Register(typeof(NetworkDiagnosticView), typeof(NetworkDiagnosticViewModel));
+            windows.Register(typeof(PasswordRequiredView), typeof(PasswordRequiredViewModel));
+            windows.Register(typeof(PresenterControlsView), typeof(PresenterControlsViewModel));
+            windows.Register(typeof(RoomMuteNotificationsView), typeof(RoomMuteNotificationsViewModel));
+            windows.Register(typeof(RoomsPickerView), typeof(RoomsPickerViewModel));
+            windows.Register(typeof(RosterView), typeof(RosterViewModel));
+            windows.Register(typeof(SaveAttachmentView), typeof(SaveAttachmentViewModel));
+            windows.Register(typeof(ScheduleDialogView), typeof(ScheduleDialogViewModel));
+            windows.Register(typeof(SignInWithPingIdentityView), typeof(SignInWithPingIdentityViewModel));
+            windows.Register(typeof(SignOutView), typeof(SignOutViewModel));
+            windows.Register(typeof(StartNewMeetingView), typeof(StartNewMeetingViewModel));
+            windows.Register(typeof(SuggestedContactsView), typeof(SuggestedContactsViewModel));
+            windows.Register(typeof(UpdatePersonalizedLinkView), typeof(UpdatePersonalizedLinkViewModel));
+            windows.Register(typeof(VideoClientView), typeof(VideoClientViewModel));
+            windows.Register(typeof(WindowsImageViewerView), typeof(WindowsImageViewerViewModel));
         }
 
         private void HostIpc()
