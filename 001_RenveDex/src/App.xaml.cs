@@ -100,6 +100,7 @@ namespace RenveDex
             windows.Register(typeof(ProxySettings), typeof(ProxySettingsViewModel));
             windows.Register(typeof(AboutView), typeof(AboutViewModel));
             windows.Register(typeof(AnonymousJoinMeetingView), typeof(AnonymousJoinMeetingViewModel));
+            windows.Register(typeof(CallFeedbackView), typeof(CallFeedbackViewModel));
             windows.Register(typeof(ContactCustomerCareView), typeof(ContactCustomerCareViewModel));
             windows.Register(typeof(ContactSelectView), typeof(ContactSelectViewModel));
             windows.Register(typeof(ContactsSelectorView), typeof(ContactsSelectorViewModel));
@@ -125,6 +126,7 @@ namespace RenveDex
             windows.Register(typeof(RosterView), typeof(RosterViewModel));
             windows.Register(typeof(SaveAttachmentView), typeof(SaveAttachmentViewModel));
             windows.Register(typeof(ScheduleDialogView), typeof(ScheduleDialogViewModel));
+            windows.Register(typeof(SettingsView), typeof(SettingsViewModel));
             windows.Register(typeof(SignInWithPingIdentityView), typeof(SignInWithPingIdentityViewModel));
             windows.Register(typeof(SignOutView), typeof(SignOutViewModel));
             windows.Register(typeof(StartNewMeetingView), typeof(StartNewMeetingViewModel));

@@ -1,0 +1,16 @@
+using RenveDex.Managers;
+using RenveDex.ViewModels;
+using System.Windows;
+
+namespace RenveDex.Views
+{
+    public partial class CallFeedbackView : Window
+    {
+        public CallFeedbackView()
+        {
+            InitializeComponent();
+            // A window closed from its title bar leaves WindowManager too, so it can be shown again.
+            Closed += (s, e) => WindowManager.Instance.CloseWindow(typeof(CallFeedbackViewModel), true);
+        }
+    }
+}
