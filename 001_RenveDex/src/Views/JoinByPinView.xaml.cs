@@ -1,5 +1,3 @@
-using RenveDex.Managers;
-using RenveDex.ViewModels;
 using System.Windows;
 
 namespace RenveDex.Views
@@ -9,8 +7,6 @@ namespace RenveDex.Views
         public JoinByPinView()
         {
             InitializeComponent();
-            // A window closed from its title bar leaves WindowManager too, so it can be shown again.
-            Closed += (s, e) => WindowManager.Instance.CloseWindow(typeof(JoinByPinViewModel), true);
         }
     }
 }
