@@ -44,6 +44,7 @@ namespace RenveDex.Chat
 		/// This method takes a uint, but the native favourites call takes an int.
 		/// </summary>
 		void SetPositionInFavorites(string conversationId, uint position, Action ok, Action<string, int> err);
+		void GetPositionInFavorites(string conversationId, Action<uint> ok, Action<string, int> err);
 		void MarkMessageRead(string conversationId, string messageId, Action ok, Action<string, int> err);
 		void CreateRoom(string roomName, room_privacy_t roomPrivacy, room_type_t type, Action<ChatRoom> ok, Action<string, int> err);
 		void GetAllRooms(Action<List<ChatRoom>> ok, Action<string, int> err);

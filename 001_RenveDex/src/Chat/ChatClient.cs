@@ -3007,6 +3007,23 @@ namespace RenveDex.Chat
             _SetPositionInFavorites(conversationId, position, ok, err);
         }
 
+        /// <summary>
+        /// The position counts from 1, as SetPositionInFavorites takes it.
+        /// </summary>
+        public void GetPositionInFavorites(string conversationId, Action<uint> ok, Action<string, int> err)
+        {
+            _GetFavoriteConversations(favorites =>
+            {
+                int index = favorites.FindIndex(conversation => conversation.Id == conversationId);
+                if (index < 0)
+                {
+                    err("ChatClient::GetPositionInFavorites - The conversation is not a favorite", 0);
+                    return;
+                }
+                ok((uint)index + 1);
+            }, err);
+        }
+
         public void MarkMessageRead(string conversationId, string messageId, Action ok, Action<string, int> err)
         {
             _MarkMessageRead(conversationId, messageId, ok, err);
