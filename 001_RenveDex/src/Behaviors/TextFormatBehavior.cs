@@ -361,7 +361,7 @@ namespace RenveDex.Behaviors
                 return;
             }
             // Every change rebuilds all inlines from scratch. The returned task is not awaited.
-            behavior.ParseTextAsync(e.NewValue as TextSource);
+            behavior.ParseTextAsync((TextSource)e.NewValue);
         }
 
         private static void OnRunMouseDown(object sender, MouseButtonEventArgs e)

@@ -1296,7 +1296,7 @@ namespace RenveDex.Chat
             if (TryGetClientHandle(out IntPtr handle) && !_disposed)
             {
                 // Privacy is always sent as public_room, whatever the model holds. IsOpen selects
-                // automatic joining or invitation-only, and IsVisible selects visible or hidden.
+                // invitation by all members or by administrators only, and IsVisible selects visible or hidden.
                 cb.Action = () =>
                 {
                     IntPtr roomNamePtr = NativeHelper.NativeUtf8FromString(chatRoom.Name);
@@ -1305,7 +1305,7 @@ namespace RenveDex.Chat
                         room_id = chatRoom.Id,
                         name = roomNamePtr,
                         privacy = room_privacy_t.public_room,
-                        invite_preference = chatRoom.IsOpen ? room_invite_preference_t.automatically_add_new_members : room_invite_preference_t.require_invitation_to_join,
+                        invite_preference = chatRoom.IsOpen ? room_invite_preference_t.all_members_invite : room_invite_preference_t.administrators_invite_only,
                         visibility = chatRoom.IsVisible ? visibility_t.visible : visibility_t.hidden
                     };
 
@@ -2603,7 +2603,7 @@ namespace RenveDex.Chat
 
             var evt = new MessageReceiptEvent();
 
-            evt.ReceivedMessage = TextMessage.CreateInstance(mess);
+            evt.ReceivedMessage = TextMessage.CreateInstance(mess, null);
             evt.IsNoisy = metadata.is_noisy == 1;
             evt.Sender = mess.sender.profile_id;
             evt.Name = mess.message_id;
@@ -2629,7 +2629,7 @@ namespace RenveDex.Chat
 
             LogManager.Instance.LogInfo(string.Format($"ChatClient::ChatClientMessageHandler - Received message for conversation id : {mess.conversation_id}, with message ID {mess.message_id}; has content: {mess.content != IntPtr.Zero}; disposed: {_disposed}; is new: {mess.is_edited != 1}; is noisy: {metadata.is_noisy == 1}"));
 
-            var messageModel = TextMessage.CreateInstance(mess);
+            var messageModel = TextMessage.CreateInstance(mess, null);
 
             _GetConversation(mess.conversation_id, (conv) =>
             {
@@ -2809,7 +2809,7 @@ namespace RenveDex.Chat
 
             LogManager.Instance.LogInfo("ChatClient::RoomMessageEventHandler received for room id ", message.room_id, "; message ID: ", message.message_id, "; has content: ", (message.content != IntPtr.Zero), "; disposed: ", _disposed, "; is new: ", (message.is_edited != 1), "; is noisy: {5}", (metadata.is_noisy == 1));
 
-            ChatRoomMessage messageModel = ChatRoomMessage.CreateInstance(message);
+            ChatRoomMessage messageModel = ChatRoomMessage.CreateInstance(message, null);
 
             _GetRoom(message.room_id, (ChatRoom room) =>
             {

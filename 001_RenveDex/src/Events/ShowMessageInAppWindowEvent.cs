@@ -3,7 +3,7 @@ using RenveDex.Models;
 namespace RenveDex.Events
 {
     /// <summary>
-    /// Unlike the group events it does not derive from EvmevoBaseEvent; TextMessage is fixed at
+    /// Unlike the group events it does not derive from EvmevoBaseEvent; the message is fixed at
     /// construction.
     /// </summary>
     public class ShowMessageInAppWindowEvent
@@ -12,19 +12,19 @@ namespace RenveDex.Events
 		/// ShowMessageInAppWindowEvent
 		/// </summary>
 		/// <param name="message"></param>
-        public ShowMessageInAppWindowEvent(TextMessage message)
+        public ShowMessageInAppWindowEvent(AbstractMessage message)
         {
-            TextMessage = message;
+            Message = message;
         }
 
         /// <summary>
-        /// Text Message data
+        /// Text Message data; null for a room message
         /// </summary>
-        public TextMessage TextMessage { get; private set; }
+        public TextMessage TextMessage => Message as TextMessage;
 
         /// <summary>
         /// The message as its handlers read it, which also accept room messages.
         /// </summary>
-        public AbstractMessage Message => TextMessage;
+        public AbstractMessage Message { get; private set; }
     }
 }

@@ -20,6 +20,7 @@ namespace RenveDex.Helpers
                 case Profile.AvailabilityEnum.MayBeAway:
                     ret = Properties.Resources.EnumHelper_AvailabilityToDisplaySting_Idle;
                     break;
+                case Profile.AvailabilityEnum.Offline:
                 case Profile.AvailabilityEnum.None:
                     ret = Properties.Resources.EnumHelper_AvailabilityToDisplaySting_Offline;
                     break;

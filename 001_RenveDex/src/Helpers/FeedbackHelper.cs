@@ -71,7 +71,7 @@ namespace RenveDex.Helpers
 			if (client != null)
 			{
 				client.SendCustomerFeedback(comments, tempFileName,
-					onSuccess: (String reference_id) =>
+					ok: (String reference_id) =>
 					{
 						LogManager.Instance.LogInfo(String.Format("Successfully sent feedback - reference id {0}", reference_id));
 						// The packed log is deleted once the send finishes, whether it succeeds or
@@ -96,7 +96,7 @@ namespace RenveDex.Helpers
                         }
 						return;
 					},
-                    onError: (String error, int code) =>
+                    err: (String error, int code) =>
 					{
 						LogManager.Instance.LogError(String.Format("Failed to send feedback"));
 						DeleteFile(tempFileName);

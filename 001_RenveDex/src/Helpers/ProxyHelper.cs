@@ -165,6 +165,11 @@ namespace RenveDex.Helpers
             return !String.IsNullOrEmpty(ProxyServer);
         }
 
+        public static bool ProxyAuthAvailable()
+        {
+            return ProxyServerAvailable() && !String.IsNullOrEmpty(ProxyUserName);
+        }
+
         public static IntPtr GetLoggingCallback()
         {
             if (loggingDelegate == null)

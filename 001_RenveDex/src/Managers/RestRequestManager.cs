@@ -9,6 +9,7 @@ using RenveDex.Events;
 using RenveDex.Helpers;
 using RenveDex.Models;
 using RestSharp;
+using RestSharp.Authenticators;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
@@ -20,6 +21,9 @@ namespace RenveDex.Managers
         public const int METHOD_POST = 2;
         public const int METHOD_PUT = 3;
         public const int METHOD_DELETE = 4;
+
+        // The method codes above by the operation the repositories perform.
+        public enum RestOperation { Read = METHOD_GET, Create = METHOD_POST, Update = METHOD_PUT, Remove = METHOD_DELETE }
 
         public const int REQUEST_TYPE_JSON = 0;
         public const int REQUEST_TYPE_XML = 1;

@@ -69,7 +69,7 @@ namespace RenveDex.Managers
             // The reachability checker is built lazily on first use and reused afterwards.
             if(reachability == null)
             {
-                reachability = new Reachability();
+                reachability = new Screen.Reachability();
             }
 
 

@@ -205,6 +205,8 @@ namespace RenveDex.Meetings
         /// </summary>
         private static meeting_callback_t _joinMeetingCallback;
         static readonly meetings_status_callback_t meetingsStatusCallback = MeetingsStatusCallback;
+        static readonly meetings_status_callback_t MeetingGlobalStatusHandler = MeetingGlobalStatusCallback;
+        static readonly meetings_upgrade_required_callback_t MeetingUpdateRequiredHandler = MeetingUpdateRequiredCallback;
         #endregion
 
         #region Constructor, and init /dispose
@@ -460,6 +462,20 @@ namespace RenveDex.Meetings
         static void MeetingsStatusCallback(MEETINGS_RESULT result, string error_message, IntPtr context)
         {
             LogManager.Instance.LogInfo($"MeetingClient: Result {result}, error_string {error_message}");
+        }
+
+        /// <summary>
+        /// Client-wide events are only logged too; a join refused because this client is too old
+        /// reaches its caller through the join's failure callback.
+        /// </summary>
+        static void MeetingGlobalStatusCallback(MEETINGS_RESULT result, string error_message, IntPtr context)
+        {
+            LogManager.Instance.LogInfo($"MeetingClient: global status {result}, error_string {error_message}");
+        }
+
+        static void MeetingUpdateRequiredCallback(MEETINGS_RESULT result, string error_message, IntPtr context)
+        {
+            LogManager.Instance.LogWarning($"MeetingClient: client upgrade required, result {result}, error_string {error_message}");
         }
 
         #endregion

@@ -96,7 +96,7 @@ namespace RenveDex.Models
             {
                 chatRoom.MuteOption = ConversationMuteOption.Full;
             }
-            else if (actualRoomNotificationPreferences.desktop_preferences == notification_preferences_options_t.mute)
+            else if (actualRoomNotificationPreferences.desktop_preferences == notification_preferences_options_t.never_notify)
             {
                 chatRoom.MuteOption = ConversationMuteOption.Muted;
             }

@@ -248,7 +248,7 @@ namespace RenveDex.Models
 
         public virtual void GetJoinableMeetings(Action<IList<JoinableMeeting>> ok, Action<IEvmevoRepositoryError> error)
         {
-            // removePrevious replaces any previously cached joinable meetings.
+            // removePrevious drops the reply of an earlier fetch still in flight.
             EvmevoRepository<JoinableMeeting>.Instance.Load(null, null,
                 (meetings) =>
                 {

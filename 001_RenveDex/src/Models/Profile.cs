@@ -13,7 +13,7 @@ namespace RenveDex.Models
 	[ResourceInfo("/", ServiceEndpoint = Endpoint.CCP, RemoteType = "profile")]
 	public class Profile : EvmevoModel {
 
-		public enum AvailabilityEnum { None, Unknown, Available, Busy, Idle, MayBeAway, Phone, Private }
+		public enum AvailabilityEnum { None, Unknown, Available, Busy, Idle, MayBeAway, Phone, Private, Offline }
 
 		public enum ManualAvailabilityEnum { Automatic, Available, Busy }
 

@@ -296,7 +296,7 @@ namespace RenveDex.Models
                         });
                     }
                     HandleTokenRefreshFailure(err);
-                }, throwImmediately: true);
+                });
         }
 
         /// <summary>

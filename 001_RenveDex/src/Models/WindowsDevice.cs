@@ -90,7 +90,7 @@ namespace RenveDex.Models
         // Retries recursively up to retryCount attempts in total: with the default 3, two failures
         // retry and the third reports the error. A retryCount of 0 or less reports on the first
         // failure.
-        public virtual void SetAvailable(Action success, Action error, int retryCount = 3)
+        public virtual void SetAvailable(Action success = null, Action error = null, int retryCount = 3)
         {
             EvmevoRepository<WindowsDeviceActionAvailable>.Instance.Put(new WindowsDeviceActionAvailable(),
                 (ok) =>
@@ -141,7 +141,7 @@ namespace RenveDex.Models
         }
 
         // Same retry scheme as SetAvailable, but local presence is not changed on success.
-        public virtual void SetIdle(int seconds, Action success, Action error, int retryCount = 3)
+        public virtual void SetIdle(int seconds, Action success = null, Action error = null, int retryCount = 3)
         {
             EvmevoRepository<WindowsDeviceActionIdle>.Instance.Put(new WindowsDeviceActionIdle() { Seconds = seconds },
                 (ok) =>
@@ -168,7 +168,7 @@ namespace RenveDex.Models
         }
 
         // Same retry scheme as SetAvailable; local presence is left as it is.
-        public virtual void SetLocked(Action success, Action error, int retryCount = 3)
+        public virtual void SetLocked(Action success = null, Action error = null, int retryCount = 3)
         {
             EvmevoRepository<WindowsDeviceActionLocked>.Instance.Put(new WindowsDeviceActionLocked(),
                 (ok) =>

@@ -135,10 +135,10 @@ namespace RenveDex.ViewModels
         {
             this.IsLoadingData = true;
             this.AllContacts.Clear();
-            EvmevoRepository<Contact>.Instance.Load(criteria: null,
-                                                  order: null,
-                                                  completion: contacts => this.HandelResult(contacts, excepts),
-                                                  fail: err => 
+            EvmevoRepository<Contact>.Instance.Load(null,
+                                                  null,
+                                                  contacts => this.HandelResult(contacts, excepts),
+                                                  err => 
                                                   {
                                                         LogManager.Instance.LogError(string.Format("Error loading contacts.... {0}", err.Message));
                                                         this.IsLoadingData = false; err.ShowGeneralError(); 

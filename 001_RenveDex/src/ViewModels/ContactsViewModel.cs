@@ -58,9 +58,10 @@ namespace RenveDex.ViewModels
             {
                 return new DelegateCommandWithParam<Contact>(contact =>
                 {
+                    if (contact == null || contact.Profile == null) return;
                     CloseWindow();
                     EventManager.Instance.Send(new ConversationRequestedEvent(new[] { contact.Profile.Id }));
-                }, contact => contact != null && contact.Profile != null);
+                });
             }
         }
 
@@ -70,9 +71,10 @@ namespace RenveDex.ViewModels
             {
                 return new DelegateCommandWithParam<Contact>(contact =>
                 {
+                    if (contact == null || contact.Profile == null) return;
                     CloseWindow();
                     AdHocMeeting.StartAdHocMeeting(new List<Profile> { contact.Profile }, true);
-                }, contact => contact != null && contact.Profile != null);
+                });
             }
         }
 
@@ -82,6 +84,7 @@ namespace RenveDex.ViewModels
             {
                 return new DelegateCommandWithParam<Contact>(contact =>
                 {
+                    if (contact == null) return;
                     UserManager.Instance.DeleteContact(contact, succeeded =>
                     {
                         if (succeeded)
@@ -93,7 +96,7 @@ namespace RenveDex.ViewModels
                             });
                         }
                     });
-                }, contact => contact != null);
+                });
             }
         }
 

@@ -158,7 +158,7 @@ namespace RenveDex.ViewModels
                 // Admin status is only ever cleared here, never set back to true. A missing
                 // membership counts as not admin.
                 var membership = _chatRoom.ChatRoomMemberships.FirstOrDefault(x => x.MemberId == user.Id);
-                if (membership == null || membership.Role != Chat.room_membership_role_t.administrator_role)
+                if (membership == null || membership.Role != MembershipRole.Admin)
                 {
                     IsCurrentUserAdmin = false;
                 }
@@ -176,12 +176,12 @@ namespace RenveDex.ViewModels
             // failure leaves the rest applied.
             foreach (var client in Contacts.Where(x => x.Flag))
             {
-                config.UpdateMembershipInRoom(roomId: chatRoom.Id, memberId: client.Profile.Id, role: Chat.room_membership_role_t.administrator_role,
-                    delegateSuccessAction: () =>
+                config.UpdateMembershipInRoom(roomId: chatRoom.Id, profileId: client.Profile.Id, role: Chat.room_membership_role_t.administrator_role,
+                    ok: () =>
                     {
                         LogManager.Instance.LogInfo("MemberShipAction: Successfully updated the member's role");
                     },
-                    delegateErrorAction: (error, code) =>
+                    err: (error, code) =>
                     {
                         LogManager.Instance.LogError($"Error updating member role: {error}");
                     }
@@ -198,12 +198,12 @@ namespace RenveDex.ViewModels
 
             foreach (var client in _contacts.Where(x => x.Flag))
             {
-                config.RemoveMembershipInRoom(roomId: chatRoom.Id, memberId: client.Profile.Id,
-                    delegateSuccessAction: () =>
+                config.RemoveMembershipInRoom(roomId: chatRoom.Id, profileId: client.Profile.Id,
+                    ok: () =>
                     {
                         LogManager.Instance.LogInfo("MemberShipAction: Successfully deleted member");
                     },
-                    delegateErrorAction: (error, code) =>
+                    err: (error, code) =>
                     {
                         LogManager.Instance.LogError($"Error deleting member: {error}");
                     }
@@ -237,8 +237,8 @@ namespace RenveDex.ViewModels
 
             var chatRoom = ChatRoom;
 
-            config.UpdateMembershipInRoom(roomId: chatRoom.Id, memberId: contact.Profile.Id, role: Chat.room_membership_role_t.member_role,
-                delegateSuccessAction: () =>
+            config.UpdateMembershipInRoom(roomId: chatRoom.Id, profileId: contact.Profile.Id, role: Chat.room_membership_role_t.member_role,
+                ok: () =>
                 {
                     // When the current user gives up their own admin role, the window closes on
                     // success. The flag is reset after the close.
@@ -250,7 +250,7 @@ namespace RenveDex.ViewModels
 
                     LogManager.Instance.LogInfo("MemberShipAction: Successfully updated the member's role");
                 },
-                delegateErrorAction: (error, code) =>
+                err: (error, code) =>
                 {
                     EditMembersViewModel._isRemovingYourAdminRight = false;
                     LogManager.Instance.LogError($"Error updating member role: {error}");
@@ -317,11 +317,11 @@ namespace RenveDex.ViewModels
             {
                 var profileId = profileIds[i];
 
-                config.AddMemberToRoom(roomId: chatRoom.Id, memberId: profileId, delegateSuccessAction: () =>
+                config.AddMemberToRoom(roomId: chatRoom.Id, profileId: profileId, ok: () =>
                        {
                            LogManager.Instance.LogInfo($"ChatRoom {chatRoom.Id}: Add {profileId} to room successfully.");
                        },
-                       delegateErrorAction: (error, code) =>
+                       err: (error, code) =>
                        {
                            LogManager.Instance.LogError($"Error Adding Members To Room {chatRoom.Id}....");
                        }

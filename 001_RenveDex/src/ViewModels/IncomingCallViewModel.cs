@@ -8,6 +8,7 @@ using RenveDex.Events;
 using RenveDex.Helpers;
 using RenveDex.Managers;
 using RenveDex.Models;
+using EventManager = RenveDex.Managers.EventManager;
 
 namespace RenveDex.ViewModels
 {

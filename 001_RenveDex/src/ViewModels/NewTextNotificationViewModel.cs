@@ -49,7 +49,7 @@ namespace RenveDex.ViewModels
 
         private void ShowMessageInAppWindow()
         {
-            EventManager.Instance.Send(new ShowMessageInAppEvent { Message = Message });
+            EventManager.Instance.Send(new ShowMessageInAppWindowEvent(Message));
             EventManager.Instance.Send(new CloseAllTrayNotificationsEvent());
         }
 

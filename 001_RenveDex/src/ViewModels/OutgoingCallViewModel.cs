@@ -7,6 +7,7 @@ using RenveDex.Helpers;
 using RenveDex.Managers;
 using RenveDex.Models;
 using RenveDex.Properties;
+using EventManager = RenveDex.Managers.EventManager;
 
 namespace RenveDex.ViewModels
 {

@@ -12,6 +12,7 @@ using RenveDex.Helpers;
 using RenveDex.Events;
 using RenveDex.Audio;
 using RenveDex.Controls;
+using RenveDex.Notifications;
 
 namespace RenveDex.ViewModels
 {

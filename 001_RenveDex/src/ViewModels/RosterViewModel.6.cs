@@ -9,6 +9,7 @@ using RenveDex.Audio;
 using RenveDex.Events;
 using RenveDex.Helpers;
 using RenveDex.Managers;
+using RenveDex.Managers.Juggernaut;
 using RenveDex.Models;
 using RenveDex.Models.Repositories;
 using RenveDex.Notifications;

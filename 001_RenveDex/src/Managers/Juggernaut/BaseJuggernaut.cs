@@ -208,14 +208,14 @@ namespace RenveDex.Managers.Juggernaut
 
         public object AddConnectionAction(Action action)
         {
-            JuggernautEventHandler handler = new JuggernautEventHandler(null, action);
+            JuggernautEventHandler handler = new JuggernautEventHandler(null, action, null, null);
             this.AddEventHandler(handler);
             return handler;
         }
 
         public object AddDisconnectionAction(Action<int> action)
         {
-            JuggernautEventHandler handler = new JuggernautEventHandler(null, null, action);
+            JuggernautEventHandler handler = new JuggernautEventHandler(null, null, action, null);
             this.AddEventHandler(handler);
             return handler;
         }

@@ -40,11 +40,11 @@ namespace RenveDex.Models.Repositories
             _impl = null;
         }
 
-        public void Create(T model, Action<T> ok, Action<IEvmevoRepositoryError> error, bool useSessionID = true)
+        public void Create(T model, Action<T> ok, Action<IEvmevoRepositoryError> error, bool useSessionID = true, bool loadResponse = false)
         {
             // Instance methods use _impl directly, not Instance, so before first access to
             // Instance or SetMock it is null and forwarding throws.
-            _impl.Create(model, ok, error, useSessionID);
+            _impl.Create(model, ok, error, useSessionID, loadResponse);
         }
 
         
@@ -70,14 +70,14 @@ namespace RenveDex.Models.Repositories
             _impl.Remove(model, ok, error, useSessionID);
         }
         
-        public void LoadById(T model, Action<T> ok, Action<IEvmevoRepositoryError> error, bool useSessionID = true)
+        public void LoadById(T model, Action<T> ok, Action<IEvmevoRepositoryError> error, bool useSessionID = true, bool loadResponse = false)
         {
-            _impl.LoadById(model, ok, error, useSessionID);
+            _impl.LoadById(model, ok, error, useSessionID, loadResponse);
         }
         
-        public void Load(T model, IDictionary<String, object> parameters, Action<IList<T>> ok, Action<IEvmevoRepositoryError> error, bool useSessionID = true )
+        public void Load(T model, IDictionary<String, object> parameters, Action<IList<T>> ok, Action<IEvmevoRepositoryError> error, bool useSessionID = true, bool removePrevious = false)
         {
-            _impl.Load(model, parameters, ok, error, useSessionID);
+            _impl.Load(model, parameters, ok, error, useSessionID, removePrevious);
         }
         
         public void LoadByPost( T model, IDictionary<String, object> parameters, Action<IList<T>> ok, Action<IEvmevoRepositoryError> error, bool useSessionID = true )
@@ -85,9 +85,9 @@ namespace RenveDex.Models.Repositories
             _impl.LoadByPost(model, parameters, ok, error, useSessionID);
         }
         
-        public void Get(T model, IDictionary<String, object> parameters, Action<T> ok, Action<IEvmevoRepositoryError> error, bool useSessionID = true )
+        public void Get(T model, IDictionary<String, object> parameters, Action<T> ok, Action<IEvmevoRepositoryError> error, bool useSessionID = true, bool ignoreCache = false)
         {
-            _impl.Get(model, parameters, ok, error, useSessionID);
+            _impl.Get(model, parameters, ok, error, useSessionID, ignoreCache);
         }
     }
 }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Threading;
 using RenveDex.Managers;
 using RenveDex.Models.Serialization;
 using RenveDex.Models.Attributes;
@@ -36,15 +37,28 @@ namespace RenveDex.Models.Repositories
             return headerDict;
         }
 
+        // Numbers each Load of T; replacingLoad is the last one made with removePrevious.
+        private static int loadCount, replacingLoad;
+
         /// <summary>
-        /// Both callbacks may be null. The response is deserialized into a new T, which is not
-        /// merged back into the model passed in.
+        /// With a target (loadResponse), the response is copied onto it; otherwise a new T is read.
+        /// </summary>
+        private static T FromWire(string ret, T target)
+        {
+            return target == null ? EvmevoSerialization.Instance.FromWire<T>(ret)
+                : (T)EvmevoJsonDeserializer.UpdateEvmevoModel(target, LitJson.JsonMapper.ToObject(ret), ret);
+        }
+
+        /// <summary>
+        /// Both callbacks may be null. The response is deserialized into a new T, or with
+        /// loadResponse into the model passed in, which ok then receives.
         /// </summary>
         public void Create(
             T model,
             Action<T> ok,
             Action<IEvmevoRepositoryError> error,
-            bool useSessionID = true
+            bool useSessionID = true,
+            bool loadResponse = false
         ) {
             var ri = EvmevoSerialization.Instance.GetResourceInfo<T>();
             RestRequestManager.Instance.Execute(
@@ -56,7 +70,7 @@ namespace RenveDex.Models.Repositories
                 (ret) => {
                     if (ok != null)
                     {
-                        ok(EvmevoSerialization.Instance.FromWire<T>(ret));
+                        ok(FromWire(ret, loadResponse ? model : null));
                     }
                 },
                 (errorCode, message) => {
@@ -232,15 +246,22 @@ namespace RenveDex.Models.Repositories
 
 
         /// <summary>
-        /// Load all models 
+        /// Load all models. removePrevious drops the results of earlier Loads of T still in
+        /// flight, so an older reply arriving late cannot follow this one.
         /// </summary>
         public void Load(
             T model,
             IDictionary<string, object> queryParams,
             Action<IList<T>> ok,
             Action<IEvmevoRepositoryError> error,
-            bool useSessionID = true
+            bool useSessionID = true,
+            bool removePrevious = false
         ) {
+            int load = Interlocked.Increment(ref loadCount);
+            if (removePrevious)
+            {
+                replacingLoad = load;
+            }
             // model may be null, and then no URL bindings are expanded. It is used only to fill
             // path placeholders, never sent as a body. The response must be a list.
             var ri = EvmevoSerialization.Instance.GetResourceInfo<T>();
@@ -256,7 +277,10 @@ namespace RenveDex.Models.Repositories
                 queryParams,
                 (ret) =>
                 {
-                    ok(EvmevoSerialization.Instance.ListFromWire<T>(ret));
+                    if (load >= replacingLoad)
+                    {
+                        ok(EvmevoSerialization.Instance.ListFromWire<T>(ret));
+                    }
                 },
                 (errorCode, message) =>
                 {
@@ -317,7 +341,8 @@ namespace RenveDex.Models.Repositories
             T model,
             Action<T> ok,
             Action<IEvmevoRepositoryError> error,
-            bool useSessionID = true
+            bool useSessionID = true,
+            bool loadResponse = false
         ) {
             // model must be non-null, because its Id and bindings build the URL.
             var ri = EvmevoSerialization.Instance.GetResourceInfo<T>();
@@ -331,7 +356,7 @@ namespace RenveDex.Models.Repositories
                 null,
                 (ret) =>
                 {
-                    ok(EvmevoSerialization.Instance.FromWire<T>(ret));
+                    ok(FromWire(ret, loadResponse ? model : null));
                 },
                 (errorCode, message) =>
                 {
@@ -352,9 +377,11 @@ namespace RenveDex.Models.Repositories
             IDictionary<string, object> queryParams,
             Action<T> ok,
             Action<IEvmevoRepositoryError> error,
-            bool useSessionID = true
+            bool useSessionID = true,
+            bool ignoreCache = false
         ) {
-            // Like Load, but the response is parsed as a single T instead of a list.
+            // Like Load, but the response is parsed as a single T instead of a list. ignoreCache
+            // asks every HTTP cache on the way to fetch the reply from the server again.
             var ri = EvmevoSerialization.Instance.GetResourceInfo<T>();
             var resourceURL = ri.ResourceURL;
             IDictionary<string, object> paramDict = null;
@@ -362,9 +389,14 @@ namespace RenveDex.Models.Repositories
             {
                 paramDict = EvmevoSerialization.Instance.ExpandURLParameterBindings(model);
             }
+            var headers = useSessionID ? GetHeaderOfSessionId() : new Dictionary<string, string>();
+            if (ignoreCache)
+            {
+                headers["Cache-Control"] = "no-cache";
+            }
             RestRequestManager.Instance.Execute(
                 ri.ResourceHost, resourceURL,
-                (int)RestRequestManager.RestOperation.Read, useSessionID ? GetHeaderOfSessionId() : null,
+                (int)RestRequestManager.RestOperation.Read, headers,
                 paramDict,
                 queryParams,
                 (ret) =>

@@ -9,7 +9,7 @@ namespace RenveDex.Models.Repositories
     /// </summary>
     public interface IEvmevoRepository<T>
     {
-        void Create(T model, Action<T> ok, Action<IEvmevoRepositoryError> error, bool useSessionID = true);
+        void Create(T model, Action<T> ok, Action<IEvmevoRepositoryError> error, bool useSessionID = true, bool loadResponse = false);
 
         void Update(T model, Action<T> ok, Action<IEvmevoRepositoryError> error, bool useSessionID = true);
 
@@ -23,12 +23,12 @@ namespace RenveDex.Models.Repositories
         /// </summary>
         void Delete(T model, Action ok, Action<IEvmevoRepositoryError> error, bool useSessionID = true, bool useModelIdOnly = true, bool useModel = false);
 
-        void LoadById(T model, Action<T> ok, Action<IEvmevoRepositoryError> error, bool useSessionID = true);
+        void LoadById(T model, Action<T> ok, Action<IEvmevoRepositoryError> error, bool useSessionID = true, bool loadResponse = false);
 
-        void Load(T model, IDictionary<string, object> parameters, Action<IList<T>> ok, Action<IEvmevoRepositoryError> error, bool useSessionID = true);
+        void Load(T model, IDictionary<string, object> parameters, Action<IList<T>> ok, Action<IEvmevoRepositoryError> error, bool useSessionID = true, bool removePrevious = false);
 
         void LoadByPost(T model, IDictionary<string, object> parameters, Action<IList<T>> ok, Action<IEvmevoRepositoryError> error, bool useSessionID = true);
 
-        void Get(T model, IDictionary<string, object> parameters, Action<T> ok, Action<IEvmevoRepositoryError> error, bool useSessionID = true);
+        void Get(T model, IDictionary<string, object> parameters, Action<T> ok, Action<IEvmevoRepositoryError> error, bool useSessionID = true, bool ignoreCache = false);
     }
 }
