@@ -521,6 +521,8 @@ namespace RenveDex.ViewModels
         {
             ShowKeypadMenu = false;
 
+            // The hosted meeting view is the web app, turned to the meeting's chat room once loaded.
+            HostedViewURL = ConfigManager.AppSettings.ExpressUrl;
             // Exactly one of the hosted and native meeting views is shown, chosen by hybrid mode.
             ShowHostedMeetingView = UserManager.Instance.IsHybridMode;
             ShowNativeMeetingView = !UserManager.Instance.IsHybridMode;
