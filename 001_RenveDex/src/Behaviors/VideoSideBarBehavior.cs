@@ -136,6 +136,8 @@ namespace RenveDex.Behaviors
             DragElement.MouseDoubleClick += DragElement_MouseDoubleClick;
             EnterFullScreenButton.Click += EnterFullScreenButton_Click;
             ExitFullScreenButton.Click += ExitFullScreenButton_Click;
+            // The video panel's grid announces each change of its tile count.
+            RenveDex.Managers.EventManager.Instance.Register<Events.MemberCountChangedEvent>(this, arg => MemberCountChanged(arg.NewValue, arg.OldValue));
         }
 
         void ExitFullScreenButton_Click(object sender, RoutedEventArgs e)
@@ -186,6 +188,7 @@ namespace RenveDex.Behaviors
             DragElement.MouseDoubleClick -= DragElement_MouseDoubleClick;
             EnterFullScreenButton.Click -= EnterFullScreenButton_Click;
             ExitFullScreenButton.Click -= ExitFullScreenButton_Click;
+            RenveDex.Managers.EventManager.Instance.Unregister<Events.MemberCountChangedEvent>(this);
         }
 
         void AssociatedObject_Deactivated(object sender, EventArgs e)

@@ -131,6 +131,14 @@ namespace RenveDex.Controls
         {
             // Any key
             Keyboard.AddKeyDownHandler(this, OnKeyDown);
+            // A delayed filter over these contacts changed which of them are visible.
+            RenveDex.Managers.EventManager.Instance.Register<Events.FilterCompletedEvent>(this, arg =>
+            {
+                if (m_ContactListView != null && arg.Source != null && ReferenceEquals(arg.Source.Source, Contacts))
+                {
+                    SetListViewScrollToHome();
+                }
+            });
         }
 
         public override void OnApplyTemplate()

@@ -47,6 +47,7 @@ namespace RenveDex.Helpers
 		/// </summary>
 		public void HandleArguments(string[] args)
 		{
+			EventManager.Instance.Send(new AppDataReceivedEvent { Data = string.Join(" ", args) });
 			foreach (string arg in args)
 			{
 				if (string.Equals(arg, "/So", StringComparison.OrdinalIgnoreCase))

@@ -722,6 +722,12 @@ namespace RenveDex.Managers
 
         private void HandleProxyAuthError()
         {
+            // Every request failing with 407 sends this; the credentials window opens only when it
+            // is not open already.
+            if (FindActiveWindow(typeof(ProxySettingsViewModel)) == null)
+            {
+                ShowWindow(typeof(ProxySettingsViewModel));
+            }
         }
 
         private void HandleAppDataReceivedEvent(AppDataReceivedEvent arg)

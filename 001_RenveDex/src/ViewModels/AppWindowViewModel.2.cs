@@ -484,6 +484,30 @@ namespace RenveDex.ViewModels
             {
                 OnRoomListChanged(listEvent);
             });
+
+            // A room picked in the rooms list or the search box, or just created, is opened as the
+            // selected tab.
+            EventManager.Instance.Register<RoomSelectedEvent>(this, arg => ShowRoom(arg.Room));
+            EventManager.Instance.Register<RoomCreatedEvent>(this, arg => ShowRoom(arg.Room));
+        }
+
+        private void ShowRoom(ChatRoom room)
+        {
+            if (room == null)
+            {
+                return;
+            }
+
+            if (UserManager.Instance.IsHybridMode)
+            {
+                ActivateRoomMessage(room.Id);
+            }
+            else
+            {
+                WindowManager.Instance.ShowWindow(typeof(AppWindowViewModel));
+                // The room list change this sends selects the room, as the room is marked selected.
+                ChatRoomManager.Instance.OpenRoom(room, 0, true, true);
+            }
         }
 
         private void SubscribeToMeetingUpdates()

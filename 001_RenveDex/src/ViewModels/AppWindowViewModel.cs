@@ -271,6 +271,9 @@ namespace RenveDex.ViewModels
                     ActiveSearches.RemoveAt(i);
                 ActiveSearches.Add(viewModel);
                 CurrentSearchViewModel = viewModel;
+                // The message view switches to search mode and shows the hits from the top.
+                EventManager.Instance.Send(new IsSearchingEvent());
+                EventManager.Instance.Send(new ScrollToHomeEvent());
             });
             // This records when the last search that returned results finished.
             dateTime = DateTime.Now;

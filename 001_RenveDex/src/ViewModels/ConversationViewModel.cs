@@ -498,6 +498,15 @@ namespace RenveDex.ViewModels
             
             // The member editor opens only for a new conversation that has no receivers yet.
             EditingMembers = conversationModel.IsNew && conversationModel.Receivers == null;
+            _receivers.CollectionChanged += (sender, e) => EventManager.Instance.Send(new RefreshGroupMessageEvent());
+            // A file picked while its attachment control is hidden is sent at once.
+            EventManager.Instance.Register<TransferFilePatchEvent>(this, arg =>
+            {
+                if (arg.FilePath == AttachFilePath && CanExecuteSend())
+                {
+                    OnSend();
+                }
+            });
             EnsureMessageDraftIsLoaded();
 
             // Sender side timer, used to decide whether a sender has stop typing
@@ -982,6 +991,12 @@ namespace RenveDex.ViewModels
                             {
                                 LogManager.Instance.LogInfo(String.Format("OnLoadMessageHistory:: load after, update message in conv/room id = {0}, queue updateMessageCollection, count = {1}", Id, result.messages.Count));
                                 var lastMessage = result.messages.LastOrDefault();
+                                if (lastMessage == null)
+                                {
+                                    IsLoadingAfterMessage = false;
+                                    EventManager.Instance.Send(new NoMessageAfterEvent());
+                                    return;
+                                }
 
                                 UpdateMessageCollection(result.messages, false, (mvm) =>
                                 {
@@ -1197,6 +1212,11 @@ namespace RenveDex.ViewModels
             }
             EditingMembers = false;
             RaisePropertyChanged(() => EditingMembers);
+            // A tab not yet started on the server merges into an open tab with the same receivers.
+            if (Conversation.IsNew)
+            {
+                EventManager.Instance.Send(new ResolveDuplicateTabsEvent { Receivers = new HashSet<Profile>(_receivers.Select(x => x.Profile)) });
+            }
         }
 
         /// <summary>

@@ -71,6 +71,15 @@ namespace RenveDex.ViewModels
                 this.IsCallButtonEnabled = status.IsEnabled;
             });
 
+            // A file picked while its attachment control is hidden is sent at once.
+            EventManager.Instance.Register<TransferFilePatchEvent>(this, arg =>
+            {
+                if (arg.FilePath == AttachFilePath)
+                {
+                    OnSendClick();
+                }
+            });
+
             EnsureMessageDraftIsLoaded();
             EnsureBotFeatureEnabled();
         }
@@ -713,6 +722,12 @@ namespace RenveDex.ViewModels
                     {
                         chatClient.GetRoomMessages(_chatRoom.Id, (result) =>
                         {
+                            if (result.messages.Count == 0)
+                            {
+                                IsLoadingAfterMessage = false;
+                                EventManager.Instance.Send(new NoMessageAfterEvent());
+                                return;
+                            }
                             // not to use _messages as it should not be tampered with in IO thread
                             var alreadyLoadedMessages = _messages.ToList().Select(mvm => mvm.Model).ToList();
                             var newerMessages = new List<AbstractMessage>(result.messages);

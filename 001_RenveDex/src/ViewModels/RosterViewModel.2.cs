@@ -581,6 +581,7 @@ namespace RenveDex.ViewModels
         void StopViewing()
         {
             WindowManager.Instance.HideWindow(typeof(ScreenClientViewModel));
+            RenveDex.Managers.EventManager.Instance.Send(new Events.StopScreenSessionReceiverEvent { Sender = "Roster" });
 
             try
             {

@@ -73,6 +73,13 @@ namespace RenveDex.ViewModels
             RosterVM = rosterVM;
             // Stays empty when nobody is presenting. The rosterVM passed in must not be null.
             Presenter = RosterVM.SomeonePresenting == null ? string.Empty : RosterVM.SomeonePresenting.FullName;
+            // The roster ends the session it shows here; control requests end with it.
+            RenveDex.Managers.EventManager.Instance.Register<StopScreenSessionReceiverEvent>(this, arg =>
+            {
+                this.IsControlling = false;
+                this.IsRequestingControl = false;
+                RenveDex.Managers.EventManager.Instance.Unregister<StopScreenSessionReceiverEvent>(this);
+            });
         }
 
         /// <summary>

@@ -24,6 +24,7 @@ namespace RenveDex.Views
 
         private readonly LoginBrowser browser = new LoginBrowser();
         private readonly ScriptErrorHandler scriptErrorHandler = new ScriptErrorHandler();
+        private bool autoNavigationStarted;
 
         public IdentityLoginView()
         {
@@ -31,7 +32,11 @@ namespace RenveDex.Views
             browser.ScriptErrorsSuppressed = true;
             browser.Navigating += OnNavigating;
             browser.Navigated += OnNavigated;
-            browser.DocumentCompleted += (s, e) => HookScriptErrors();
+            browser.DocumentCompleted += (s, e) =>
+            {
+                HookScriptErrors();
+                SendAutoNavigation();
+            };
             browserHost.Child = browser;
 
             EventManager.Instance.Register<RefreshLoginWindowEvent>(this, arg => UIRunner.Instance.BeginInvoke(NavigateFirstPage));
@@ -52,7 +57,25 @@ namespace RenveDex.Views
 
         private void NavigateFirstPage()
         {
+            autoNavigationStarted = false;
             browser.Navigate(ConfigManager.AppSettings.IdentitySignInUrl);
+        }
+
+        /// <summary>
+        /// The first page loaded from the sign-in address starts automatic sign-in; the pages after
+        /// it are checked for its result.
+        /// </summary>
+        private void SendAutoNavigation()
+        {
+            if (autoNavigationStarted)
+            {
+                EventManager.Instance.Send(new WebBrowserAutoNavigationCheckEvent { HtmlDoc = browser.Document });
+            }
+            else
+            {
+                autoNavigationStarted = true;
+                EventManager.Instance.Send(new WebBrowserAutoNavigationEvent { HtmlDoc = browser.Document });
+            }
         }
 
         private void OnNavigating(object sender, System.Windows.Forms.WebBrowserNavigatingEventArgs e)

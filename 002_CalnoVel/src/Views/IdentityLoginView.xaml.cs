@@ -15,11 +15,32 @@ namespace CalnoVel.Views
             InitializeComponent();
             browser.Navigating += (s, e) => EventManager.Instance.Send(new WebBrowserNavigatingEvent { Url = e.Url.ToString() });
             browser.Navigated += (s, e) => EventManager.Instance.Send(new WebBrowserNavigatedEvent());
+            browser.DocumentCompleted += (s, e) => SendAutoNavigation();
         }
+
+        private bool autoNavigationStarted;
 
         public void NavigateFirstPage()
         {
+            autoNavigationStarted = false;
             browser.Navigate(Properties.Settings.Default.IdentitySignInUrl);
+        }
+
+        /// <summary>
+        /// The first page loaded from the sign-in address starts automatic sign-in; the pages after
+        /// it are checked for its result.
+        /// </summary>
+        private void SendAutoNavigation()
+        {
+            if (autoNavigationStarted)
+            {
+                EventManager.Instance.Send(new WebBrowserAutoNavigationCheckEvent { HtmlDoc = browser.Document });
+            }
+            else
+            {
+                autoNavigationStarted = true;
+                EventManager.Instance.Send(new WebBrowserAutoNavigationEvent { HtmlDoc = browser.Document });
+            }
         }
     }
 }

@@ -382,6 +382,8 @@ namespace RenveDex.Managers.Juggernaut
 
                         LogManager.Instance.LogInfo("Send juggernaut reconnected event");
                         EventManager.Instance.Send(new JuggernautReconnectedEvent());
+                        // Joinable-meeting pushes missed while disconnected are made up by one poll.
+                        EventManager.Instance.Send(new PollJoinableMeetingsEvent());
 
                         ResetReconnectTimer();
                     });
