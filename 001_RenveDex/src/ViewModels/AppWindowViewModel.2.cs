@@ -487,8 +487,8 @@ namespace RenveDex.ViewModels
 
             // A room picked in the rooms list or the search box, or just created, is opened as the
             // selected tab.
-            EventManager.Instance.Register<RoomSelectedEvent>(this, arg => ShowRoom(arg.Room));
-            EventManager.Instance.Register<RoomCreatedEvent>(this, arg => ShowRoom(arg.Room));
+            EventManager.Instance.Register<RoomSelectedEvent>(this, arg => UIRunner.Instance.BeginInvoke(() => ShowRoom(arg.Room)));
+            EventManager.Instance.Register<RoomCreatedEvent>(this, arg => UIRunner.Instance.BeginInvoke(() => ShowRoom(arg.Room)));
         }
 
         private void ShowRoom(ChatRoom room)

@@ -994,7 +994,7 @@ namespace RenveDex.ViewModels
                                 if (lastMessage == null)
                                 {
                                     IsLoadingAfterMessage = false;
-                                    EventManager.Instance.Send(new NoMessageAfterEvent());
+                                    UIRunner.Instance.BeginInvoke(() => EventManager.Instance.Send(new NoMessageAfterEvent()));
                                     return;
                                 }
 

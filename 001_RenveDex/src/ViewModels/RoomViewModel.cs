@@ -725,7 +725,7 @@ namespace RenveDex.ViewModels
                             if (result.messages.Count == 0)
                             {
                                 IsLoadingAfterMessage = false;
-                                EventManager.Instance.Send(new NoMessageAfterEvent());
+                                UIRunner.Instance.BeginInvoke(() => EventManager.Instance.Send(new NoMessageAfterEvent()));
                                 return;
                             }
                             // not to use _messages as it should not be tampered with in IO thread
