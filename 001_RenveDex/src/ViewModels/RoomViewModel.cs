@@ -750,7 +750,7 @@ namespace RenveDex.ViewModels
                                         });
                                     }
 
-                                    IsLoadingMessage = false;
+                                    IsLoadingAfterMessage = false;
 
                                     LogManager.Instance.LogInfo(string.Format(
                                         "OnLoadMessageHistory:: load newer messages update message in conv/room id = {0}, done updateMessageCollection, count = {1}",
