@@ -29,11 +29,12 @@ namespace RenveDex
         private static readonly string IpcAddress = "net.pipe://localhost/RenveDex/" + Environment.UserName;
         private Mutex instanceMutex;
         private ServiceHost ipcHost;
+        private bool started;
 
         protected override void OnStartup(StartupEventArgs e)
         {
             base.OnStartup(e);
-            var runner = UIRunner.Instance;
+            IUIRunner runner = UIRunner.Instance;
             DispatcherUnhandledException += (s, a) => { a.Handled = true; LogAndSendException(a.Exception); };
             AppDomain.CurrentDomain.UnhandledException += (s, a) => LogAndSendException(a.ExceptionObject as Exception);
             TaskScheduler.UnobservedTaskException += (s, a) => { a.SetObserved(); LogAndSendException(a.Exception); };
@@ -55,6 +56,7 @@ namespace RenveDex
             }
 
             ScreenClient.Init();
+            started = true;
             UIHelper.Initialize();
             RegisterWindows(WindowManager.Instance);
             OnboardingTasksManager.Instance.Init();
@@ -82,14 +84,17 @@ namespace RenveDex
 
         protected override void OnExit(ExitEventArgs e)
         {
-            ScreenClient.Terminate();
-            WindowManager.Instance.CloseTaskbarIcon();
-            ChimeClientManager.Instance.Dispose();
+            if (started)
+            {
+                ScreenClient.Terminate();
+                WindowManager.Instance.CloseTaskbarIcon();
+                ChimeClientManager.Instance.Dispose();
+                ConfigManager.AppSettings.Save();
+            }
             if (ipcHost != null)
             {
                 ipcHost.Abort();
             }
-            ConfigManager.AppSettings.Save();
             instanceMutex?.Dispose();
             base.OnExit(e);
         }
