@@ -538,8 +538,8 @@ namespace RenveDex.ViewModels
                                                                var user = CurrentUser;
                                                                if (user != null)
                                                                {
-                                                                   // Only ProfileId is set; it is enough to identify
-                                                                   // the link to delete.
+                                                                   // The link has no id of its own, so the delete goes
+                                                                   // to the bare resource of the signed-in user.
                                                                    var vanityName = new VanityName
                                                                    {
                                                                        ProfileId = user.Id
@@ -572,7 +572,7 @@ namespace RenveDex.ViewModels
                                                                     },
                                                                     (error) =>
                                                                     {
-                                                                    });
+                                                                    }, useModelIdOnly: false);
                                                                }
                                                            }
                                                        });
