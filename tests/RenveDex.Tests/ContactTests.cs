@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading;
 using System.Threading.Tasks;
 using RenveDex.Managers;
 using RenveDex.Models;
@@ -41,6 +42,7 @@ namespace RenveDex.Tests
             Assert.Equal("ann@corp.test", loaded[0].Profile.Email);
             Assert.Contains("profile-ids=c1,c2", System.Uri.UnescapeDataString(server.Next("GET", "/presence").Query));
 
+            Assert.True(SpinWait.SpinUntil(() => UserManager.Instance.GetUserContacts().Count == 2, 5000));
             IList<Contact> cached = null;
             UserManager.Instance.LoadUserContacts((contacts, error) => cached = contacts);
             Assert.Equal(loaded, cached);
@@ -116,8 +118,9 @@ namespace RenveDex.Tests
             UserManager.Instance.DeleteContact(profileId, ok => deleted.SetResult(ok));
 
             Assert.Equal(found, Wait(deleted));
-            Assert.Equal(found, server.Requests.Any(r => r.Method == "DELETE"));
-            Assert.Equal(2, UserManager.Instance.GetUserContacts().Count);
+            if (found) server.Next("DELETE", "/contacts/c2");
+            else Assert.DoesNotContain(server.Requests, r => r.Method == "DELETE");
+            Assert.True(SpinWait.SpinUntil(() => UserManager.Instance.GetUserContacts().Count == 2, 5000));
         }
 
         [Fact] // G2: the personalized link is read, created by name and deleted

@@ -70,7 +70,6 @@ namespace RenveDex.Tests
             Assert.Throws<ArgumentException>(() => EvmevoRepository<TextMessageAction>.Instance.Create(orphan, null, null));
         }
 
-        // The checks that take the parsed body get it parsed as the type they name.
         private static bool WithParsedBody(EvmevoRestRepositoryError e, string check)
         {
             var method = typeof(EvmevoRestRepositoryError).GetMethod(check);
@@ -138,7 +137,7 @@ namespace RenveDex.Tests
             Assert.Equal(expected, string.Join(",", kinds.Where(k => k.Value).Select(k => k.Key)));
         }
 
-        [Fact] // removePrevious: a load still in flight when a replacing load starts never reaches its caller
+        [Fact] // removePrevious: a load still in flight when a replacing load starts never reaches its caller (a request without its body holds the one-at-a-time server)
         public void RemovePreviousDropsTheStaleLoad()
         {
             server.Answer("GET", "/contacts", 200, "[{\"id\":\"c1\"}]");
@@ -146,7 +145,6 @@ namespace RenveDex.Tests
             int stale = 0, fresh = 0;
             using (var stall = new TcpClient(host.Host, host.Port))
             {
-                // The server answers one request at a time: a request whose body never comes holds both loads back.
                 var head = Encoding.ASCII.GetBytes("POST /stall HTTP/1.1\r\nHost: " + host.Authority + "\r\nContent-Length: 1\r\n\r\n");
                 stall.GetStream().Write(head, 0, head.Length);
                 Thread.Sleep(200);
