@@ -92,7 +92,7 @@ namespace RenveDex.Models.Serialization
             {
                 foreach(JsonData o in array)
                 {
-                    Object model = ReadEvmevoModel(listType, o);	
+                    dynamic model = ReadEvmevoModel(listType, o);	
                     list.Add(model);
                 }
             }
@@ -100,7 +100,7 @@ namespace RenveDex.Models.Serialization
             {				
                 foreach(JsonData el in array)
                 {
-                    Object values = ReadPrimitiveValue(listType, el);
+                    dynamic values = ReadPrimitiveValue(listType, el);
                     list.Add(values);
                 }
             }
@@ -119,7 +119,7 @@ namespace RenveDex.Models.Serialization
             {
                 foreach(var key in data.Keys)
                 {
-                    Object model = ReadEvmevoModel(objType, data[key]);	
+                    dynamic model = ReadEvmevoModel(objType, data[key]);	
                     val[key] = model;
                 }
             }
@@ -127,7 +127,7 @@ namespace RenveDex.Models.Serialization
             {				
                 foreach(string key in data.Keys)
                 {
-                    Object values = ReadPrimitiveValue(objType, data[key]);
+                    dynamic values = ReadPrimitiveValue(objType, data[key]);
                     val [key] = values;
                 }
             }

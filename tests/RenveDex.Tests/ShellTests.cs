@@ -1,0 +1,126 @@
+using System;
+using System.IO;
+using System.Reflection;
+using System.Reflection.Emit;
+using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
+using RenveDex.Helpers;
+using RenveDex.Managers;
+using Xunit;
+
+namespace RenveDex.Tests
+{
+    public class ShellTests
+    {
+        private static AssemblyBuilder installed;
+        private readonly LocalServer server = LocalServer.Instance;
+        private readonly string logs = LogHelper.GetLogFolder();
+
+        public ShellTests()
+        {
+            server.Reset();
+            server.PointEndpoints();
+            Properties.Settings.Default["MaxLogSize"] = 1000000;
+            if (Directory.Exists(logs))
+                Directory.Delete(logs, true);
+            Directory.CreateDirectory(logs);
+        }
+
+        private void WriteLog(string name, string text, int minutesAgo)
+        {
+            var path = Path.Combine(logs, name);
+            File.WriteAllText(path, text);
+            File.SetLastWriteTime(path, DateTime.Now.AddMinutes(-minutesAgo));
+        }
+
+        private static string Unpack(byte[] bundle) => Encoding.UTF8.GetString(CompressionHelper.Decompress(bundle));
+
+        [Fact]
+        public async Task DiagnosticLogsAreBundledOldestFirst()
+        {
+            WriteLog("a.log", "older entries\n", 10);
+            WriteLog("b.log", "newer entries\n", 1);
+            WriteLog("notes.txt", "not a log\n", 0);
+
+            var text = Unpack(await LogHelper.CollectClientLogsAsync());
+
+            Assert.StartsWith("older entries\nnewer entries\n", text);
+            Assert.DoesNotContain("not a log", text);
+        }
+
+        [Fact]
+        public void DiagnosticLogsKeepTheNewestTailWithinTheCap()
+        {
+            WriteLog("a.log", "skipped older file", 10);
+            WriteLog("b.log", new string('x', 600) + "END", 1);
+            int hardware = LogHelper.GetHardWareInfo().Length;
+            Properties.Settings.Default["MaxLogSize"] = hardware + 100;
+
+            var text = Unpack(LogHelper.CollectClientLog());
+
+            Assert.Equal(new string('x', 97) + "END", text.Substring(0, 100));
+            Assert.DoesNotContain("skipped", text);
+        }
+
+        [Fact]
+        public void InstallLogsAreBundledWithTheUserNameMasked()
+        {
+            Activator.CreateInstance(Type.GetType("RenveDex.Helpers.ChimeTraceListener, RenveDex"));
+            var plugin = Path.Combine(Directory.GetCurrentDirectory(), "PluginHelper.log");
+            File.WriteAllText(plugin, "installed for " + Environment.UserName + "\n");
+            try
+            {
+                var text = Unpack(LogHelper.CollectClientLog());
+
+                Assert.Contains("installed for ***", text);
+                Assert.DoesNotContain(Environment.UserName, text);
+            }
+            finally { File.Delete(plugin); }
+        }
+
+        [Fact]
+        public void CrashTextPutsTheRootCauseFirst()
+        {
+            Exception crash;
+            try
+            {
+                try { throw new ArgumentException("root"); }
+                catch (Exception inner) { throw new InvalidOperationException("outer", inner); }
+            }
+            catch (Exception ex) { crash = ex; }
+
+            var text = HockeyAppHelper.StackTraceToString(crash);
+
+            Assert.StartsWith("Caused by System.ArgumentException: root", text);
+            Assert.True(text.IndexOf("System.InvalidOperationException: outer") > text.IndexOf("root"));
+        }
+
+        [Theory]
+        [InlineData("2.1.0.0", true, true)]
+        [InlineData("2.0.0.0", true, false)]
+        [InlineData("1.9.9.9", true, false)]
+        [InlineData("2.1.0.0", false, false)]
+        public void UpgradeIsRequiredOnlyForANewerAppcastVersion(string version, bool autoUpgrade, bool required)
+        {
+            Properties.Settings.Default.Properties["SparkleUrl"].DefaultValue = server.BaseUrl + "appcast.xml";
+            Properties.Settings.Default.Properties["IdentitySignInUrl"].DefaultValue = server.BaseUrl;
+            server.Answer("GET", "/features", 404, "{}");
+            Assert.NotNull(EvmevoUpgradeManager.Instance);
+            Thread.Sleep(500); // the manager's own first feature query fails before the check
+            installed = installed ?? AppDomain.CurrentDomain.DefineDynamicAssembly( // the version the updater compares against
+                new AssemblyName(ConfigManager.GetEnvironment().ToString()) { Version = new Version(2, 0, 0, 0) }, AssemblyBuilderAccess.Run);
+            server.Answer("GET", "/features", 200, "{\"Features\":[{\"Name\":\"DesktopAutoUpgrade\",\"Enabled\":" + (autoUpgrade ? "true" : "false") + "}]}");
+            server.Answer("GET", "/appcast.xml", 200, "<rss xmlns:sparkle=\"http://www.andymatuschak.org/xml-namespaces/sparkle\"><channel><item>" +
+                "<enclosure url=\"" + server.BaseUrl + "setup.exe\" sparkle:version=\"" + version + "\"/></item></channel></rss>");
+            var done = new TaskCompletionSource<bool>();
+
+            EvmevoUpgradeManager.Instance.CheckIsUpdateRequiredAsync(r => done.TrySetResult(r));
+
+            Assert.True(done.Task.Wait(10000));
+            Assert.Equal(required, done.Task.Result);
+            if (autoUpgrade)
+                server.Next("GET", "/appcast.xml");
+        }
+    }
+}
