@@ -55,7 +55,7 @@ namespace CalnoVel.Models.Serialization
             bool isModel = typeof(EvmevoModel).IsAssignableFrom(listType);
             foreach (JsonData element in array)
             {
-                list.Add(isModel ? ReadEvmevoModel(listType, element) : ReadPrimitiveValue(listType, element));
+                list.Add((dynamic)(isModel ? ReadEvmevoModel(listType, element) : ReadPrimitiveValue(listType, element)));
             }
             return list;
         }
@@ -67,7 +67,7 @@ namespace CalnoVel.Models.Serialization
             bool isModel = typeof(EvmevoModel).IsAssignableFrom(objType);
             foreach (string key in data.Keys)
             {
-                dictionary[key] = isModel ? ReadEvmevoModel(objType, data[key]) : ReadPrimitiveValue(objType, data[key]);
+                dictionary[key] = (dynamic)(isModel ? ReadEvmevoModel(objType, data[key]) : ReadPrimitiveValue(objType, data[key]));
             }
             return dictionary;
         }
