@@ -62,6 +62,19 @@ namespace RenveDex.Tests
         }
 
         [Fact]
+        public void DestroyWithoutRecordStillReachesTheAction()
+        {
+            JuggernautManager.Instance.InitAsync("token", true).Wait();
+            JuggernautManager.Instance.AddChannelAction<Profile>("profiles/7", (t, p) => received.Add(Tuple.Create(t, p)));
+
+            JuggernautManager.Instance.ProcessReceivedMessage("{\"channel\":\"profiles/7\",\"data\":{\"type\":\"destroy\",\"klass\":\"Profile\"}}");
+
+            var only = Assert.Single(received);
+            Assert.Equal("destroy", only.Item1);
+            Assert.Null(only.Item2.FullName);
+        }
+
+        [Fact]
         public void RemovedChannelActionGetsNothing()
         {
             JuggernautManager.Instance.InitAsync("token", true).Wait();

@@ -7,6 +7,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using RenveDex.Helpers;
 using RenveDex.Managers;
+using Microsoft.Win32;
 using Xunit;
 
 namespace RenveDex.Tests
@@ -94,6 +95,30 @@ namespace RenveDex.Tests
 
             Assert.StartsWith("Caused by System.ArgumentException: root", text);
             Assert.True(text.IndexOf("System.InvalidOperationException: outer") > text.IndexOf("root"));
+        }
+
+        [Fact]
+        public void StartAtLoginWritesTheRunEntry()
+        {
+            using (var run = Registry.CurrentUser.CreateSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Run"))
+            {
+                var app = Path.GetFileName(Path.GetDirectoryName(typeof(LogHelper).Assembly.Location));
+                run.DeleteValue(app, false);
+
+                StartAtLoginHelper.UpdateStartAtLogin(true);
+                Assert.Equal(typeof(LogHelper).Assembly.Location, run.GetValue(app));
+                Assert.True(StartAtLoginHelper.GetStartAtLogin());
+
+                StartAtLoginHelper.UpdateStartAtLogin(false);
+                StartAtLoginHelper.SetStartAtLoginForFirstTime();
+                Assert.Equal("", run.GetValue(app));
+                Assert.False(StartAtLoginHelper.GetStartAtLogin());
+
+                run.DeleteValue(app);
+                StartAtLoginHelper.SetStartAtLoginForFirstTime();
+                Assert.True(StartAtLoginHelper.GetStartAtLogin());
+                run.DeleteValue(app);
+            }
         }
 
         [Theory]
