@@ -23,9 +23,9 @@ namespace RenveDex.Tests
         }
 
         [Theory]
-        [InlineData(false, true, "Personal", "+1 555 0100")]
-        [InlineData(true, false, "Conference", null)]
-        public void MeetingInfoTextComesFromTheInviteTemplate(bool oneTime, bool showDialIns, string pinType, string sentNumber)
+        [InlineData(false, true, "Personal")]
+        [InlineData(true, false, "Conference")]
+        public void MeetingInfoTextComesFromTheInviteTemplate(bool oneTime, bool showDialIns, string pinType)
         {
             server.Answer("POST", "/templates/conference_invite", 200, "{\"InviteText\":\"Join the meeting\",\"SchedulingEmailAddresses\":[\"pin+123@meet.example\"]}");
             var dialIns = new List<ConferenceInviteDialin> { new ConferenceInviteDialin { Description = "United States", Number = "+1 555 0100" } };
@@ -37,10 +37,25 @@ namespace RenveDex.Tests
             var request = server.Next("POST", "/templates/conference_invite");
             Assert.Contains("\"OrganizerProfileId\":\"p-42\"", request.Body);
             Assert.Contains("\"ConferencePinType\":\"" + pinType + "\"", request.Body);
-            Assert.Equal(sentNumber != null, request.Body.Contains("+1 555 0100"));
+            Assert.Equal(showDialIns, request.Body.Contains("+1 555 0100"));
             Assert.True(done.Task.Wait(5000));
             Assert.Equal("Join the meeting", done.Task.Result);
             Assert.Equal(new[] { "pin+123@meet.example" }, addresses);
+        }
+
+        [Fact]
+        public void DefaultDialInsAreTheUsTollAndTollFreeNumbers()
+        {
+            var dialIns = new List<DialIn>
+            {
+                new DialIn { DisplayString = "United States Toll-Free", Number = "" },
+                new DialIn { DisplayString = "Germany", Number = "+49 30 0100" },
+                new DialIn { DisplayString = "United States Toll-Free", Number = "+1 800 0100" },
+                new DialIn { DisplayString = "United States (Seattle)", Number = "+1 206 0100" }
+            };
+
+            Assert.Same(dialIns[3], MeetingPinHelper.GetDefaultTollDialIn(dialIns));
+            Assert.Same(dialIns[2], MeetingPinHelper.GetDefaultTollFreeDialIn(dialIns));
         }
     }
 }
