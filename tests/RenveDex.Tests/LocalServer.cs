@@ -44,10 +44,12 @@ namespace RenveDex.Tests
             listener.Start();
             new Thread(Serve) { IsBackground = true }.Start();
 
-            var settings = RenveDex.Properties.Settings.Default;
-            settings["relay_url"] = BaseUrl;
-            settings["IdentitySignInUrl"] = BaseUrl;
-            settings["AnonymousSignInUrl"] = BaseUrl;
+            // As defaults, so that the client's own save-and-reload of its settings keeps them.
+            foreach (string name in new[] { "relay_url", "IdentitySignInUrl", "AnonymousSignInUrl" })
+            {
+                RenveDex.Properties.Settings.Default.Properties[name].DefaultValue = BaseUrl;
+                RenveDex.Properties.Settings.Default[name] = BaseUrl;
+            }
         }
 
         /// <summary>Answers METHOD /path (query ignored) with the status and JSON body until changed.</summary>

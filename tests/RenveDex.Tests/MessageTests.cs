@@ -10,7 +10,7 @@ namespace RenveDex.Tests
     {
         public MessageTests()
         {
-            Properties.Settings.Default.Properties["IdentitySignInUrl"].DefaultValue = LocalServer.Instance.BaseUrl;
+            LocalServer.Instance.Reset();
         }
 
         [Theory]

@@ -129,7 +129,6 @@ namespace RenveDex.Tests
         public void UpgradeIsRequiredOnlyForANewerAppcastVersion(string version, bool autoUpgrade, bool required)
         {
             Properties.Settings.Default.Properties["SparkleUrl"].DefaultValue = server.BaseUrl + "appcast.xml";
-            Properties.Settings.Default.Properties["IdentitySignInUrl"].DefaultValue = server.BaseUrl;
             server.Answer("GET", "/features", 404, "{}");
             Assert.NotNull(EvmevoUpgradeManager.Instance);
             Thread.Sleep(500); // the manager's own first feature query fails before the check
