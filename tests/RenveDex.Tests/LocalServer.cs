@@ -43,7 +43,12 @@ namespace RenveDex.Tests
             listener.Prefixes.Add(BaseUrl);
             listener.Start();
             new Thread(Serve) { IsBackground = true }.Start();
+            PointSettings();
+        }
 
+        // Again on every Reset: the product's ConfigManager.Save reloads the settings, which drops these.
+        private void PointSettings()
+        {
             var settings = RenveDex.Properties.Settings.Default;
             settings["relay_url"] = BaseUrl;
             settings["IdentitySignInUrl"] = BaseUrl;
@@ -72,6 +77,7 @@ namespace RenveDex.Tests
         {
             answers.Clear();
             while (Requests.TryTake(out _)) { }
+            PointSettings();
         }
 
         /// <summary>The next request for METHOD /path, waiting up to five seconds.</summary>
