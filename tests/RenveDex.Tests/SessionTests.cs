@@ -15,6 +15,12 @@ namespace RenveDex.Tests
 
         public SessionTests()
         {
+            SignedOut(server);
+        }
+
+        /// <summary>No session, no token, endpoints at the local server; the native (not the browser-hosted) mode.</summary>
+        internal static void SignedOut(LocalServer server)
+        {
             CredentialsManager.Instance.ClearSession();
             CredentialsManager.Instance.ResetCredentials();
             UserManager.ResetMock();
@@ -22,14 +28,15 @@ namespace RenveDex.Tests
             server.PointEndpoints();
             RenveDex.Properties.Settings.Default["TokenCookieName"] = "session_token";
             RenveDex.Properties.Settings.Default["DesktopExpressEnabled"] = "false";
-            RenveDex.Properties.Settings.Default["AnonymousChatURI"] = server.BaseUrl;
             RestRequestManager.ResetMock();
         }
 
         /// <summary>The service config a session carries: every service under its own path of the local server.</summary>
-        private string Config => string.Format("{{\"Push\":{{\"WebsocketUrl\":\"{0}push/\",\"ReachabilityUrl\":\"{0}reach/\"}},"
+        internal static string ConfigFor(string b) => string.Format("{{\"Push\":{{\"WebsocketUrl\":\"{0}push/\",\"ReachabilityUrl\":\"{0}reach/\"}},"
             + "\"Messaging\":{{\"RestUrl\":\"{0}chat/\"}},\"Conference\":{{\"RestUrl\":\"{0}ccp/\"}},\"Contacts\":{{\"RestUrl\":\"{0}contacts/\"}},"
-            + "\"Presence\":{{\"RestUrl\":\"{0}presence/\"}},\"Profile\":{{\"RestUrl\":\"{0}profile/\"}},\"Feature\":{{\"RestUrl\":\"{0}feature/\"}}}}", server.BaseUrl);
+            + "\"Presence\":{{\"RestUrl\":\"{0}presence/\"}},\"Profile\":{{\"RestUrl\":\"{0}profile/\"}},\"Feature\":{{\"RestUrl\":\"{0}feature/\"}}}}", b);
+
+        private string Config => ConfigFor(server.BaseUrl);
 
         // The answer carries no device, so Init ends before the native client start (absent under Mono).
         [Fact]
@@ -57,7 +64,7 @@ namespace RenveDex.Tests
             LoginHelper.TryLogin(() => reason = "signed in", err => reason = err);
 
             Assert.Equal("Credential is invalid", reason);
-            Assert.False(server.Requests.TryTake(out _, 500));
+            Assert.Throws<TimeoutException>(() => server.Next("POST", "/sessions"));
         }
 
         // A saved token without a stored session: the token opens a new session.
