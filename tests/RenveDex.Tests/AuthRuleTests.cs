@@ -1,5 +1,7 @@
 using System;
+using System.Net.Sockets;
 using System.Text;
+using System.Threading;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
 using RenveDex.Helpers;
@@ -52,8 +54,18 @@ namespace RenveDex.Tests
             UserManager.Instance.IdentitySession = new IdentitySession { SessionId = "sess-1" };
             RestRequestManager.Instance.Init("jwt-old");
             server.Answer("POST", "/tokens", 500, "{}");
-            var first = Failure(err => Token.Refresh(() => { }, err));
-            var second = Failure(err => Token.Refresh(() => { }, err));
+            Task<IEvmevoRepositoryError> first, second;
+            // The server answers one request at a time: one whose body is still coming keeps the refresh in flight.
+            using (var held = new TcpClient("127.0.0.1", new Uri(server.BaseUrl).Port))
+            {
+                var head = Encoding.ASCII.GetBytes("POST /held HTTP/1.1\r\nHost: 127.0.0.1\r\nContent-Length: 1\r\n\r\n");
+                held.GetStream().Write(head, 0, head.Length);
+                Thread.Sleep(300);
+                first = Failure(err => Token.Refresh(() => { }, err));
+                second = Failure(err => Token.Refresh(() => { }, err));
+                held.GetStream().WriteByte((byte)'x');
+                server.Next("POST", "/held");
+            }
 
             server.Next("POST", "/tokens");
             Assert.True(Task.WaitAll(new Task[] { first, second }, 5000));

@@ -3,6 +3,7 @@ using System.Threading.Tasks;
 using Newtonsoft.Json;
 using RenveDex.Helpers;
 using RenveDex.Managers;
+using RenveDex.Managers.Juggernaut;
 using RenveDex.Models;
 using RenveDex.Models.Repositories;
 using Xunit;
@@ -55,6 +56,8 @@ namespace RenveDex.Tests
             Assert.Equal("sess-1", saved.SessionId);
             Assert.Equal(server.BaseUrl + "chat/", saved.ServiceConfig.MessagingConfig.RestUrl);
             Assert.Equal("sess-1", UserManager.Instance.IdentitySession.SessionId);
+            server.Next("GET", "/push/socket.io/1/");
+            JuggernautManager.Instance.Cleanup();
         }
 
         [Fact]
@@ -80,6 +83,8 @@ namespace RenveDex.Tests
             Assert.True(CredentialsManager.Instance.TryGetSession(out IdentitySession saved));
             Assert.Equal("sess-3", saved.SessionId);
             Assert.Equal("jwt-3", CredentialsManager.Instance.GetCredentials());
+            server.Next("GET", "/push/socket.io/1/");
+            JuggernautManager.Instance.Cleanup();
         }
 
         // Guest join: the session the server hands back is refused while the meeting cannot be joined.
