@@ -56,9 +56,10 @@ namespace RenveDex.Tests
             server.Answer("POST", "/tokens", 500, "{}");
             Task<IEvmevoRepositoryError> first, second;
             // The server answers one request at a time: one whose body is still coming keeps the refresh in flight.
-            using (var held = new TcpClient("127.0.0.1", new Uri(server.BaseUrl).Port))
+            var local = new Uri(server.BaseUrl);
+            using (var held = new TcpClient(local.Host, local.Port))
             {
-                var head = Encoding.ASCII.GetBytes("POST /held HTTP/1.1\r\nHost: 127.0.0.1\r\nContent-Length: 1\r\n\r\n");
+                var head = Encoding.ASCII.GetBytes("POST /held HTTP/1.1\r\nHost: " + local.Authority + "\r\nContent-Length: 1\r\n\r\n");
                 held.GetStream().Write(head, 0, head.Length);
                 Thread.Sleep(300);
                 first = Failure(err => Token.Refresh(() => { }, err));

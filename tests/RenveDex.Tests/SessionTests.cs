@@ -1,6 +1,5 @@
 using System;
 using System.Threading.Tasks;
-using Newtonsoft.Json;
 using RenveDex.Helpers;
 using RenveDex.Managers;
 using RenveDex.Managers.Juggernaut;
@@ -93,12 +92,13 @@ namespace RenveDex.Tests
         [InlineData("{\"call\":{\"participations\":[]},\"ended_at\":\"2026-01-01T00:00:00Z\"}", 10002)]
         public void GuestJoinByPinPostsToConferenceEndpoint(string meeting, int code)
         {
-            server.Answer("POST", "/anonymous_sessions", 200, "{\"Session\":{\"Session\":{\"SessionId\":\"anon-1\",\"SessionToken\":\"jwt-a\"}},"
+            server.Answer("POST", "/ccp/anonymous_sessions", 200, "{\"Session\":{\"Session\":{\"SessionId\":\"anon-1\",\"SessionToken\":\"jwt-a\"}},"
                 + "\"principal\":{\"id\":\"p-9\"},\"meeting\":" + meeting + "}");
+            EndpointManager.Instance.UpdateEndpoint(Endpoint.CCP, server.BaseUrl + "ccp/");
             var done = new TaskCompletionSource<IEvmevoRepositoryError>();
             UserManager.Instance.AnonymousLogin("1234567890", "Guest", ok => done.SetException(new Exception("joined")), err => done.SetResult(err));
 
-            var body = server.Next("POST", "/anonymous_sessions").Body;
+            var body = server.Next("POST", "/ccp/anonymous_sessions").Body;
             Assert.Contains("\"passcode\":\"1234567890\"", body);
             Assert.Contains("\"full_name\":\"Guest\"", body);
             Assert.Contains("\"device_platform\":\"windows\"", body);
