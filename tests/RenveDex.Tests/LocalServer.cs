@@ -43,8 +43,12 @@ namespace RenveDex.Tests
             listener.Prefixes.Add(BaseUrl);
             listener.Start();
             new Thread(Serve) { IsBackground = true }.Start();
+            PointSettings();
+        }
 
-            // As defaults, so that the client's own save-and-reload of its settings keeps them.
+        // As defaults, so that the client's own save-and-reload of its settings keeps them; again on every Reset.
+        private void PointSettings()
+        {
             foreach (string name in new[] { "relay_url", "IdentitySignInUrl", "AnonymousSignInUrl" })
             {
                 RenveDex.Properties.Settings.Default.Properties[name].DefaultValue = BaseUrl;
@@ -74,6 +78,7 @@ namespace RenveDex.Tests
         {
             answers.Clear();
             while (Requests.TryTake(out _)) { }
+            PointSettings();
         }
 
         /// <summary>The next request for METHOD /path, waiting up to five seconds.</summary>
