@@ -92,7 +92,7 @@ namespace RenveDex.Models.Serialization
             {
                 foreach(JsonData o in array)
                 {
-                    Object model = ReadEvmevoModel(listType, o);	
+                    dynamic model = ReadEvmevoModel(listType, o);	
                     list.Add(model);
                 }
             }
@@ -100,7 +100,7 @@ namespace RenveDex.Models.Serialization
             {				
                 foreach(JsonData el in array)
                 {
-                    Object values = ReadPrimitiveValue(listType, el);
+                    dynamic values = ReadPrimitiveValue(listType, el);
                     list.Add(values);
                 }
             }
