@@ -107,6 +107,28 @@ namespace RenveDex.Tests
         }
 
         [Theory]
+        [InlineData(false, "AdHocMeeting", true, true, false)]
+        [InlineData(true, "AdHocMeeting", false, false, true)]
+        [InlineData(true, "Scheduled", false, false, false)]
+        [InlineData(true, "Scheduled", true, false, true)]
+        [InlineData(true, "Scheduled", false, true, true)]
+        public void OnlyNoisyMeetingsRingAndOthersScheduledNeedForceOrThisDevice(bool noisy, string klass, bool forceRing, bool callThisDevice, bool rings)
+        {
+            var meeting = EvmevoSerialization.Instance.FromWire<Meeting>("{\"id\":\"m1\",\"klass\":\"" + klass + "\",\"noisy?\":" + (noisy ? "true" : "false") + "}");
+            meeting.ForceRing = forceRing;
+            bool saved = ConfigManager.AppSettings.CallThisDevice;
+            ConfigManager.AppSettings.CallThisDevice = callThisDevice;
+            try
+            {
+                Assert.Equal(rings, UserManager.Instance.IsRingable(meeting));
+            }
+            finally
+            {
+                ConfigManager.AppSettings.CallThisDevice = saved;
+            }
+        }
+
+        [Theory]
         [InlineData(CallParticipationStatus.online, true, false, true)]
         [InlineData(CallParticipationStatus.checked_in, true, false, false)]
         [InlineData(CallParticipationStatus.invited, false, true, true)]

@@ -159,6 +159,20 @@ namespace RenveDex.Tests
         }
 
         [Fact]
+        public void IncomingRingFetchesTheMeetingAndRings()
+        {
+            server.Answer("GET", "/meetings/m5", 200, "{\"id\":\"m5\",\"klass\":\"Scheduled\",\"noisy?\":true,\"summary\":\"Review\"}");
+            var incoming = On<IncomingCallEvent>();
+
+            MeetingManager.Instance.RetrieveMeeting(new ExpressRing { MeetingID = "m5", ForceRing = true });
+
+            server.Next("GET", "/meetings/m5");
+            var meeting = Got(incoming).Meeting;
+            Assert.Equal("m5", meeting.Id);
+            Assert.Equal("Review", meeting.Summary);
+        }
+
+        [Fact]
         public void RunningLateReloadsTheCallAndPostsTheDelay()
         {
             server.Answer("GET", "/calls/c1", 200, "{\"id\":\"c1\",\"present_count\":2}");
@@ -168,6 +182,8 @@ namespace RenveDex.Tests
 
             server.Next("GET", "/calls/c1");
             Assert.Contains("\"ring_in\":300", server.Next("POST", "/calls/c1/running_late_actions").Body);
+            // SendRunningLate reports nothing back; let its replies finish before the run may end.
+            System.Threading.Thread.Sleep(500);
         }
 
         [Fact]
