@@ -28,7 +28,6 @@ namespace RenveDex.Tests
         {
             EventManager.Instance.UnregisterAll(this);
             UserManager.Instance.IdentitySession = null;
-            ConfigManager.AppSettings.AlwaysUseMicAndSpeakers = false;
         }
 
         private TaskCompletionSource<T> On<T>()
