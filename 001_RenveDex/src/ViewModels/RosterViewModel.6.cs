@@ -368,6 +368,8 @@ namespace RenveDex.ViewModels
             SomeonePresenting = presenterProfile;
             if (newPresenter && !isViewing)
                 ShowScreenNotification(presenterProfile);
+            else if (newPresenter)
+                ShowScreenPresenterSwitchNotification(presenterProfile);
             else if (presenterProfile == null && isViewing)
                 IsViewing = false;
             RaisePropertyChanged(() => IsCallAdmin);
@@ -381,6 +383,26 @@ namespace RenveDex.ViewModels
                 UIRunner.Instance.Invoke(() =>
                 {
                     var viewModel = win.DataContext as ScreenNotificationViewModel;
+                    if (viewModel != null)
+                    {
+                        viewModel.Profile = presenter;
+                        viewModel.RosterViewModel = this;
+                    }
+                });
+            }, null);
+        }
+
+        /// <summary>
+        /// While a shared screen is viewed, another attendee took over presenting.
+        /// </summary>
+        private void ShowScreenPresenterSwitchNotification(Profile presenter)
+        {
+            WindowManager.Instance.ShowNotificationWindow(typeof(ScreenPresenterSwitchNotification), win =>
+            {
+                _screenPresenterSwitchNotificationWindow = win;
+                UIRunner.Instance.Invoke(() =>
+                {
+                    var viewModel = win.DataContext as ScreenPresenterSwitchNotificationViewModel;
                     if (viewModel != null)
                     {
                         viewModel.Profile = presenter;
@@ -533,6 +555,8 @@ namespace RenveDex.ViewModels
                 WindowManager.Instance.CloseNotificationWindow(reconnectingStatusDialog, null);
             if (_screenNotificationWindow != null)
                 WindowManager.Instance.CloseNotificationWindow(_screenNotificationWindow, null);
+            if (_screenPresenterSwitchNotificationWindow != null)
+                WindowManager.Instance.CloseNotificationWindow(_screenPresenterSwitchNotificationWindow, null);
             CurrentParticipant = null;
             SomeonePresenting = null;
             CurrentMeetingRoom = null;
