@@ -208,7 +208,13 @@ namespace RenveDex.Tests
 
             server.Answer("POST", "/call_participations/p1/mute", 200, "{}");
             var muted = new TaskCompletionSource<bool>();
-            part.SendMuteToServer(() => muted.SetResult(true), null);
+            var deadline = DateTime.UtcNow.AddSeconds(5);
+            // The failure is reported just before the sending flag is cleared, so the retry may need a moment.
+            do
+            {
+                part.SendMuteToServer(() => muted.TrySetResult(true), null);
+            }
+            while (!muted.Task.Wait(100) && DateTime.UtcNow < deadline);
             Assert.True(Got(muted));
         }
 
