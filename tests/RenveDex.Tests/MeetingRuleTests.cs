@@ -39,8 +39,10 @@ namespace RenveDex.Tests
         {
             Assert.Equal(pin, Newtonsoft.Json.JsonConvert.DeserializeObject<ExpressMeetingPIN>(json).PinID);
             StartCallEvent started = null;
-            EventManager.Instance.Register<StartCallEvent>(this, e => started = e);
+            Action<StartCallEvent> handler = e => started = e;
+            EventManager.Instance.Register(this, handler);
             new JsDesktopCallbackHelper().onStartMeeting(json);
+            GC.KeepAlive(handler);
             Assert.Equal(oneTime, started.UseOneTimePIN);
         }
 
@@ -101,8 +103,10 @@ namespace RenveDex.Tests
         public void WebAppMeetingTypeChoosesTheClassToJoin(string type, Meeting.MeetingClass expected)
         {
             JoinedCallEvent joined = null;
-            EventManager.Instance.Register<JoinedCallEvent>(this, e => joined = e);
+            Action<JoinedCallEvent> handler = e => joined = e;
+            EventManager.Instance.Register(this, handler);
             new JsDesktopCallbackHelper().onShowJoinForMeeting("{\"id\":\"m9\",\"title\":\"Sync\",\"type\":\"" + type + "\"}");
+            GC.KeepAlive(handler);
             Assert.Equal(expected, joined.Meeting.Class);
         }
 

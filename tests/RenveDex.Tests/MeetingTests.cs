@@ -33,8 +33,17 @@ namespace RenveDex.Tests
         private TaskCompletionSource<T> On<T>()
         {
             var seen = new TaskCompletionSource<T>();
-            EventManager.Instance.Register<T>(this, e => seen.TrySetResult(e));
+            Listen<T>(e => seen.TrySetResult(e));
             return seen;
+        }
+
+        // The event bus holds its handlers weakly; the test keeps them alive until it ends.
+        private readonly List<Delegate> handlers = new List<Delegate>();
+
+        private void Listen<T>(Action<T> handler)
+        {
+            handlers.Add(handler);
+            EventManager.Instance.Register<T>(this, handler);
         }
 
         private static T Got<T>(TaskCompletionSource<T> source)
@@ -130,7 +139,7 @@ namespace RenveDex.Tests
         {
             server.Answer("POST", "/ad_hoc_meetings", 500, "{}");
             var states = new System.Collections.Concurrent.BlockingCollection<bool>();
-            EventManager.Instance.Register<RefreshCallButtonStatusEvent>(this, e => states.Add(e.IsEnabled));
+            Listen<RefreshCallButtonStatusEvent>(e => states.Add(e.IsEnabled));
             var outgoing = On<OutgoingCallEvent>();
 
             MeetingManager.Instance.StartAdhocMeeting(null, new List<string> { "+12065550100" });
