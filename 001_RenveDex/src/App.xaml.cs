@@ -69,7 +69,10 @@ namespace RenveDex
             LoginHelper.TryLogin(() =>
             {
                 EventManager.Instance.Send(new LoginCompletedEvent());
-                ipc.HandleArguments(e.Args);
+                if (e.Args.Length > 0)
+                {
+                    ipc.HandleArguments(e.Args);
+                }
             }, err => UIRunner.Instance.BeginInvoke(() =>
             {
                 if (e.Args.Length > 0)

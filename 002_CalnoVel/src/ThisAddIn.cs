@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using System.Windows.Media;
 using System.Windows.Threading;
 using CalnoVel.Managers;
 using CalnoVel.Models;
@@ -77,7 +76,10 @@ namespace CalnoVel
             {
                 new System.Windows.Application { ShutdownMode = System.Windows.ShutdownMode.OnExplicitShutdown };
             }
-            System.Windows.Application.Current.Resources["OpenSansFontFamily"] = new FontFamily("Open Sans");
+            System.Windows.Application.Current.Resources.MergedDictionaries.Add(new System.Windows.ResourceDictionary
+            {
+                Source = new Uri("/CalnoVel;component/Resources/Fonts.xaml", UriKind.Relative)
+            });
 
             AppVM = new AppViewModel();
 

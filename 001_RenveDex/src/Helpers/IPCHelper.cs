@@ -48,6 +48,11 @@ namespace RenveDex.Helpers
 		public void HandleArguments(string[] args)
 		{
 			EventManager.Instance.Send(new AppDataReceivedEvent { Data = string.Join(" ", args) });
+			if (args.Length == 0 && UserManager.Instance.GetUser() != null)
+			{
+				// A second start with nothing to hand on brings the signed-in client forward.
+				EventManager.Instance.Send(new ShowMainWindowEvent());
+			}
 			foreach (string arg in args)
 			{
 				if (string.Equals(arg, "/So", StringComparison.OrdinalIgnoreCase))

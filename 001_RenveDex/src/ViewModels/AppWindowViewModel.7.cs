@@ -324,6 +324,8 @@ namespace RenveDex.ViewModels
         {
             var current = (AbstractConversationViewModel)_currentConversationViewModel ?? _currentFavoriteConversationViewModel ?? (AbstractConversationViewModel)_currentRoomViewModel;
             current?.MarkAllMessagesAsRead();
+            // Onboarding tips are offered while the user is at the main window; the manager shows them at most daily.
+            System.Threading.Tasks.Task.Run(() => EventManager.Instance.Send(new OnboardingTaskEvent()));
         }
 
         private void OnMainWindowDeactivated()

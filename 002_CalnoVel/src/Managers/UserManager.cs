@@ -227,6 +227,7 @@ namespace CalnoVel.Managers
                         LogManager.Instance.LogError(msg);
                         var reason = new KeyValuePair<string, string>("reason", msg);
                         MetricsManager.Instance.SendCustomEvent(MetricsManagerEventType.LogoutError, new List<KeyValuePair<string, string>>() { reason });
+                        error(msg);
                     },
                     true, false, false);
             }

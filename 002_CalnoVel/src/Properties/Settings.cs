@@ -35,6 +35,7 @@ namespace CalnoVel.Properties
         }
 
         [global::System.Configuration.UserScopedSettingAttribute()]
+        [global::System.Configuration.DefaultSettingValueAttribute("")]
         public string DialInInfo
         {
             get { return (string)this["DialInInfo"]; }

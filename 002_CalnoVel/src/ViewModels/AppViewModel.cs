@@ -1019,6 +1019,7 @@ namespace CalnoVel.ViewModels
             Properties.Settings.Default.Password = string.Empty;
             Properties.Settings.Default.ProtectedAuthToken = string.Empty;
             Properties.Settings.Default.Save();
+            CredentialsManager.Instance.ClearPassword();
 
             settingsWindow.Close();
 
