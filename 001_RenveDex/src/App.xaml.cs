@@ -77,6 +77,7 @@ namespace RenveDex
             {
                 if (e.Args.Length > 0)
                 {
+                    ipc.QuitAfterGuestCall = true;
                     ipc.HandleArguments(e.Args);
                     return;
                 }

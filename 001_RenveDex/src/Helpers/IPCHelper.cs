@@ -42,6 +42,11 @@ namespace RenveDex.Helpers
 		}
 
 		/// <summary>
+		/// Set when the client was started only to join a meeting by its link as a guest: it quits after the call.
+		/// </summary>
+		public bool QuitAfterGuestCall { get; set; }
+
+		/// <summary>
 		/// The start's arguments, given to this instance or handed on by a second one: the jump list's /So and
 		/// /Q, the sign-in scheme carrying a session token, or a link of that scheme with a meeting's pin and name.
 		/// </summary>
@@ -99,7 +104,7 @@ namespace RenveDex.Helpers
 					{
 						joinByPin(meeting_pin, displayName);
 					});
-				}, false);
+				}, QuitAfterGuestCall);
 		}
 	}
 
