@@ -14,11 +14,31 @@ namespace CalnoVel.Views
         {
             InitializeComponent();
             browser.Navigating += (s, e) => EventManager.Instance.Send(new WebBrowserNavigatingEvent { Url = e.Url.ToString() });
-            browser.Navigated += (s, e) => EventManager.Instance.Send(new WebBrowserNavigatedEvent());
+            browser.Navigated += (s, e) => SendNavigated(e.Url.OriginalString);
             browser.DocumentCompleted += (s, e) => SendAutoNavigation();
         }
 
         private bool autoNavigationStarted;
+
+        /// <summary>
+        /// The browser shows its own page instead of the one asked for when the certificate is invalid or the
+        /// navigation was cancelled.
+        /// </summary>
+        private static void SendNavigated(string url)
+        {
+            if (url.StartsWith("res://ieframe.dll/invalidcert.htm", System.StringComparison.OrdinalIgnoreCase))
+            {
+                EventManager.Instance.Send(new WebBrowserInvalidCertEvent());
+            }
+            else if (url.StartsWith("res://ieframe.dll/navcancl.htm", System.StringComparison.OrdinalIgnoreCase))
+            {
+                EventManager.Instance.Send(new WebBrowserNavigationCancelledEvent());
+            }
+            else
+            {
+                EventManager.Instance.Send(new WebBrowserNavigatedEvent());
+            }
+        }
 
         public void NavigateFirstPage()
         {
