@@ -130,7 +130,9 @@ namespace RenveDex
             windows.Register(typeof(RoomsPickerView), typeof(RoomsPickerViewModel));
             windows.Register(typeof(RosterView), typeof(RosterViewModel));
             windows.Register(typeof(SaveAttachmentView), typeof(SaveAttachmentViewModel));
+            windows.Register(typeof(Views.ScreenClientView), typeof(ScreenClientViewModel));
             windows.Register(typeof(ScheduleDialogView), typeof(ScheduleDialogViewModel));
+            windows.Register(typeof(SendCallTonesView), typeof(SendCallTonesViewModel));
             windows.Register(typeof(SettingsView), typeof(SettingsViewModel));
             windows.Register(typeof(SignInWithPingIdentityView), typeof(SignInWithPingIdentityViewModel));
             windows.Register(typeof(SignOutView), typeof(SignOutViewModel));

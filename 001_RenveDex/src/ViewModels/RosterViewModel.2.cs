@@ -652,6 +652,7 @@ namespace RenveDex.ViewModels
                 scvm.ResetScreenShareImage();
                 scvm.SetProperties(this, false);
                 sc.View();
+                WindowManager.Instance.ShowWindow(typeof(ScreenClientViewModel), scvm, typeof(RosterViewModel));
 
                 if (screenPan != null)
                 {

@@ -240,6 +240,8 @@ namespace RenveDex.ViewModels
                 JSInjectionHelper.ShowDevTool(HostedBrowserID);
         }
 
+        public ICommand SendCallTonesCommand => new DelegateCommand(() => WindowManager.Instance.ShowWindow(typeof(SendCallTonesViewModel), new SendCallTonesViewModel(CurrentMeeting?.Call), typeof(RosterViewModel)));
+
         public ICommand EnterModeratorPasscode
         {
             get { return new DelegateCommand(enterModeratorPasscode); }

@@ -60,6 +60,7 @@ namespace RenveDex.ViewModels
             ExitFullScreenCommand = new DelegateCommand(ExitFullScreen);
             IncreaseScaleCommand = new DelegateCommand(OnIncreaseScale);
             DecreaseScaleCommand = new DelegateCommand(OnDecreaseScale);
+            WindowClosingCommand = new DelegateCommand(OnCloseScreenView);
         }
 
         /// <summary>
