@@ -60,7 +60,8 @@ namespace RenveDex.ViewModels
             ExitFullScreenCommand = new DelegateCommand(ExitFullScreen);
             IncreaseScaleCommand = new DelegateCommand(OnIncreaseScale);
             DecreaseScaleCommand = new DelegateCommand(OnDecreaseScale);
-            WindowClosingCommand = new DelegateCommand(OnCloseScreenView);
+            // Runs after ScreenWindowBehavior on closing, so viewing is stopped once.
+            WindowClosingCommand = new DelegateCommand(OnCloseScreenView, () => RosterVM != null && RosterVM.IsViewing);
         }
 
         /// <summary>
