@@ -471,6 +471,8 @@ namespace RenveDex.Controls
             rt.Document.Blocks.Add(table);
 
             rt.Padding = new Thickness(0, 0, 0, 5);
+            // Messages already in the new source are shown at once; later changes come through RowsCollectionChanged.
+            if (e.NewValue is IList rows) OnRowsChanged(NotifyCollectionChangedAction.Add, null, rows);
 
         }
 

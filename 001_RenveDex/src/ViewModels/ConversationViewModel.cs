@@ -491,6 +491,7 @@ namespace RenveDex.ViewModels
             Conversation = conversationModel;
             
             SendCommand = new DelegateCommand(OnSend, CanExecuteSend);
+            MessageLoadedCommand = new DelegateCommand(MarkAllMessagesAsRead);
             KeyDownCommand = new DelegateCommandWithParam<KeyEventArgs>(OnKeyDown);
             LoadMessageHistoryCommand = new DelegateCommandWithParam<string>(OnLoadMessageHistory);
             MessageMembersEnteredCommand = new DelegateCommand(OnMessageMembersEntered, null);
