@@ -15,7 +15,11 @@ namespace RenveDex.Tests
         {
             server.Reset();
             var settings = (System.Configuration.SettingsBase)typeof(MeetingPinHelper).Assembly.GetType("CalnoVel.Properties.Settings").GetProperty("Default").GetValue(null);
-            settings["RelayUrl"] = server.BaseUrl;
+            foreach (var name in new[] { "IdentitySignInUrl", "RelayUrl", "TokenCookieName" })
+            {
+                settings.Properties[name].DefaultValue = name == "TokenCookieName" ? "session_token" : server.BaseUrl;
+                settings[name] = settings.Properties[name].DefaultValue;
+            }
             EndpointManager.Instance.Init(new IdentitySession
             {
                 ServiceConfig = new ServiceConfig { ConferenceConfig = new ConferenceConfig { RestUrl = server.BaseUrl }, ProfileConfig = new ProfileConfig { RestUrl = server.BaseUrl } }
@@ -41,6 +45,76 @@ namespace RenveDex.Tests
             Assert.True(done.Task.Wait(5000));
             Assert.Equal("Join the meeting", done.Task.Result);
             Assert.Equal(new[] { "pin+123@meet.example" }, addresses);
+        }
+
+        [Fact]
+        public void SignInCreatesTheSessionAndLoadsVanityNameAndScheduleInfo()
+        {
+            string config = "{\"Conference\":{\"RestUrl\":\"" + server.BaseUrl + "ccp/\"},\"Profile\":{\"RestUrl\":\"" + server.BaseUrl + "\"}}";
+            server.Answer("POST", "/sessions", 201, "{\"Session\":{\"SessionId\":\"s-1\",\"SessionToken\":\"jwt-1\",\"Profile\":{\"id\":\"p-1\"},\"ServiceConfig\":" + config + "}}");
+            server.Answer("GET", "/ccp/vanity_names", 200, "{\"name\":\"ann\",\"passcode\":\"1234567890\"}");
+            server.Answer("GET", "/ccp/schedule_meeting_support/p-1/personal_pin_info", 200, "{\"scheduling_address\":\"pin+1@meet.example\"}");
+            var done = new TaskCompletionSource<IdentitySession>();
+
+            UserManager.Instance.CreateIdentitySession("sso-token", s => done.SetResult(s), err => done.SetException(new System.Exception(err)));
+
+            Assert.Contains("Token=sso-token", server.Next("POST", "/sessions").Query);
+            server.Next("GET", "/ccp/vanity_names");
+            server.Next("GET", "/ccp/schedule_meeting_support/p-1/personal_pin_info");
+            Assert.True(done.Task.Wait(5000));
+            var profile = done.Task.Result.Profile;
+            Assert.Equal("ann", profile.VanityName.Name);
+            Assert.Equal("pin+1@meet.example", profile.ScheduleMeetingInfo.SchedulingAddress);
+            Assert.Same(done.Task.Result, UserManager.Instance.IdentitySession);
+        }
+
+        [Fact]
+        public void SignOutDeletesTheSessionAndClearsIt()
+        {
+            server.Answer("DELETE", "/sessions", 200, "{}");
+            UserManager.Instance.IdentitySession = new IdentitySession { SessionId = "s-1" };
+            var done = new TaskCompletionSource<bool>();
+
+            UserManager.Instance.Logout(() => done.SetResult(true), err => done.SetException(new System.Exception(err)));
+
+            server.Next("DELETE", "/sessions");
+            Assert.True(done.Task.Wait(5000));
+            Assert.Null(UserManager.Instance.IdentitySession);
+        }
+
+        [Fact]
+        public void FailedSignOutReachesTheCallerAndStillClearsTheSession()
+        {
+            server.Answer("DELETE", "/sessions", 500, "{}");
+            UserManager.Instance.IdentitySession = new IdentitySession { SessionId = "s-1" };
+            var failed = new TaskCompletionSource<string>();
+
+            UserManager.Instance.Logout(() => failed.SetResult("ok"), err => failed.SetResult(err));
+
+            server.Next("DELETE", "/sessions");
+            Assert.True(failed.Task.Wait(5000));
+            Assert.Contains("500", failed.Task.Result);
+            Assert.Null(UserManager.Instance.IdentitySession);
+        }
+
+        [Fact]
+        public void GeneralErrorIsSentAsAnErrorEvent()
+        {
+            UserManager.Instance.IdentitySession = new IdentitySession { Profile = new Profile { Id = "p-1" } };
+            var sent = new List<string>();
+            System.Action<RenveDex.Events.ErrorEvent> handler = e => sent.Add(e.Message);
+            RenveDex.Managers.EventManager.Instance.Register(this, handler);
+            try
+            {
+                new CalnoVel.Models.Repositories.EvmevoRestRepositoryError { Code = 401, Message = "{}" }.ShowGeneralError();
+                System.GC.KeepAlive(handler);
+                Assert.Equal(new[] { "HTTP Error (401). You are not authorized to do this." }, sent);
+            }
+            finally
+            {
+                RenveDex.Managers.EventManager.Instance.UnregisterAll(this);
+                UserManager.Instance.IdentitySession = null;
+            }
         }
 
         [Fact]

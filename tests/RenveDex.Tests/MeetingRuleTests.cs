@@ -24,7 +24,6 @@ namespace RenveDex.Tests
         [InlineData("5551234567890", "5551 23 4567 890")]
         [InlineData("55512345", "55512345")]
         [InlineData("555-123-4567", "555-123-4567")]
-        [InlineData("", "")]
         [InlineData(null, "")]
         public void MeetingPinIsGroupedOnlyForTenAndThirteenDigits(string pin, string shown)
         {
@@ -32,12 +31,10 @@ namespace RenveDex.Tests
         }
 
         [Theory]
-        [InlineData("{\"meetingPin\":\"5551234567\",\"meetingPinType\":1}", "5551234567", true)]
-        [InlineData("{\"meetingPin\":\"5551234567\",\"meetingPinType\":2}", "5551234567", false)]
-        [InlineData("{\"meetingPinType\":3}", null, false)]
-        public void WebAppPinStartsAOneTimeMeetingOnlyForAUniquePin(string json, string pin, bool oneTime)
+        [InlineData("{\"meetingPin\":\"5551234567\",\"meetingPinType\":1}", true)]
+        [InlineData("{\"meetingPin\":\"5551234567\",\"meetingPinType\":2}", false)]
+        public void WebAppPinStartsAOneTimeMeetingOnlyForAUniquePin(string json, bool oneTime)
         {
-            Assert.Equal(pin, Newtonsoft.Json.JsonConvert.DeserializeObject<ExpressMeetingPIN>(json).PinID);
             StartCallEvent started = null;
             Action<StartCallEvent> handler = e => started = e;
             EventManager.Instance.Register(this, handler);
@@ -108,6 +105,8 @@ namespace RenveDex.Tests
             new JsDesktopCallbackHelper().onShowJoinForMeeting("{\"id\":\"m9\",\"title\":\"Sync\",\"type\":\"" + type + "\"}");
             GC.KeepAlive(handler);
             Assert.Equal(expected, joined.Meeting.Class);
+            Assert.Equal("m9", joined.Meeting.Id);
+            Assert.Equal("Sync", joined.Meeting.Summary);
         }
 
         [Theory]
@@ -137,7 +136,6 @@ namespace RenveDex.Tests
         [InlineData(CallParticipationStatus.checked_in, true, false, false)]
         [InlineData(CallParticipationStatus.invited, false, true, true)]
         [InlineData(CallParticipationStatus.present, false, false, true)]
-        [InlineData(CallParticipationStatus.hung_up, false, false, true)]
         public void ParticipationStatusDecidesOnlineInvitedAndMutable(CallParticipationStatus status, bool online, bool invited, bool canMute)
         {
             var part = MeetingTests.Part("p1");

@@ -75,7 +75,7 @@ namespace RenveDex.Tests
         }
 
         [Fact]
-        public void JoinableMeetingsAreListedAndOneIsJoined()
+        public void JoinableMeetingsAreListed()
         {
             server.Answer("GET", "/joinable_meetings", 200, "[{\"id\":\"m1\",\"summary\":\"Standup\",\"klass\":\"Scheduled\",\"joinable?\":true},{\"id\":\"m2\",\"klass\":\"AdHocMeeting\"}]");
             var listed = new TaskCompletionSource<IList<JoinableMeeting>>();
@@ -85,22 +85,11 @@ namespace RenveDex.Tests
             var meetings = Got(listed);
             Assert.Equal(new[] { "m1", "m2" }, new[] { meetings[0].Id, meetings[1].Id });
             Assert.Equal(Meeting.MeetingClass.Scheduled, meetings[0].Class);
-
-            var joined = On<JoinedCallEvent>();
-            new JsDesktopCallbackHelper().onShowJoinForMeeting("{\"id\":\"m1\",\"title\":\"Standup\",\"type\":\"scheduled\"}");
-            var e = Got(joined);
-            Assert.Equal("m1", e.Meeting.Id);
-            Assert.Equal("Standup", e.Meeting.Summary);
-            Assert.Equal(Meeting.MeetingClass.Scheduled, e.Meeting.Class);
         }
 
         [Fact]
         public void InstantMeetingIsCreatedWithAOneTimePin()
         {
-            var start = On<StartCallEvent>();
-            new JsDesktopCallbackHelper().onStartMeeting("{\"meetingPinType\":1}");
-            Assert.True(Got(start).UseOneTimePIN);
-
             server.Answer("POST", "/ad_hoc_meetings", 201, "{\"id\":\"m3\",\"klass\":\"AdHocMeeting\",\"joinable?\":true,\"passcode\":\"1234567890\"}");
             var created = new TaskCompletionSource<AdHocMeeting>();
             new AdHocMeeting { IsBridgeLocked = false, P2p = false, CreateBridgePasscode = true, Attendees = new List<Profile> { me } }

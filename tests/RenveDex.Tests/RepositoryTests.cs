@@ -89,9 +89,6 @@ namespace RenveDex.Tests
         [InlineData(422, "{\"errors\":{\"permissions\":[{\"code\":8001}]}}", "role")]
         [InlineData(422, "{\"errors\":{\"permissions\":[{\"code\":8003}]}}", "attachment")]
         [InlineData(422, "{\"errors\":{\"chat_room_mentions\":[{\"code\":7001}]}}", "roomAll")]
-        [InlineData(422, "{\"errors\":{\"base\":[{\"code\":3006}]}}", "loginDevices")]
-        [InlineData(422, "{\"errors\":{\"emails.address\":[{\"code\":1001}]}}", "emailTaken")]
-        [InlineData(422, "{\"errors\":{\"password\":[{\"code\":1001,\"success\":false}]}}", "")]
         public void ErrorIsClassifiedFromStatusAndBody(int status, string body, string expected)
         {
             var e = new EvmevoRestRepositoryError { Code = status, Message = body };

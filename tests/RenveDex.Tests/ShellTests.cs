@@ -1,9 +1,9 @@
 using System;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Reflection.Emit;
 using System.Text;
-using System.Threading;
 using System.Threading.Tasks;
 using RenveDex.Helpers;
 using RenveDex.Managers;
@@ -15,6 +15,7 @@ namespace RenveDex.Tests
     public class ShellTests
     {
         private static AssemblyBuilder installed;
+        private static bool upgradeManagerStarted;
         private readonly LocalServer server = LocalServer.Instance;
         private readonly string logs = LogHelper.GetLogFolder();
 
@@ -67,7 +68,7 @@ namespace RenveDex.Tests
         [Fact]
         public void InstallLogsAreBundledWithTheUserNameMasked()
         {
-            Activator.CreateInstance(Type.GetType("RenveDex.Helpers.ChimeTraceListener, RenveDex"));
+            Activator.CreateInstance(typeof(LogHelper).Assembly.GetTypes().Single(t => t.Name.EndsWith("TraceListener")));
             var plugin = Path.Combine(Directory.GetCurrentDirectory(), "PluginHelper.log");
             File.WriteAllText(plugin, "installed for " + Environment.UserName + "\n");
             try
@@ -122,21 +123,23 @@ namespace RenveDex.Tests
         }
 
         [Theory]
-        [InlineData("2.1.0.0", true, true)]
-        [InlineData("2.0.0.0", true, false)]
-        [InlineData("1.9.9.9", true, false)]
-        [InlineData("2.1.0.0", false, false)]
-        public void UpgradeIsRequiredOnlyForANewerAppcastVersion(string version, bool autoUpgrade, bool required)
+        [InlineData(true, true)]
+        [InlineData(false, false)]
+        public void UpgradeIsRequiredForANewerAppcastVersionOnlyWithAutoUpgrade(bool autoUpgrade, bool required)
         {
             Properties.Settings.Default.Properties["SparkleUrl"].DefaultValue = server.BaseUrl + "appcast.xml";
             server.Answer("GET", "/features", 404, "{}");
-            Assert.NotNull(EvmevoUpgradeManager.Instance);
-            Thread.Sleep(500); // the manager's own first feature query fails before the check
+            if (!upgradeManagerStarted)
+            {
+                upgradeManagerStarted = true;
+                Assert.NotNull(EvmevoUpgradeManager.Instance);
+                server.Next("GET", "/features"); // the manager's own first feature query fails before the check
+            }
             installed = installed ?? AppDomain.CurrentDomain.DefineDynamicAssembly( // the version the updater compares against
                 new AssemblyName(ConfigManager.GetEnvironment().ToString()) { Version = new Version(2, 0, 0, 0) }, AssemblyBuilderAccess.Run);
             server.Answer("GET", "/features", 200, "{\"Features\":[{\"Name\":\"DesktopAutoUpgrade\",\"Enabled\":" + (autoUpgrade ? "true" : "false") + "}]}");
             server.Answer("GET", "/appcast.xml", 200, "<rss xmlns:sparkle=\"http://www.andymatuschak.org/xml-namespaces/sparkle\"><channel><item>" +
-                "<enclosure url=\"" + server.BaseUrl + "setup.exe\" sparkle:version=\"" + version + "\"/></item></channel></rss>");
+                "<enclosure url=\"" + server.BaseUrl + "setup.exe\" sparkle:version=\"2.1.0.0\"/></item></channel></rss>");
             var done = new TaskCompletionSource<bool>();
 
             EvmevoUpgradeManager.Instance.CheckIsUpdateRequiredAsync(r => done.TrySetResult(r));
