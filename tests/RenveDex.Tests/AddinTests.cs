@@ -51,7 +51,7 @@ namespace RenveDex.Tests
         public void SignInCreatesTheSessionAndLoadsVanityNameAndScheduleInfo()
         {
             string config = "{\"Conference\":{\"RestUrl\":\"" + server.BaseUrl + "ccp/\"},\"Profile\":{\"RestUrl\":\"" + server.BaseUrl + "\"}}";
-            server.Answer("POST", "/sessions", 201, "{\"Session\":{\"SessionId\":\"s-1\",\"SessionToken\":\"jwt-1\",\"Profile\":{\"id\":\"p-1\"},\"ServiceConfig\":" + config + "}}");
+            server.Answer("POST", "/sessions", 201, "{\"Session\":{\"SessionId\":\"s-1\",\"SessionToken\":\"jwt-1\",\"Profile\":{\"id\":\"p-1\",\"email\":\"ann@example.com\"},\"ServiceConfig\":" + config + "}}");
             server.Answer("GET", "/ccp/vanity_names", 200, "{\"name\":\"ann\",\"passcode\":\"1234567890\"}");
             server.Answer("GET", "/ccp/schedule_meeting_support/p-1/personal_pin_info", 200, "{\"scheduling_address\":\"pin+1@meet.example\"}");
             var done = new TaskCompletionSource<IdentitySession>();
@@ -106,9 +106,9 @@ namespace RenveDex.Tests
             RenveDex.Managers.EventManager.Instance.Register(this, handler);
             try
             {
-                new CalnoVel.Models.Repositories.EvmevoRestRepositoryError { Code = 401, Message = "{}" }.ShowGeneralError();
+                new CalnoVel.Models.Repositories.EvmevoRestRepositoryError { Code = 403, Message = "{}" }.ShowGeneralError();
                 System.GC.KeepAlive(handler);
-                Assert.Equal(new[] { "HTTP Error (401). You are not authorized to do this." }, sent);
+                Assert.Equal(new[] { "HTTP Error (403). You are not authorized to do this." }, sent);
             }
             finally
             {

@@ -68,7 +68,10 @@ namespace RenveDex.Tests
         [Fact]
         public void InstallLogsAreBundledWithTheUserNameMasked()
         {
-            Activator.CreateInstance(typeof(LogHelper).Assembly.GetTypes().Single(t => t.Name.EndsWith("TraceListener")));
+            Type[] types;
+            try { types = typeof(LogHelper).Assembly.GetTypes(); }
+            catch (ReflectionTypeLoadException e) { types = e.Types; } // the WPF-bound types cannot load under Mono
+            Activator.CreateInstance(types.Single(t => t != null && t.Name.EndsWith("TraceListener")));
             var plugin = Path.Combine(Directory.GetCurrentDirectory(), "PluginHelper.log");
             File.WriteAllText(plugin, "installed for " + Environment.UserName + "\n");
             try
