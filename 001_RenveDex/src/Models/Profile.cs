@@ -177,15 +177,15 @@ namespace RenveDex.Models
 		/// </summary>
 		[JsonIgnore]
 		[DeserializeFrom("profile_settings")]
-		public ManualAvailabilityEnum ManualAvailability
-		{
-			get { return ProfileSettings.ManualAvailability; }
-		}
-
 		public ProfileSettings ProfileSettings
 		{
 			get { return _profileSettings ?? (_profileSettings = new ProfileSettings { Profile = this }); }
 			set { _profileSettings = value; }
+		}
+
+		public ManualAvailabilityEnum ManualAvailability
+		{
+			get { return ProfileSettings.ManualAvailability; }
 		}
 
 		[JsonIgnore]
