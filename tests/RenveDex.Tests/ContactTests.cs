@@ -146,5 +146,21 @@ namespace RenveDex.Tests
             server.Next("DELETE", "/vanity_names");
             Assert.True(Wait(deleted));
         }
+
+        [Fact] // G1: the settings are put for the profile and this device
+        public void ProfileSettingsArePutForThisDevice()
+        {
+            server.Answer("PUT", "/profile_settings/p-1", 200, "{\"settings\":{\"use_personalized_pin_setting\":true,\"preferred_dialin_iso\":\"Canada\"}}");
+            var settings = new ProfileSettings { Profile = new Profile { Id = "p-1" }, UsePersonalizedPINSetting = true, PreferredDialinIso = "Canada", PreferredDialinTollFree = true };
+            var done = new TaskCompletionSource<ProfileSettings>();
+            EvmevoRepository<ProfileSettings>.Instance.Put(settings, ok => done.SetResult(ok), err => done.SetException(new System.Exception(err.Message)));
+
+            var request = server.Next("PUT", "/profile_settings/p-1");
+            Assert.Contains("client_static_id=" + settings.ClientStaticID + "&client_type=WindowsDevice", request.Query);
+            Assert.Contains("\"use_personalized_pin_setting\":true", request.Body);
+            Assert.Contains("\"preferred_dialin_iso\":\"Canada\"", request.Body);
+            Assert.Contains("\"preferred_dialin_toll_free\":true", request.Body);
+            Assert.True(Wait(done).UsePersonalizedPINSetting);
+        }
     }
 }

@@ -5,6 +5,7 @@ using RenveDex.Events;
 using RenveDex.Helpers;
 using RenveDex.Managers;
 using RenveDex.Managers.Juggernaut;
+using RenveDex.Managers.Reachability;
 using RenveDex.Models;
 using Xunit;
 
@@ -122,6 +123,20 @@ namespace RenveDex.Tests
             Assert.Contains("uuid=", handshake.Query);
             Assert.True(disconnected.Task.Wait(5000));
             Assert.True(reconnecting.Task.Wait(8000));
+        }
+
+        [Fact] // B4: the push test shakes hands with each push host, its token in a header; a refused host is unreachable
+        public void PushReachabilitySendsTheTokenAndReportsARefusedHost()
+        {
+            UserManager.Instance.ReachabilityConfig = null;
+            Assert.False(ReachabilityManager.Instance.executeTestJuggPush());
+            UserManager.Instance.ReachabilityConfig = new ReachabilityConfig { PushReachability = new List<string> { server.BaseUrl + "reach/?reachability_token=t-1" } };
+
+            Assert.False(ReachabilityManager.Instance.executeTestJuggPush());
+
+            var handshake = server.Next("GET", "/reach/socket.io/1/");
+            Assert.Equal("t-1", handshake.Headers["X-Reachability-Token"]);
+            Assert.DoesNotContain("reachability_token", handshake.Query);
         }
     }
 }

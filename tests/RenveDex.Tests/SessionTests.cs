@@ -136,5 +136,17 @@ namespace RenveDex.Tests
             Assert.Contains("\"password\":\"Secret#1\"", body);
             Assert.True(done.Task.Wait(5000));
         }
+
+        [Fact] // A5: resending the verification posts to the address's verification messages
+        public void VerificationMailIsResentForTheAddress()
+        {
+            server.Answer("POST", "/emails/e-7/verification_messages", 201, "{}");
+            var done = new TaskCompletionSource<EmailPrivateVerfication>();
+            EvmevoRepository<EmailPrivateVerfication>.Instance.Create(new EmailPrivateVerfication { EmailId = "e-7" },
+                ok => done.SetResult(ok), err => done.SetException(new Exception(err.Message)));
+
+            server.Next("POST", "/emails/e-7/verification_messages");
+            Assert.True(done.Task.Wait(5000));
+        }
     }
 }
