@@ -87,28 +87,31 @@ namespace RenveDex.Tests
             Assert.Empty(received);
         }
 
-        [Fact] // E9: a mention pushed on the device channel that sign-in subscribed to raises the incoming-mention event
+        [Fact] // E9: a mention pushed on the signed-in device's channel raises the incoming-mention event
         public void PushedMentionOnTheDeviceChannelRaisesTheIncomingMention()
         {
-            SessionTests.SignedOut(server);
-            server.Answer("POST", "/sessions", 200, "{\"Session\":{\"SessionId\":\"sess-1\",\"SessionToken\":\"jwt-1\",\"Profile\":{\"id\":\"p-1\",\"email\":\"ann@example.com\"}," +
-                "\"Device\":{\"DeviceId\":\"d-1\",\"Channel\":\"devices/d-1\"},\"ServiceConfig\":" + SessionTests.ConfigFor(server.BaseUrl) + "}}");
+            JuggernautManager.Instance.InitAsync("token", true).Wait();
             var mentioned = new TaskCompletionSource<ChatRoomMention>();
             Action<IncomingMentionEvent> handler = e => mentioned.TrySetResult(e.ReceivedMention);
             EventManager.Instance.Register(this, handler);
-
-            UserManager.Instance.CreateIdentitySession("sso-token", ok => { }, err => { });
-            var deadline = DateTime.UtcNow.AddSeconds(5);
-            do // the device channel is subscribed once the sign-in has reached its push setup
+            // Sign-in sets the device just before it starts the native client, which Mono lacks; the test sets it as sign-in does.
+            typeof(UserManager).GetField("_currentDevice", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+                .SetValue(UserManager.Instance, new WindowsDevice { Channel = "devices/d-1" });
+            UserManager.Instance.IdentitySession = new IdentitySession { SessionId = "sess-1", Profile = new Profile { Id = "p-1" } };
+            try
             {
+                UserManager.Instance.AcquireHandles();
                 JuggernautManager.Instance.ProcessReceivedMessage("{\"channel\":\"devices/d-1\",\"data\":{\"type\":\"create\",\"klass\":\"ChatRoomMention\",\"record\":{\"id\":\"mn-1\",\"offset\":4,\"length\":3}}}");
-            }
-            while (!mentioned.Task.Wait(100) && DateTime.UtcNow < deadline);
 
-            GC.KeepAlive(handler);
-            Assert.True(mentioned.Task.IsCompleted);
-            Assert.Equal("mn-1", mentioned.Task.Result.Id);
-            Assert.Equal(4, mentioned.Task.Result.Offset);
+                GC.KeepAlive(handler);
+                Assert.True(mentioned.Task.Wait(5000));
+                Assert.Equal("mn-1", mentioned.Task.Result.Id);
+                Assert.Equal(4, mentioned.Task.Result.Offset);
+            }
+            finally
+            {
+                UserManager.ResetMock();
+            }
         }
 
         [Fact]

@@ -42,7 +42,7 @@ namespace RenveDex.Tests
         [Fact]
         public void SsoTokenCreatesSessionStoresItAndSwitchesEndpoints()
         {
-            server.Answer("POST", "/sessions", 200, "{\"Session\":{\"SessionId\":\"sess-1\",\"SessionToken\":\"jwt-1\",\"ServiceConfig\":" + Config + "}}");
+            server.Answer("POST", "/sessions", 200, "{\"Session\":{\"SessionId\":\"sess-1\",\"SessionToken\":\"jwt-1\",\"Profile\":{\"id\":\"p-1\",\"email\":\"ann@example.com\"},\"ServiceConfig\":" + Config + "}}");
             UserManager.Instance.CreateIdentitySession("sso-token", ok => { }, err => { });
 
             var request = server.Next("POST", "/sessions");
@@ -53,6 +53,7 @@ namespace RenveDex.Tests
             Assert.Equal("jwt-1", CredentialsManager.Instance.GetCredentials());
             Assert.True(CredentialsManager.Instance.TryGetSession(out IdentitySession saved));
             Assert.Equal("sess-1", saved.SessionId);
+            Assert.Equal("p-1", saved.Profile.Id);
             Assert.Equal(server.BaseUrl + "chat/", saved.ServiceConfig.MessagingConfig.RestUrl);
             Assert.Equal("sess-1", UserManager.Instance.IdentitySession.SessionId);
             server.Next("GET", "/push/socket.io/1/");
