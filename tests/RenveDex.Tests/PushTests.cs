@@ -5,6 +5,7 @@ using RenveDex.Events;
 using RenveDex.Helpers;
 using RenveDex.Managers;
 using RenveDex.Managers.Juggernaut;
+using RenveDex.Managers.Reachability;
 using RenveDex.Models;
 using Xunit;
 
@@ -86,6 +87,33 @@ namespace RenveDex.Tests
             Assert.Empty(received);
         }
 
+        [Fact] // E9: a mention pushed on the signed-in device's channel raises the incoming-mention event
+        public void PushedMentionOnTheDeviceChannelRaisesTheIncomingMention()
+        {
+            JuggernautManager.Instance.InitAsync("token", true).Wait();
+            var mentioned = new TaskCompletionSource<ChatRoomMention>();
+            Action<IncomingMentionEvent> handler = e => mentioned.TrySetResult(e.ReceivedMention);
+            EventManager.Instance.Register(this, handler);
+            // Sign-in sets the device just before it starts the native client, which Mono lacks; the test sets it as sign-in does.
+            typeof(UserManager).GetField("_currentDevice", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+                .SetValue(UserManager.Instance, new WindowsDevice { Channel = "devices/d-1" });
+            UserManager.Instance.IdentitySession = new IdentitySession { SessionId = "sess-1", Profile = new Profile { Id = "p-1" } };
+            try
+            {
+                UserManager.Instance.AcquireHandles();
+                JuggernautManager.Instance.ProcessReceivedMessage("{\"channel\":\"devices/d-1\",\"data\":{\"type\":\"create\",\"klass\":\"ChatRoomMention\",\"record\":{\"id\":\"mn-1\",\"offset\":4,\"length\":3}}}");
+
+                GC.KeepAlive(handler);
+                Assert.True(mentioned.Task.Wait(5000));
+                Assert.Equal("mn-1", mentioned.Task.Result.Id);
+                Assert.Equal(4, mentioned.Task.Result.Offset);
+            }
+            finally
+            {
+                UserManager.ResetMock();
+            }
+        }
+
         [Fact]
         public void FailedHandshakeReportsDisconnectedThenReconnecting()
         {
@@ -98,6 +126,20 @@ namespace RenveDex.Tests
             Assert.Contains("uuid=", handshake.Query);
             Assert.True(disconnected.Task.Wait(5000));
             Assert.True(reconnecting.Task.Wait(8000));
+        }
+
+        [Fact] // B4: the push test shakes hands with each push host, its token in a header; a refused host is unreachable
+        public void PushReachabilitySendsTheTokenAndReportsARefusedHost()
+        {
+            UserManager.Instance.ReachabilityConfig = null;
+            Assert.False(ReachabilityManager.Instance.executeTestJuggPush());
+            UserManager.Instance.ReachabilityConfig = new ReachabilityConfig { PushReachability = new List<string> { server.BaseUrl + "reach/?reachability_token=t-1" } };
+
+            Assert.False(ReachabilityManager.Instance.executeTestJuggPush());
+
+            var handshake = server.Next("GET", "/reach/socket.io/1/");
+            Assert.Equal("t-1", handshake.Headers["X-Reachability-Token"]);
+            Assert.DoesNotContain("reachability_token", handshake.Query);
         }
     }
 }

@@ -42,7 +42,7 @@ namespace RenveDex.Tests
         [Fact]
         public void SsoTokenCreatesSessionStoresItAndSwitchesEndpoints()
         {
-            server.Answer("POST", "/sessions", 200, "{\"Session\":{\"SessionId\":\"sess-1\",\"SessionToken\":\"jwt-1\",\"ServiceConfig\":" + Config + "}}");
+            server.Answer("POST", "/sessions", 200, "{\"Session\":{\"SessionId\":\"sess-1\",\"SessionToken\":\"jwt-1\",\"Profile\":{\"id\":\"p-1\",\"email\":\"ann@example.com\"},\"ServiceConfig\":" + Config + "}}");
             UserManager.Instance.CreateIdentitySession("sso-token", ok => { }, err => { });
 
             var request = server.Next("POST", "/sessions");
@@ -53,6 +53,7 @@ namespace RenveDex.Tests
             Assert.Equal("jwt-1", CredentialsManager.Instance.GetCredentials());
             Assert.True(CredentialsManager.Instance.TryGetSession(out IdentitySession saved));
             Assert.Equal("sess-1", saved.SessionId);
+            Assert.Equal("p-1", saved.Profile.Id);
             Assert.Equal(server.BaseUrl + "chat/", saved.ServiceConfig.MessagingConfig.RestUrl);
             Assert.Equal("sess-1", UserManager.Instance.IdentitySession.SessionId);
             server.Next("GET", "/push/socket.io/1/");
@@ -134,6 +135,18 @@ namespace RenveDex.Tests
             Assert.Contains("\"email\":\"ann@example.com\"", body);
             Assert.Contains("\"terms\":\"1\"", body);
             Assert.Contains("\"password\":\"Secret#1\"", body);
+            Assert.True(done.Task.Wait(5000));
+        }
+
+        [Fact] // A5: resending the verification posts to the address's verification messages
+        public void VerificationMailIsResentForTheAddress()
+        {
+            server.Answer("POST", "/emails/e-7/verification_messages", 201, "{}");
+            var done = new TaskCompletionSource<EmailPrivateVerfication>();
+            EvmevoRepository<EmailPrivateVerfication>.Instance.Create(new EmailPrivateVerfication { EmailId = "e-7" },
+                ok => done.SetResult(ok), err => done.SetException(new Exception(err.Message)));
+
+            server.Next("POST", "/emails/e-7/verification_messages");
             Assert.True(done.Task.Wait(5000));
         }
     }
