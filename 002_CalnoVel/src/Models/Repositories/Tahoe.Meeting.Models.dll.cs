@@ -133,7 +133,7 @@ namespace CalnoVel.Models.Repositories
 
             // ok takes no argument, so the reply body is discarded.
             void InvokeOk(string ret) => ok.Invoke();
-            void InvokeError(int errorCode, string message) { }
+            void InvokeError(int errorCode, string message) => error?.Invoke(new EvmevoRestRepositoryError { Code = errorCode, Message = message });
 
             RestRequestManager.Instance.Execute(resourceInfo.ResourceHost, resourceURL, method, headers, urlParams, null, InvokeOk, InvokeError);
 
