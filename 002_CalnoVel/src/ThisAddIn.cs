@@ -51,9 +51,20 @@ namespace CalnoVel
             set { Properties.Settings.Default.DialInInfo = value; }
         }
 
-        public string ProxyUserName { get; set; }
+        /// <summary>
+        /// Kept where the REST layer's proxy lookup reads them.
+        /// </summary>
+        public string ProxyUserName
+        {
+            get { return RenveDex.Helpers.ProtectedStorageHelper.ProxyUserName; }
+            set { RenveDex.Helpers.ProtectedStorageHelper.ProxyUserName = value; }
+        }
 
-        public string ProxyPassword { get; set; }
+        public string ProxyPassword
+        {
+            get { return RenveDex.Helpers.ProtectedStorageHelper.ProxyPassword; }
+            set { RenveDex.Helpers.ProtectedStorageHelper.ProxyPassword = value; }
+        }
 
         /// <summary>
         /// Runs the action on the add-in's UI thread and returns when it has finished.

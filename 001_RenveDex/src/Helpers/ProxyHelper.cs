@@ -187,16 +187,15 @@ namespace RenveDex.Helpers
         {
             get 
             {
-                // This is always empty, so WebProxy never attaches credentials and GetProxyInfo
-                // passes empty credentials to native code.
-                return String.Empty;
+                // The credentials the proxy settings window saved.
+                return ProtectedStorageHelper.ProxyUserName ?? String.Empty;
             }
         }
         public static string ProxyPassword
         {
             get 
             {
-                return String.Empty;
+                return ProtectedStorageHelper.ProxyPassword ?? String.Empty;
             }
         }
 

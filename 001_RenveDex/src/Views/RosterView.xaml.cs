@@ -7,6 +7,8 @@ namespace RenveDex.Views
         public RosterView()
         {
             InitializeComponent();
+            // Shown again by type during a meeting, the window keeps showing the meeting's roster.
+            DataContext = ViewModels.AppWindowViewModel.Instance?.RosterViewModel;
         }
     }
 }

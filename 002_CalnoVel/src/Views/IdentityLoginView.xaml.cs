@@ -13,7 +13,13 @@ namespace CalnoVel.Views
         public IdentityLoginView()
         {
             InitializeComponent();
-            browser.Navigating += (s, e) => EventManager.Instance.Send(new WebBrowserNavigatingEvent { Url = e.Url.ToString() });
+            browser.Navigating += (s, e) =>
+            {
+                string url = e.Url.OriginalString;
+                EventManager.Instance.Send(new WebBrowserNavigatingEvent { Url = url });
+                // The session redirect is meant for the add-in; the browser has nothing to show for it.
+                e.Cancel = url.StartsWith(RenveDex.Helpers.EnvironmentHelper.GetProtocolScheme() + ":", System.StringComparison.OrdinalIgnoreCase);
+            };
             browser.Navigated += (s, e) => SendNavigated(e.Url.OriginalString);
             browser.DocumentCompleted += (s, e) => SendAutoNavigation();
         }
