@@ -31,6 +31,12 @@ namespace CalnoVel.Models
 		[DeserializeFrom("full_name")]
 		public string FullName { get; set; }
 
+		/// <summary>
+		/// The name the delegator picker shows.
+		/// </summary>
+		[JsonIgnore]
+		public string Name { get { return FullName; } }
+
 		[DeserializeFrom("presence_channel")]
 		public string PresenceChannel { get; set; }
 
