@@ -15,6 +15,7 @@ namespace CalnoVel
     /// The add-in's ribbon: a tab in the main window for scheduling and the account, and a group in the
     /// appointment window that adds or removes the meeting information. The callbacks call AppViewModel.
     /// </summary>
+    [System.Runtime.InteropServices.ComVisible(true)]
     public class Ribbon : IRibbonExtensibility
     {
         private const string ExplorerXml =
