@@ -156,7 +156,7 @@ namespace RenveDex.Models
 
         public bool Equals(TextConversation other)
         {
-            return base.Equals(other);
+            return base.Equals((object)other);
         }
 
         public override int GetHashCode()
