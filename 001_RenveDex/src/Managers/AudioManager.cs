@@ -25,7 +25,7 @@ namespace RenveDex.Managers
 
         public void Play(Audio cue, bool repeat = false)
         {
-            _queued = !repeat && _repeat && _current.HasValue ? _current : null;
+            _queued = !repeat && _repeat && _current.HasValue ? _current : repeat ? null : _queued;
             Start(cue, repeat);
         }
 
