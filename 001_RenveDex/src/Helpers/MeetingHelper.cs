@@ -68,7 +68,7 @@ namespace RenveDex.Helpers
             {
                 var user = UserManager.Instance.GetUser();
                 var participations = call != null && call.Roster != null ? call.Roster.Participations : null;
-                result.TrySetResult(participations == null ? null : participations.FirstOrDefault(p => p.Profile != null && p.Profile.Equals(user)));
+                result.TrySetResult(participations == null ? null : participations.FirstOrDefault(p => user != null && p.ProfileId == user.Id));
             }, err =>
             {
                 LogManager.Instance.LogError("MeetingHelper::GetSelfRosterAsync:: failed to load call ", meeting.Call.Id, ": ", err.Message);
