@@ -271,7 +271,10 @@ namespace CalnoVel.ViewModels
 
                         // The COM reference is released only inside this callback, after the item
                         // has been displayed or discarded, and callback runs last.
-                        System.Runtime.InteropServices.Marshal.ReleaseComObject(appItem);
+                        if (System.Runtime.InteropServices.Marshal.IsComObject(appItem))
+                        {
+                            System.Runtime.InteropServices.Marshal.ReleaseComObject(appItem);
+                        }
                         if (callback != null) { callback(); }
 
                     }, oMeetingInfo);
@@ -1008,12 +1011,13 @@ namespace CalnoVel.ViewModels
         }
 
         /// <summary>
-        /// Clears the stored credentials and token, then closes settingsWindow, which must be open,
-        /// before showing the login dialog modally.
+        /// Ends the session as Signout does and clears the stored credentials and token, then closes
+        /// settingsWindow, which must be open, before showing the login dialog modally.
         /// </summary>
         private void Logout()
         {
             LogManager.Instance.LogInfo("About to sign out");
+            Signout();
 
             Properties.Settings.Default.UserName = string.Empty;
             Properties.Settings.Default.Password = string.Empty;
