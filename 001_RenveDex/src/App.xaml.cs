@@ -30,6 +30,7 @@ namespace RenveDex
         private Mutex instanceMutex;
         private ServiceHost ipcHost;
         private bool started;
+        private bool exited;
 
         protected override void OnStartup(StartupEventArgs e)
         {
@@ -38,6 +39,7 @@ namespace RenveDex
             DispatcherUnhandledException += (s, a) => { a.Handled = true; LogAndSendException(a.Exception); };
             AppDomain.CurrentDomain.UnhandledException += (s, a) => LogAndSendException(a.ExceptionObject as Exception);
             TaskScheduler.UnobservedTaskException += (s, a) => { a.SetObserved(); LogAndSendException(a.Exception); };
+            Dispatcher.ShutdownStarted += (s, a) => RunExitDuties();
 
             instanceMutex = new Mutex(true, "RenveDex.SingleInstance." + Environment.UserName, out bool firstInstance);
             if (!firstInstance)
@@ -79,7 +81,10 @@ namespace RenveDex
                 {
                     ipc.QuitAfterGuestCall = true;
                     ipc.HandleArguments(e.Args);
-                    return;
+                    if (ipc.CarriedLink)
+                    {
+                        return;
+                    }
                 }
                 LogManager.Instance.LogInfo(Strings.App_OnStartup_Saved_Credentials_are_not_good__Login_in_could_not_be_completed___Showing_Login_screen_);
                 WindowManager.Instance.ShowWindow(typeof(IdentityLoginViewModel));
@@ -88,6 +93,21 @@ namespace RenveDex
 
         protected override void OnExit(ExitEventArgs e)
         {
+            RunExitDuties();
+            base.OnExit(e);
+        }
+
+        /// <summary>
+        /// Runs once, from Exit or from the dispatcher's shutdown: ShutdownHelper shuts the dispatcher down
+        /// before the queued shutdown that raises Exit can run.
+        /// </summary>
+        private void RunExitDuties()
+        {
+            if (exited)
+            {
+                return;
+            }
+            exited = true;
             if (started)
             {
                 ScreenClient.Terminate();
@@ -100,7 +120,6 @@ namespace RenveDex
                 ipcHost.Abort();
             }
             instanceMutex?.Dispose();
-            base.OnExit(e);
         }
 
         private static void RegisterWindows(IWindowManager windows)

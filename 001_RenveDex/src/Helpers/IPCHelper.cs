@@ -30,7 +30,7 @@ namespace RenveDex.Helpers
 					// With no display name, a modal asks for it instead of joining at once.
 					if (string.IsNullOrEmpty(meetingDisplayName))
 					{
-						AnonymousJoinMeetingViewModel vm = new AnonymousJoinMeetingViewModel(meeting_pin);
+						AnonymousJoinMeetingViewModel vm = new AnonymousJoinMeetingViewModel(meeting_pin, QuitAfterGuestCall);
 						WindowManager.Instance.ShowModalWindow(typeof(AnonymousJoinMeetingViewModel), true, vm, typeof(AppWindowViewModel), 0, HorizontalPosition.Default, 0, true, true, true, false);
 					}
 					else
@@ -45,6 +45,11 @@ namespace RenveDex.Helpers
 		/// Set when the client was started only to join a meeting by its link as a guest: it quits after the call.
 		/// </summary>
 		public bool QuitAfterGuestCall { get; set; }
+
+		/// <summary>
+		/// Set when the arguments carried a sign-in or meeting link, which signs in or joins without the sign-in window.
+		/// </summary>
+		public bool CarriedLink { get; private set; }
 
 		/// <summary>
 		/// The start's arguments, given to this instance or handed on by a second one: the jump list's /So and
@@ -66,25 +71,30 @@ namespace RenveDex.Helpers
 				}
 				else if (string.Equals(arg, "/Q", StringComparison.OrdinalIgnoreCase))
 				{
-					EventManager.Instance.Send(new ShutdownAppEvent());
+					UIRunner.Instance.BeginInvoke(() => EventManager.Instance.Send(new ShutdownAppEvent()));
 				}
 				else if (Uri.TryCreate(arg, UriKind.Absolute, out Uri uri) && uri.Scheme == EnvironmentHelper.GetProtocolScheme())
 				{
 					var query = HttpUtility.ParseQueryString(uri.Query);
 					if (uri.Host == "sso_sessions")
 					{
+						CarriedLink = true;
 						string token = uri.Query.TrimStart('?');
 						string prefix = ConfigManager.AppSettings.SessionTokenPrefix;
 						if (!string.IsNullOrEmpty(prefix) && token.StartsWith(prefix))
 						{
 							token = token.Substring(prefix.Length);
 						}
-						UserManager.Instance.CreateIdentitySession(token, session => EventManager.Instance.Send(new LoginCompletedEvent()),
-							err => DialogHelper.Instance.ShowDialog(Properties.Resources.App_OnStartup_Auth_error,
-								Properties.Resources.App_OnStartup_Failed_to_authenticate_using_the_token_provided_by_ping, System.Windows.MessageBoxButton.OK, null));
+						UserManager.Instance.CreateIdentitySession(token, session => EventManager.Instance.Send(new LoginCompletedEvent()), err =>
+						{
+							DialogHelper.Instance.ShowDialog(Properties.Resources.App_OnStartup_Auth_error,
+								Properties.Resources.App_OnStartup_Failed_to_authenticate_using_the_token_provided_by_ping, System.Windows.MessageBoxButton.OK, null);
+							WindowManager.Instance.ShowWindow(typeof(IdentityLoginViewModel));
+						});
 					}
 					else if (!string.IsNullOrEmpty(query["pin"]))
 					{
+						CarriedLink = true;
 						JsSessionCallbackHelper.Init(query["pin"], query["name"]);
 						UIRunner.Instance.BeginInvoke(() => JoinMeetingByPIN(query["pin"], query["name"]));
 					}

@@ -14,10 +14,12 @@ namespace RenveDex.ViewModels
     {
         private string _displayName;
         private bool _isNotBusy = true;
+        private readonly bool _quitAfterCall;
 
-        public AnonymousJoinMeetingViewModel(string meetingPin)
+        public AnonymousJoinMeetingViewModel(string meetingPin, bool quitAfterCall)
         {
             PIN = meetingPin;
+            _quitAfterCall = quitAfterCall;
         }
 
         public string PIN { get; private set; }
@@ -57,7 +59,7 @@ namespace RenveDex.ViewModels
                 {
                     IsNotBusy = true;
                     LoginHelper.HandleAnonymousLoginError(err, PIN, Join);
-                });
+                }, _quitAfterCall);
         }
     }
 }
