@@ -23,7 +23,6 @@ namespace RenveDex.Tests
         {
             server.Reset();
             server.PointEndpoints();
-            Properties.Settings.Default["MaxLogSize"] = 1000000;
             if (Directory.Exists(logs))
                 Directory.Delete(logs, true);
             Directory.CreateDirectory(logs);
@@ -57,12 +56,16 @@ namespace RenveDex.Tests
             WriteLog("a.log", "skipped older file", 10);
             WriteLog("b.log", new string('x', 600) + "END", 1);
             int hardware = LogHelper.GetHardWareInfo().Length;
+            var shipped = Properties.Settings.Default["MaxLogSize"];
             Properties.Settings.Default["MaxLogSize"] = hardware + 100;
+            try
+            {
+                var text = Unpack(LogHelper.CollectClientLog());
 
-            var text = Unpack(LogHelper.CollectClientLog());
-
-            Assert.Equal(new string('x', 97) + "END", text.Substring(0, 100));
-            Assert.DoesNotContain("skipped", text);
+                Assert.Equal(new string('x', 97) + "END", text.Substring(0, 100));
+                Assert.DoesNotContain("skipped", text);
+            }
+            finally { Properties.Settings.Default["MaxLogSize"] = shipped; }
         }
 
         [Fact]

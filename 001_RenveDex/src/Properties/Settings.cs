@@ -119,6 +119,7 @@ namespace RenveDex.Properties {
         public string IdentitySignInUrl { get { return ((string)(this["IdentitySignInUrl"])); } }
         
         [global::System.Configuration.ApplicationScopedSetting]
+        [global::System.Configuration.DefaultSettingValue("10000")]
         public int IdleCheckInterval { get { return ((int)(this["IdleCheckInterval"])); } }
         
         [global::System.Configuration.UserScopedSetting]
@@ -173,6 +174,7 @@ namespace RenveDex.Properties {
         public global::System.DateTime LastOnboardTaskCheck { get { return ((global::System.DateTime)(this["LastOnboardTaskCheck"])); } set { this["LastOnboardTaskCheck"] = value; } }
         
         [global::System.Configuration.ApplicationScopedSetting]
+        [global::System.Configuration.DefaultSettingValue("10485760")]
         public int MaxLogSize { get { return ((int)(this["MaxLogSize"])); } }
         
         [global::System.Configuration.UserScopedSetting]
@@ -186,6 +188,7 @@ namespace RenveDex.Properties {
         public bool NeedBlinkApplicationIcon { get { return ((bool)(this["NeedBlinkApplicationIcon"])); } set { this["NeedBlinkApplicationIcon"] = value; } }
         
         [global::System.Configuration.ApplicationScopedSetting]
+        [global::System.Configuration.DefaultSettingValue("5000")]
         public int NotificationTimeout { get { return ((int)(this["NotificationTimeout"])); } }
         
         [global::System.Configuration.UserScopedSetting]
@@ -231,6 +234,7 @@ namespace RenveDex.Properties {
         public string RecentSearchesContent { get { return ((string)(this["RecentSearchesContent"])); } set { this["RecentSearchesContent"] = value; } }
         
         [global::System.Configuration.ApplicationScopedSetting]
+        [global::System.Configuration.DefaultSettingValue("10000")]
         public int RecipientSideTimerInterval { get { return ((int)(this["RecipientSideTimerInterval"])); } }
         
         [global::System.Configuration.ApplicationScopedSetting]
@@ -240,6 +244,7 @@ namespace RenveDex.Properties {
         public string ReleaseNoteUrl { get { return ((string)(this["ReleaseNoteUrl"])); } }
         
         [global::System.Configuration.ApplicationScopedSetting]
+        [global::System.Configuration.DefaultSettingValue("5000")]
         public int SenderSideTimerInterval { get { return ((int)(this["SenderSideTimerInterval"])); } }
         
         [global::System.Configuration.UserScopedSetting]
