@@ -104,6 +104,7 @@ namespace RenveDex.Properties {
         public string ExpressUrl { get { return ((string)(this["ExpressUrl"])); } }
         
         [global::System.Configuration.UserScopedSetting]
+        [global::System.Configuration.DefaultSettingValue("2")]
         public int FontScalePos { get { return ((int)(this["FontScalePos"])); } set { this["FontScalePos"] = value; } }
         
         [global::System.Configuration.UserScopedSetting]
