@@ -87,7 +87,7 @@ namespace RenveDex.Tests
             Assert.Empty(received);
         }
 
-        [Fact] // E9: a mention pushed on the signed-in device's channel raises the incoming-mention event
+        [Fact] // E9: a mention pushed on the signed-in device's channel raises the incoming-mention event with its room
         public void PushedMentionOnTheDeviceChannelRaisesTheIncomingMention()
         {
             JuggernautManager.Instance.InitAsync("token", true).Wait();
@@ -101,12 +101,17 @@ namespace RenveDex.Tests
             try
             {
                 UserManager.Instance.AcquireHandles();
-                JuggernautManager.Instance.ProcessReceivedMessage("{\"channel\":\"devices/d-1\",\"data\":{\"type\":\"create\",\"klass\":\"ChatRoomMention\",\"record\":{\"id\":\"mn-1\",\"offset\":4,\"length\":3}}}");
+                JuggernautManager.Instance.ProcessReceivedMessage("{\"channel\":\"devices/d-1\",\"data\":{\"type\":\"create\",\"klass\":\"ChatRoomMention\",\"record\":{\"id\":\"mn-1\",\"offset\":4,\"length\":3,\"chat_room_id\":\"r-1\",\"chat_room\":{\"id\":\"r-1\",\"name\":\"Design\"},\"chat_room_message\":{\"id\":\"m-1\"}}}}");
 
                 GC.KeepAlive(handler);
                 Assert.True(mentioned.Task.Wait(5000));
                 Assert.Equal("mn-1", mentioned.Task.Result.Id);
                 Assert.Equal(4, mentioned.Task.Result.Offset);
+                Assert.Equal("r-1", mentioned.Task.Result.RoomID);
+                var message = mentioned.Task.Result.ChatRoomMessage;
+                Assert.Equal("r-1", message.RoomId);
+                Assert.Equal("Design", message.ChatRoomName);
+                Assert.True(message.IsCurrentMentioned);
             }
             finally
             {

@@ -950,6 +950,15 @@ namespace RenveDex.Managers
             chatRoomMentionCreateActionHandle = device.AddCreateAction<ChatRoomMention>((mention) =>
             {
                 LogManager.Instance.LogInfo("Juggernaut says you have been mentioned");
+                // The pushed message carries neither its room nor the mention; both come from the
+                // mention record around it.
+                var message = mention.ChatRoomMessage;
+                if (message != null)
+                {
+                    message.RoomId = mention.RoomID;
+                    message.ChatRoomName = mention.ChatRoom?.Name;
+                    message.IsCurrentMentioned = true;
+                }
                 EventManager.Instance.Send(new IncomingMentionEvent
                 {
                     ReceivedMention = mention

@@ -114,6 +114,7 @@ namespace RenveDex.Models
         /// </summary>
         public string Replacement { get; set; } //DO NOT SERIALIZE THIS VALUE!!!
 
+        [DeserializeFrom("chat_room_id")]
         public string RoomID { get; private set; }
         public string MessageID { get; private set; }
         /// <summary>

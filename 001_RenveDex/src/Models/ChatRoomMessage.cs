@@ -188,9 +188,9 @@ namespace RenveDex.Models
 
         public String ChatRoomName { get; set; }
 
-        public String RoomId { get; private set; }
+        public String RoomId { get; internal set; }
 
-        public bool IsCurrentMentioned { get; private set; }
+        public bool IsCurrentMentioned { get; internal set; }
 
         public override bool Equals(object obj)
         {
