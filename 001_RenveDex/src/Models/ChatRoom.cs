@@ -102,7 +102,7 @@ namespace RenveDex.Models
             }
             else if (actualRoomNotificationPreferences.desktop_preferences == notification_preferences_options_t.direct_only_notify)
             {
-                chatRoom.MuteOption = ConversationMuteOption.Normal;
+                chatRoom.MuteOption = ConversationMuteOption.OnlyDirect;
             }
 
             return chatRoom;
