@@ -6,6 +6,7 @@ using RenveDex.Managers;
 using RenveDex.Models;
 using RenveDex.Models.Repositories;
 using RenveDex.OnboardingTasks;
+using RenveDex.ViewModels;
 using Xunit;
 
 namespace RenveDex.Tests
@@ -63,7 +64,7 @@ namespace RenveDex.Tests
             Assert.Equal("Cy", result.Profile.FullName);
         }
 
-        [Theory] // C2 suggestions: offered only when nothing was sent or rejected before; a rejection posts the profile id
+        [Theory] // C2 suggestions: offered only when nothing was sent or rejected before; the invite window loads them; a rejection posts the profile id
         [InlineData("[]", true)]
         [InlineData("[{\"id\":\"p3\"}]", false)]
         public void SuggestionsAreOfferedAndRejected(string rejectedBefore, bool offered)
@@ -73,6 +74,8 @@ namespace RenveDex.Tests
             server.Answer("GET", "/contact_suggestions", 200, "{\"suggestions\":[{\"id\":\"p9\",\"email\":\"dee@corp.test\"}],\"others\":[]}");
             Assert.Equal(offered, new SuggestedContactsTask().IsAvailable);
             server.Next("GET", "/contact_suggestions");
+            var invite = new InviteViewModel();
+            Assert.True(SpinWait.SpinUntil(() => invite.IsSuggestedContactsEnabled, 5000));
 
             server.Answer("POST", "/rejected_contact_suggestions", 201, "{}");
             var done = new TaskCompletionSource<bool>();
@@ -80,6 +83,14 @@ namespace RenveDex.Tests
                 ok => done.SetResult(true), err => done.SetResult(false));
             Assert.Contains("\"profile_id\":\"p9\"", server.Next("POST", "/rejected_contact_suggestions").Body);
             Assert.True(Wait(done));
+        }
+
+        [Fact] // C4: the mobile-app tip is offered while no mobile client is registered
+        public void MobileTipIsOfferedWithoutAMobileClient()
+        {
+            server.Answer("GET", "/clients", 200, "[{\"id\":\"cl1\",\"mobile?\":false}]");
+            Assert.True(new GetEvmevoMobileTask().IsAvailable);
+            server.Next("GET", "/clients");
         }
 
         [Fact] // C3: adding a contact from a conversation invites the profile; deleting removes the contact by id

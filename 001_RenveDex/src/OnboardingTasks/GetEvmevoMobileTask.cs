@@ -31,7 +31,12 @@ namespace RenveDex.OnboardingTasks
 
         public bool IsAvailable
         {
-            get { return this.isAvailable; }
+            get
+            {
+                CheckMobileCount();
+
+                return this.isAvailable;
+            }
         }
 
         private void CheckMobileCount()

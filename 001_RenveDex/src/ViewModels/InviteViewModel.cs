@@ -7,6 +7,7 @@ using RenveDex.Managers;
 using EventManager = RenveDex.Managers.EventManager;
 using RenveDex.Helpers;
 using RenveDex.Models;
+using RenveDex.Models.Repositories;
 using RenveDex.Properties;
 using RenveDex.ViewModels;
 
@@ -22,6 +23,14 @@ namespace RenveDex.ViewModels
         {
             CloseInviteWindowCommand = new DelegateCommand(CloseInviteWindow);
             CreateInviteCommand = new DelegateCommand(CreateInvite);
+
+            // The Suggestions button turns on once the suggestions have loaded.
+            EvmevoRepository<ContactSuggestion>.Instance.Get(null, null, ok =>
+            {
+                _suggestedContacts = ok.Suggestions;
+                IsSuggestedContactsEnabled = true;
+            },
+            err => LogManager.Instance.LogError("InviteViewModel: Failed to get suggested contacts: " + err.Message));
         }
 
         private bool CanExecute()
