@@ -356,9 +356,10 @@ namespace RenveDex.Controls
                 m_DeleteButton.PreviewMouseLeftButtonDown += new MouseButtonEventHandler(m_DeleteButton_PreviewMouseLeftButtonDown);
             }
 
-            // Fresh collections replace any value a binding set earlier, and the template is
-            // applied again whenever it changes.
-            SelectedContacts = new ObservableCollection<Contact>();
+            // A collection handed in by a binding is kept, so its owner sees the picks; the
+            // template is applied again whenever it changes.
+            if (SelectedContacts == null)
+                SelectedContacts = new ObservableCollection<Contact>();
             FilterContacts = new ObservableCollection<Contact>();
 
             if (ManagedContacts != null && ManagedContacts.Count > 0)
