@@ -916,6 +916,13 @@ namespace RenveDex.ViewModels
                 return;
             }
 
+            // In hybrid mode the embedded page opens the conversation; there is no chat client here.
+            if (UserManager.Instance.IsHybridMode)
+            {
+                JSInjectionHelper.EvaluateShowCreateConversationScript(profileIDs.ToList());
+                return;
+            }
+
             UserManager.Instance.LoadUserContacts((contacts, error) =>
             {
                 HashSet<string> myProfileIds = null;
