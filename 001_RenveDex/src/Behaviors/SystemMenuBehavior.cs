@@ -21,6 +21,7 @@ namespace RenveDex.Behaviors {
         private const int WM_SYSCOMMAND = 0x112;
         private const int MF_SEPARATOR = 0x800;
         private const int MF_STRING = 0x0;
+        private const int MF_BYPOSITION = 0x400;
 
         int SYSTEM_NETWORKDIAGNOSTICS_ID = 1;
 
@@ -38,8 +39,9 @@ namespace RenveDex.Behaviors {
             hwndSource.AddHook(new HwndSourceHook(WndProc));
 
             IntPtr menu = GetSystemMenu(hwnd, false);
+            InsertMenu(menu, 0, MF_BYPOSITION | MF_STRING, SYSTEM_NETWORKDIAGNOSTICS_ID, Properties.Resources.MenuNetworkDiagnostics);
             // Inserts a separator at menu position 1 by position index, with id 0.
-            InsertMenu(menu, 1, MF_SEPARATOR, 0, string.Empty);
+            InsertMenu(menu, 1, MF_BYPOSITION | MF_SEPARATOR, 0, string.Empty);
         }
 
         IntPtr WndProc(IntPtr hwnd, int msg, IntPtr wParam, IntPtr lParam, ref bool handled) {

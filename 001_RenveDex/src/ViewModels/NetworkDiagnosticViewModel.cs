@@ -87,7 +87,7 @@ namespace RenveDex.ViewModels
             }
             if (results == null)
             {
-                results = new ObservableCollection<ReachabilityManager.Result>();
+                Results = new ObservableCollection<ReachabilityManager.Result>();
             }
             else
             {
@@ -101,9 +101,7 @@ namespace RenveDex.ViewModels
         public ObservableCollection<ReachabilityManager.Result> Results
         {
             get { return results; }
-            // Setting Results raises no change notification, so bindings are not told about a new
-            // collection.
-            set { results = value; }
+            set { SetValueAndRaiseEvent(ref results, value, () => Results); }
         }
 
         public string RunningStatisText

@@ -101,9 +101,9 @@ namespace RenveDex.Managers.Reachability
         }
 
         /// <summary>
-        /// Runs in order: network, push hosts, audio, screen sharing. Returns the collection at
-        /// once while a background thread fills it, adding each result on the UI thread so bound
-        /// views stay consistent.
+        /// Runs in order: network, application server, push hosts, audio, screen sharing. Returns the
+        /// collection at once while a background thread fills it, adding each result on the UI thread
+        /// so bound views stay consistent.
         /// </summary>
         private ObservableCollection<Result> executeTests(ObservableCollection<Result> results, bool reportErrorsOnly, ReachabilityCompletedEvent e)
         {
@@ -136,6 +136,13 @@ namespace RenveDex.Managers.Reachability
                 {
                     Interupt(e, results);
                     return;
+                }
+
+                // The application server test also fetches the config read below.
+                r = RestReachability.Instance.Reachable();
+                if (!reportErrorsOnly || !r.isSuccess)
+                {
+                    UIRunner.Instance.Invoke(() => results.Add(r));
                 }
 
                 ReachabilityConfig config = UserManager.Instance.ReachabilityConfig;
