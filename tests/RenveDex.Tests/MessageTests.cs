@@ -1,6 +1,16 @@
+using System;
+using System.Collections.Concurrent;
+using System.IO;
 using System.Linq;
 using System.Net;
+using System.Net.Sockets;
+using System.Runtime.InteropServices;
+using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
+using RenveDex.Events;
 using RenveDex.Helpers;
+using RenveDex.Managers;
 using RenveDex.Models;
 using Xunit;
 
@@ -49,6 +59,79 @@ namespace RenveDex.Tests
                 Assert.Equal(server == null ? 0 : 3128, info.port);
             }
             finally { WebRequest.DefaultWebProxy = saved; }
+        }
+
+        [DllImport("AudioClient")]
+        private static extern void test_set_proxy(string server, ushort port);
+
+        // A proxy on 127.0.0.1 (an HttpListener there refuses requests for another host, and loopback
+        // addresses bypass a proxy) that refuses requests without credentials and records the ones it gets.
+        [Fact]
+        public void ProxyRefusalRaisesTheProxyAuthErrorAndSavedCredentialsReachTheNextRequest()
+        {
+            var proxy = new TcpListener(IPAddress.Loopback, 0);
+            proxy.Start();
+            var authorizations = new BlockingCollection<string>();
+            new Thread(() =>
+            {
+                // Stopping the listener ends the accept with a SocketException.
+                try
+                {
+                    while (true)
+                    {
+                        using (var client = proxy.AcceptTcpClient())
+                        using (var stream = client.GetStream())
+                        {
+                            var reader = new StreamReader(stream, Encoding.ASCII);
+                            string line, auth = null;
+                            while (!string.IsNullOrEmpty(line = reader.ReadLine()))
+                            {
+                                if (line.StartsWith("Proxy-Authorization:", StringComparison.OrdinalIgnoreCase)) auth = line.Substring(20).Trim();
+                            }
+                            string head = auth == null ? "407 Proxy Authentication Required\r\nProxy-Authenticate: Basic realm=\"proxy\"" : "200 OK";
+                            byte[] answer = Encoding.ASCII.GetBytes("HTTP/1.1 " + head + "\r\nContent-Type: application/json\r\nContent-Length: 2\r\nConnection: close\r\n\r\n{}");
+                            stream.Write(answer, 0, answer.Length);
+                            if (auth != null) authorizations.Add(auth);
+                        }
+                    }
+                }
+                catch (SocketException) { }
+            }) { IsBackground = true }.Start();
+            test_set_proxy("127.0.0.1", (ushort)((IPEndPoint)proxy.LocalEndpoint).Port);
+            string savedUser = ConfigManager.AppSettings.ProtectedProxyUserName, savedPassword = ConfigManager.AppSettings.ProxyPassword;
+            int refusals = 0;
+            Action<ProxyAuthErrorEvent> handler = e => Interlocked.Increment(ref refusals);
+            EventManager.Instance.Register(this, handler);
+            Func<int> get = () =>
+            {
+                var done = new TaskCompletionSource<int>();
+                RestRequestManager.Instance.Execute(new Uri("http://api.test/"), "/profiles", RestRequestManager.METHOD_GET, null, null, null,
+                    content => done.TrySetResult(200), (code, content) => done.TrySetResult(code));
+                Assert.True(done.Task.Wait(5000));
+                return done.Task.Result;
+            };
+            try
+            {
+                Assert.Equal(407, get());
+                Assert.Equal(1, refusals);
+
+                ProtectedStorageHelper.ProxyUserName = "ann";
+                ProtectedStorageHelper.ProxyPassword = "secret";
+
+                Assert.Equal(200, get());
+                Assert.Equal("Basic " + Convert.ToBase64String(Encoding.ASCII.GetBytes("ann:secret")), authorizations.Take());
+                Assert.Equal(1, refusals);
+                GC.KeepAlive(handler);
+            }
+            finally
+            {
+                EventManager.Instance.UnregisterAll(this);
+                test_set_proxy(string.Empty, 0);
+                proxy.Stop();
+                ConfigManager.AppSettings.ProtectedProxyUserName = savedUser;
+                ConfigManager.AppSettings.ProxyPassword = savedPassword;
+                ConfigManager.AppSettings.Save();
+            }
         }
     }
 }

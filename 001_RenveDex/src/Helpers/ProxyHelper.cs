@@ -261,6 +261,10 @@ namespace RenveDex.Helpers
                 else
                 {
                     webProxy = new WebProxy(proxyInfo.server, proxyInfo.port);
+                    if (!String.IsNullOrEmpty(ProxyUserName))
+                    {
+                        webProxy.Credentials = new NetworkCredential(ProxyUserName, ProxyPassword);
+                    }
                 }
             }
             else

@@ -466,6 +466,11 @@ namespace RenveDex.Managers
                         }
                         else
                         {
+                            // A proxy refusing the request answers with a completed 407.
+                            if (restResponseCode == 407)
+                            {
+                                EventManager.Instance.Send(new ProxyAuthErrorEvent());
+                            }
                             // Exceptions from the caller's failure handler are caught here, so
                             // they cannot escape into the handlers below and make failure run a
                             // second time.
@@ -489,9 +494,9 @@ namespace RenveDex.Managers
                         }
                         if (response.ErrorException != null && response.ErrorException.Message != null)
                         {
-                            // A proxy authentication failure is only recognized by "407" appearing
-                            // in the exception text, and it raises an event as well as the normal
-                            // -1 failure.
+                            // A proxy authentication failure as a transport error is recognized by
+                            // "407" in the exception text, and it raises an event as well as the
+                            // normal -1 failure.
                             if (response.ErrorException.Message.Contains("407"))
                             {
                                 EventManager.Instance.Send(new ProxyAuthErrorEvent());
