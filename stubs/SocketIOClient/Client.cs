@@ -234,7 +234,9 @@ namespace SocketIOClient
                         while (!result.EndOfMessage);
                         if (result.MessageType == WebSocketMessageType.Close)
                             break;
-                        Dispatch(Encoding.UTF8.GetString(frame.ToArray()));
+                        // A handler's or a malformed frame's exception is reported; the loop keeps receiving.
+                        try { Dispatch(Encoding.UTF8.GetString(frame.ToArray())); }
+                        catch (Exception e) when (!(e is WebSocketException || e is IOException)) { OnError(SocketErrorType.ServerError, e.Message, e); }
                     }
                 }
             }

@@ -172,13 +172,12 @@ namespace RenveDex.ViewModels
                         profile.ProfileSettings.UsePersonalizedPINSetting = profileSettings.UsePersonalizedPINSetting;
 
                         // bind view model
-                        usePersonalizedPIN = profileSettings.UsePersonalizedPINSetting.Equals("1");
+                        usePersonalizedPIN = profileSettings.UsePersonalizedPINSetting;
                         // The originals are what the error path in UpdateProfileSettings restores
                         // when a save fails.
                         originalUsePersonalizedPIN = usePersonalizedPIN;
 
-                        // The server sends these flags as strings; only "1" counts as on.
-                        this.isAutomaticallyInviteGuests = profileSettings.InviteUnregisteredAttendeesSetting.Equals("1");
+                        this.isAutomaticallyInviteGuests = profileSettings.InviteUnregisteredAttendeesSetting;
                         originalIsAutomaticallyInviteGuests = this.isAutomaticallyInviteGuests;
 
                         // Raised by hand because the fields were set directly. Going through the
