@@ -47,12 +47,16 @@ namespace RenveDex.Tests
         }
 
         // As defaults, so that the client's own save-and-reload of its settings keeps them; again on every Reset.
+        // Under the settings' lock, which the client's reads on a previous test's threads take (Mono's writes don't).
         private void PointSettings()
         {
-            foreach (string name in new[] { "relay_url", "IdentitySignInUrl", "AnonymousSignInUrl" })
+            lock (RenveDex.Properties.Settings.Default)
             {
-                RenveDex.Properties.Settings.Default.Properties[name].DefaultValue = BaseUrl;
-                RenveDex.Properties.Settings.Default[name] = BaseUrl;
+                foreach (string name in new[] { "relay_url", "IdentitySignInUrl", "AnonymousSignInUrl" })
+                {
+                    RenveDex.Properties.Settings.Default.Properties[name].DefaultValue = BaseUrl;
+                    RenveDex.Properties.Settings.Default[name] = BaseUrl;
+                }
             }
         }
 
