@@ -315,6 +315,7 @@ namespace RenveDex.ViewModels
                 }
 
                 WindowManager.Instance.ShowWindow(typeof(AppWindowViewModel), null, null, 0.0, HorizontalPosition.Default, 0.0, true, true, true);
+                RosterViewModel.IsRosterVisible = true;
                 // CurrentMeeting is set after the window is shown and before the call button is
                 // re-enabled.
                 CurrentMeeting = arg.Meeting;
