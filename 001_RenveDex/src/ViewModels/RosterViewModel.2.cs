@@ -299,6 +299,34 @@ namespace RenveDex.ViewModels
                 }, null);
             }
         }
+
+        /// <summary>
+        /// Has the screen client pick the source ("Window": a window, otherwise the desktop); the
+        /// picked source is stored and presenting starts with it, under the presenter controls.
+        /// </summary>
+        public ICommand ShareScreenCommand
+        {
+            get
+            {
+                return new DelegateCommandWithParam<string>(choice =>
+                {
+                    if (screenClient == null)
+                        return;
+                    // Kept in the field, as the native side calls it after the Select call returns.
+                    selectionCallback = (source, ctx) => UIRunner.Instance.BeginInvoke(() =>
+                    {
+                        shareSource = source;
+                        IsPresenting = true;
+                        if (IsPresenting)
+                            ExecutePresentingSignal();
+                    });
+                    if (choice == "Window")
+                        screenClient.SelectWindow(selectionCallback);
+                    else
+                        screenClient.SelectDesktop(selectionCallback);
+                }, null);
+            }
+        }
         public ICommand OpenMoreOptionsCommand
         {
             get
