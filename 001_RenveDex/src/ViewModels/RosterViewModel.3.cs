@@ -917,6 +917,32 @@ namespace RenveDex.ViewModels
             }
         }
 
+        /// <summary>
+        /// Posts the check box's state for the current call, as the main window's
+        /// MuteOthersOnAnswerCommand does; the box is not reverted on failure.
+        /// </summary>
+        public ICommand MuteAllOnJoinCommand
+        {
+            get
+            {
+                return new DelegateCommand(() =>
+                {
+                    var tempM = CurrentMeeting;
+                    if (tempM == null)
+                        return;
+                    Action<IEvmevoRepositoryError> failed = err =>
+                    {
+                        LogManager.Instance.LogError("Failed to change mute on join..." + err.Message);
+                        err.ShowGeneralError();
+                    };
+                    if (IsMuteAllOnJoinChecked)
+                        EvmevoRepository<EnableMuteOnJoin>.Instance.Create(new EnableMuteOnJoin { Call = tempM.Call }, ok => { }, failed);
+                    else
+                        EvmevoRepository<DisableMuteOnJoin>.Instance.Create(new DisableMuteOnJoin { Call = tempM.Call }, ok => { }, failed);
+                });
+            }
+        }
+
         public ICommand AddCallerCommand
         {
             get
