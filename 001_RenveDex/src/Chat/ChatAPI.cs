@@ -85,7 +85,7 @@ namespace RenveDex.Chat
 		void Search(string query, string profile_id, string next_token, string type_id, resource_type_t type, Action<MessageList<MessageSearchResult>> ok, Action<string, int> err, uint max_results = 50, DateTime? afterDate = null, DateTime? beforeDate = null);
 		string GetChatSDKVersion();
 		int GetMaxMessageLength();
-		void SendCustomerFeedback(string comments, string filePath, Action<string> ok, Action<string, int> err);
+		void SendCustomerFeedback(string comments, string filePath, Action<string> ok, Action<string, int> err, uint audioQualityRating = 0);
 		void UpdateConversationMuteOption(string convID, ConversationMuteOption muteOption, Action succeeded, Action<string, int> error);
 		void UpdateRoomMuteOption(string roomID, ConversationMuteOption muteOption, Action succeeded, Action<string, int> error);
 		void BootStrap(visibility_t visibility, Action<Bootstrap> ok, Action<string, int> err);

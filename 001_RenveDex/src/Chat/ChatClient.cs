@@ -1322,11 +1322,12 @@ namespace RenveDex.Chat
         }
 
         /// <summary>
-        /// Only comments and an optional file path are sent. When a file is given, its content type
-        /// is always application/octet-stream. The other text arguments are sent as empty UTF-8
-        /// strings. The completion handler passes the SDK's reference id to ok.
+        /// Only comments, the call's rating (as the audio-quality rating) and an optional file path
+        /// are sent. When a file is given, its content type is always application/octet-stream. The
+        /// other text arguments are sent as empty UTF-8 strings. The completion handler passes the
+        /// SDK's reference id to ok.
         /// </summary>
-        private static void _SendCustomerFeedback( string comments, string filePath, Action<string> ok, Action<string, int> err)
+        private static void _SendCustomerFeedback( string comments, string filePath, Action<string> ok, Action<string, int> err, uint audioQualityRating)
         {
             var cb = new ChatActionCallBack<string>(_clientHandle, ok, err, Guid.NewGuid());
             int contextid = cb.GetHashCode();
@@ -1347,7 +1348,7 @@ namespace RenveDex.Chat
                     int retVal = _client.SendCustomerFeedback(handle,
                                                      IntPtr.Zero,
                                                      commentsPtr,
-                                                     0,
+                                                     audioQualityRating,
                                                      NativeHelper.NativeUtf8FromString(""),
                                                      0,
                                                      NativeHelper.NativeUtf8FromString(""),
@@ -3188,9 +3189,9 @@ namespace RenveDex.Chat
 
         #endregion
 
-        public void SendCustomerFeedback(string comments, string filePath, Action<string> ok, Action<string, int> err)
+        public void SendCustomerFeedback(string comments, string filePath, Action<string> ok, Action<string, int> err, uint audioQualityRating = 0)
         {
-            _SendCustomerFeedback(comments, filePath, ok, err);
+            _SendCustomerFeedback(comments, filePath, ok, err, audioQualityRating);
         }
 
         /// <inheritdoc />

@@ -105,7 +105,7 @@ namespace RenveDex.Helpers
                             DestroyServiceClient(csc);
                         }
                         return;
-					});
+					}, audioQualityRating: uint.TryParse(callRating, out uint rating) ? rating : 0);
 			}
 		}
 
