@@ -811,30 +811,7 @@ namespace RenveDex.ViewModels
         /// </summary>
         private void MuteOthersOnAnswer()
         {
-            if (IsMuteOthersOnAnswerChecked)
-            {
-                var model = new EnableMuteOnJoin() { Call = RosterViewModel.CurrentMeeting.Call };
-                EvmevoRepository<EnableMuteOnJoin>.Instance.Create(model, ok =>
-                {
-                    // do nothing
-                }, err =>
-                {
-                    LogManager.Instance.LogError("Failed enable mute on join..." + err.Message);
-                    err.ShowGeneralError();
-                });
-            }
-            else
-            {
-                var model = new DisableMuteOnJoin() { Call = RosterViewModel.CurrentMeeting.Call };
-                EvmevoRepository<DisableMuteOnJoin>.Instance.Create(model, ok =>
-                {
-                    // do nothing
-                }, err =>
-                {
-                    LogManager.Instance.LogError("Failed disable mute on join..." + err.Message);
-                    err.ShowGeneralError();
-                });
-            }
+            RosterViewModel.PostMuteOnJoin(IsMuteOthersOnAnswerChecked);
         }
 
         public ICommand VideoAlwaysInFrontCommand

@@ -927,18 +927,39 @@ namespace RenveDex.ViewModels
             {
                 return new DelegateCommand(() =>
                 {
-                    var tempM = CurrentMeeting;
-                    if (tempM == null)
-                        return;
-                    Action<IEvmevoRepositoryError> failed = err =>
-                    {
-                        LogManager.Instance.LogError("Failed to change mute on join..." + err.Message);
-                        err.ShowGeneralError();
-                    };
-                    if (IsMuteAllOnJoinChecked)
-                        EvmevoRepository<EnableMuteOnJoin>.Instance.Create(new EnableMuteOnJoin { Call = tempM.Call }, ok => { }, failed);
-                    else
-                        EvmevoRepository<DisableMuteOnJoin>.Instance.Create(new DisableMuteOnJoin { Call = tempM.Call }, ok => { }, failed);
+                    if (CurrentMeeting != null)
+                        PostMuteOnJoin(IsMuteAllOnJoinChecked);
+                });
+            }
+        }
+
+        /// <summary>
+        /// Enables or disables mute on join for the current meeting's call; a failure is logged and shown.
+        /// </summary>
+        internal void PostMuteOnJoin(bool enable)
+        {
+            if (enable)
+            {
+                var model = new EnableMuteOnJoin() { Call = CurrentMeeting.Call };
+                EvmevoRepository<EnableMuteOnJoin>.Instance.Create(model, ok =>
+                {
+                    // do nothing
+                }, err =>
+                {
+                    LogManager.Instance.LogError("Failed enable mute on join..." + err.Message);
+                    err.ShowGeneralError();
+                });
+            }
+            else
+            {
+                var model = new DisableMuteOnJoin() { Call = CurrentMeeting.Call };
+                EvmevoRepository<DisableMuteOnJoin>.Instance.Create(model, ok =>
+                {
+                    // do nothing
+                }, err =>
+                {
+                    LogManager.Instance.LogError("Failed disable mute on join..." + err.Message);
+                    err.ShowGeneralError();
                 });
             }
         }
