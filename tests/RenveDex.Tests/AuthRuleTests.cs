@@ -28,7 +28,8 @@ namespace RenveDex.Tests
             return done.Task;
         }
 
-        // A 401 refreshes the token once and retries with the new one; the retry's 401 is reported, not looped.
+        // A 401 refreshes the token once and retries with the new one; the retry's 401 is reported, not looped,
+        // and without a session the 401 itself is reported.
         [Fact]
         public void UnauthorizedRequestRefreshesTokenOnceAndRetries()
         {
@@ -45,6 +46,13 @@ namespace RenveDex.Tests
             Assert.Equal(401, failed.Result.Code);
             Assert.Equal("jwt-new", CredentialsManager.Instance.GetCredentials());
             Assert.Throws<TimeoutException>(() => server.Next("GET", "/features"));
+
+            // With no session there is nothing to refresh: the caller's failure gets the 401.
+            UserManager.Instance.IdentitySession = null;
+            failed = Failure(err => EvmevoRepository<FeatureCollection>.Instance.Get(null, null, ok => { }, err));
+            server.Next("GET", "/features");
+            Assert.True(failed.Wait(5000));
+            Assert.Equal(401, failed.Result.Code);
         }
 
         // Refreshes asked for while one is in flight share its single request and its outcome.

@@ -87,7 +87,7 @@ namespace RenveDex.Tests
             Assert.Empty(received);
         }
 
-        [Fact] // E9: a mention pushed on the signed-in device's channel raises the incoming-mention event with its room
+        [Fact] // E9: a mention pushed on the signed-in device's channel raises the incoming-mention event with its room, from chat_room where chat_room_id is absent
         public void PushedMentionOnTheDeviceChannelRaisesTheIncomingMention()
         {
             JuggernautManager.Instance.InitAsync("token", true).Wait();
@@ -101,7 +101,7 @@ namespace RenveDex.Tests
             try
             {
                 UserManager.Instance.AcquireHandles();
-                JuggernautManager.Instance.ProcessReceivedMessage("{\"channel\":\"devices/d-1\",\"data\":{\"type\":\"create\",\"klass\":\"ChatRoomMention\",\"record\":{\"id\":\"mn-1\",\"offset\":4,\"length\":3,\"chat_room_id\":\"r-1\",\"chat_room\":{\"id\":\"r-1\",\"name\":\"Design\"},\"chat_room_message\":{\"id\":\"m-1\"}}}}");
+                JuggernautManager.Instance.ProcessReceivedMessage("{\"channel\":\"devices/d-1\",\"data\":{\"type\":\"create\",\"klass\":\"ChatRoomMention\",\"record\":{\"id\":\"mn-1\",\"offset\":4,\"length\":3,\"chat_room\":{\"id\":\"r-1\",\"name\":\"Design\"},\"chat_room_message\":{\"id\":\"m-1\"}}}}");
 
                 GC.KeepAlive(handler);
                 Assert.True(mentioned.Task.Wait(5000));
@@ -145,6 +145,13 @@ namespace RenveDex.Tests
             var handshake = server.Next("GET", "/reach/socket.io/1/");
             Assert.Equal("t-1", handshake.Headers["X-Reachability-Token"]);
             Assert.DoesNotContain("reachability_token", handshake.Query);
+        }
+
+        [Fact] // B4: a diagnostics row's result names its service and, when failed, the cause
+        public void DiagnosticResultTextNamesTheServiceAndAFailuresCause()
+        {
+            Assert.Equal("push.example Ok", new JuggernautResult("push.example", true).isSuccessStr);
+            Assert.Equal("push.example: Evmevo Messaging server unreachable.", new JuggernautResult("push.example", false).isSuccessStr);
         }
     }
 }

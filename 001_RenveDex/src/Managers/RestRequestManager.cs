@@ -372,14 +372,15 @@ namespace RenveDex.Managers
         }
 
         /// <summary>
-        /// A 401 triggers one token refresh and one more attempt; the second attempt uses the plain
-        /// failure callback, so a second 401 is reported instead of looping. The token endpoint is
-        /// excluded because refreshing it would recurse.
+        /// With an identity session, a 401 triggers one token refresh and one more attempt; the second
+        /// attempt uses the plain failure callback, so a second 401 is reported instead of looping.
+        /// Without a session the 401 goes to the failure callback. The token endpoint is excluded
+        /// because refreshing it would recurse.
         /// </summary>
         private void DoExecuteRequest(IRestClient client, IRestRequest request, Action<string> success, Action<int, string> failure)
         {
             DoExecuteRequestWithTokenRetry(client, request, success, (statusCode, content) => {
-                if (statusCode == 401 && !string.Equals(request.Resource, "/tokens"))
+                if (statusCode == 401 && !string.Equals(request.Resource, "/tokens") && UserManager.Instance.IdentitySession != null)
                 {
                     Token.Refresh(
                         () =>

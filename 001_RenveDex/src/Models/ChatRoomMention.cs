@@ -114,8 +114,12 @@ namespace RenveDex.Models
         /// </summary>
         public string Replacement { get; set; } //DO NOT SERIALIZE THIS VALUE!!!
 
+        private string _roomID;
+        /// <summary>
+        /// Read from chat_room_id; where that is absent, the id of the ChatRoom.
+        /// </summary>
         [DeserializeFrom("chat_room_id")]
-        public string RoomID { get; private set; }
+        public string RoomID { get { return _roomID ?? ChatRoom?.Id; } private set { _roomID = value; } }
         public string MessageID { get; private set; }
         /// <summary>
         /// False when Profile is null.

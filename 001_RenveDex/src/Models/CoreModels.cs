@@ -41,7 +41,7 @@ namespace RenveDex.Models
         Muted = 1,
         Full = 2,
         OnlyDirect = 3,
-        None = Normal,
+        None = Full,
         Mute = Muted,
     }
 

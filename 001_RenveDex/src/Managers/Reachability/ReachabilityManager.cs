@@ -76,7 +76,7 @@ namespace RenveDex.Managers.Reachability
             {
                 get
                 {
-                    return Resources.ResourceManager.GetString(isSuccess ? "ReachabilityResOk" : "ReachabilityResNok");
+                    return string.Format(Resources.ResourceManager.GetString(isSuccess ? "ReachabilityResOk" : "ReachabilityResNok"), Service, getErrorCause());
                 }
             }
 
