@@ -8,8 +8,8 @@ namespace CalnoVel.Example
 {
     /// <summary>
     /// Plays Outlook's part for the add-in with the in-memory host: starts the add-in, loads its main
-    /// window ribbon, presses "Schedule Meeting", runs the dispatcher until the appointment is displayed
-    /// and stops the add-in.
+    /// window ribbon, schedules a meeting as "Schedule Meeting" does, runs the dispatcher until the appointment
+    /// is displayed or discarded and stops the add-in. Its settings are the add-in's App.config.
     /// Usage: CalnoVel.Example [the signed-in user's e-mail address]
     /// </summary>
     internal static class Program
@@ -22,14 +22,14 @@ namespace CalnoVel.Example
             var ribbon = (Ribbon)addIn.Start(outlook);
             Console.WriteLine(ribbon.GetCustomUI("Microsoft.Outlook.Explorer"));
             ribbon.Ribbon_Load(new RibbonUI());
-            var displayed = new DispatcherFrame();
-            outlook.Inspectors.NewInspector += inspector =>
+            var scheduled = new DispatcherFrame();
+            outlook.Inspectors.NewInspector += inspector => Console.WriteLine(((AppointmentItem)inspector.CurrentItem).Body);
+            addIn.AppVM.ScheduleMeetingFromCalendar(() => scheduled.Continue = false);
+            // Sign-in is modal: with no session when the press returns, no answer will come.
+            if (scheduled.Continue && CalnoVel.Managers.UserManager.Instance.IdentitySession != null)
             {
-                Console.WriteLine(((AppointmentItem)inspector.CurrentItem).Body);
-                displayed.Continue = false;
-            };
-            ribbon.OnScheduleMeeting(new RibbonControl("ScheduleMeeting", null));
-            Dispatcher.PushFrame(displayed);
+                Dispatcher.PushFrame(scheduled);
+            }
             addIn.Stop();
         }
     }

@@ -1017,13 +1017,14 @@ namespace CalnoVel.ViewModels
         private void Logout()
         {
             LogManager.Instance.LogInfo("About to sign out");
-            Signout();
 
             Properties.Settings.Default.UserName = string.Empty;
             Properties.Settings.Default.Password = string.Empty;
             Properties.Settings.Default.ProtectedAuthToken = string.Empty;
             Properties.Settings.Default.Save();
             CredentialsManager.Instance.ClearPassword();
+            // Started after this save, so that Signout's own save of the settings never overlaps it.
+            Signout();
 
             settingsWindow.Close();
 
