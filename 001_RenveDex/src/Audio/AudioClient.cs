@@ -916,13 +916,14 @@ namespace RenveDex.Audio
                 switch (newState)
                 {
                     case audio_client_state.AUDIO_CLIENT_STATE_CONNECTED:
-                        // A poor network status on CONNECTED only raises the event. It does not
-                        // complete a pending connect, and callState still becomes CONNECTED.
+                        // A poor network status on CONNECTED raises the event. The connection is
+                        // still handled as usual, and callState still becomes CONNECTED.
                         if (status == audio_client_status_t.AUDIO_CLIENT_STATUS_NETWORK_IS_NOT_GOOD_ENOUGH_FOR_VOIP)
                         {
                             EventManager.Instance.Send(new NetworkIsPoorEvent());
                         }
-                        else if (callState == audio_client_state.AUDIO_CLIENT_STATE_CONNECTING)
+
+                        if (callState == audio_client_state.AUDIO_CLIENT_STATE_CONNECTING)
                         {
                             this.pendingConnectOKCallback();
                             this.pendingConnectOKCallback = null;
