@@ -123,11 +123,12 @@ namespace RenveDex.Audio
                 {
                     session.StopSession(() =>
                     {
+                        if (currentSession != session) return;
                         currentSession = null;
                         sessionConnectionCallback = null;
                         SetStateIf(State.stopped, State.stopping);
                         
-                    }, (String err) => { throw new Exception("How did you get here? "); });
+                    }, (String err) => { LogManager.Instance.LogInfo("AudioSessionManager::connectionCallback stop err=" + err); });
                 }
                 // Forces stopped right away, whatever the current state, without waiting for
                 // StopSession's ok callback. This way a new session can start even if the native
@@ -242,9 +243,14 @@ namespace RenveDex.Audio
                 {
                     error(err);
                     LogManager.Instance.LogInfo("AudioSessionManager::StopSession not sure why we get this err=" + err);
-                    // Rethrows after reporting the error, so the exception reaches whatever thread
-                    // invoked the error callback.
-                    throw new Exception("How did you get here? ");
+                    // After reporting the error, the manager goes back to stopped so a later start
+                    // can proceed.
+                    if (currentSession == session)
+                    {
+                        currentSession = null;
+                        sessionConnectionCallback = null;
+                        SetStateIf(State.stopped, State.stopping);
+                    }
                 });
             }
         }
