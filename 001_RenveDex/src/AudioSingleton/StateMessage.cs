@@ -38,13 +38,14 @@ namespace RenveDex.AudioSingleton {
 
             switch(newState) {
                 case audio_client_state_t.AUDIO_CLIENT_STATE_CONNECTED:
-                    // A poor-network status here raises only the poor-network event, so neither ok
-                    // nor RECONNECT_OK fires for this transition.
+                    // A poor-network status here also raises the poor-network event, in addition
+                    // to ok or RECONNECT_OK for this transition.
                     if (status == audio_client_status_t.AUDIO_CLIENT_STATUS_NETWORK_IS_NOT_GOOD_ENOUGH_FOR_VOIP)
                     {
                         EventManager.Instance.Send(new NetworkIsPoorEvent());
                     }
-                    else if (session.callState == audio_client_state_t.AUDIO_CLIENT_STATE_CONNECTING)
+
+                    if (session.callState == audio_client_state_t.AUDIO_CLIENT_STATE_CONNECTING)
                     {
                         ok();
                     }
