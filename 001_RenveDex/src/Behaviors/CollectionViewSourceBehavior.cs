@@ -175,7 +175,7 @@ namespace RenveDex.Behaviors
             System.Collections.Generic.IList<ContactSelectFilterResultForRegistered> results)
         {
             var source = this.AssociatedObject.View == null ? null : this.AssociatedObject.View.SourceCollection as ObservableCollection<Contact>;
-            if (source == null || results == null)
+            if (source == null || results == null || filter != this.FilterKey)
             {
                 return;
             }
