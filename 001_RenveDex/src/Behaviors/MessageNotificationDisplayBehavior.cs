@@ -26,8 +26,8 @@ namespace RenveDex.Behaviors
         }
 
         /// <summary>
-        /// Inlines are appended to whatever the TextBlock already holds. Nothing is cleared here
-        /// first.
+        /// The TextBlock's existing inlines are cleared before the new message's inlines are
+        /// added.
         /// </summary>
         private static void OnMessageChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
@@ -37,7 +37,13 @@ namespace RenveDex.Behaviors
                 return;
             }
 
+            tb.Inlines.Clear();
+
             var message = (AbstractMessage)e.NewValue;
+            if (message == null)
+            {
+                return;
+            }
 
             var nodes = new List<IMessageNode>();
             // When code is detected, Detect fills the node list itself, and link and emoji
