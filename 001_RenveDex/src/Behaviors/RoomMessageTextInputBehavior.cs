@@ -625,7 +625,7 @@ namespace RenveDex.Behaviors
 
         private void AddMentionContactToInputBox(ChatRoomMention c = null)
         {
-            var mention = new ChatRoomMention();
+            ChatRoomMention mention = null;
 
             if (c != null)
             {
