@@ -90,6 +90,8 @@ namespace RenveDex.Behaviors {
             // Only Add and Reset jump to the bottom, so removals and moves keep the user's
             // position.
             if (e.Action == NotifyCollectionChangedAction.Add || e.Action == NotifyCollectionChangedAction.Reset) {
+                if (e.Action == NotifyCollectionChangedAction.Add && e.NewItems != null && e.NewStartingIndex + e.NewItems.Count == AssociatedObject.Items.Count)
+                    _isLoadingNext = false;
                 _listScrollViewer.ScrollToBottom();
             }
         }
@@ -121,6 +123,10 @@ namespace RenveDex.Behaviors {
         /// found, the behaviour stays inactive.
         /// </summary>
         void ScrollViewerLoaded(object sender, EventArgs e) {
+            if (_listScrollViewer != null) {
+                _listScrollViewer.ScrollChanged -= ScrollViewerScrollChanged;
+                ResetCollection(null, AssociatedObject.Items);
+            }
             if (TryGetListScrollViewer(AssociatedObject, out _listScrollViewer)) {
                 _listScrollViewer.ScrollChanged += ScrollViewerScrollChanged;
                 ResetCollection(AssociatedObject.Items);
