@@ -389,6 +389,10 @@ namespace RenveDex.Behaviors {
                 }
                 else {
                     text = current.GetTextInRun(LogicalDirection.Forward);
+                    int remaining = current.GetOffsetToPosition(end);
+                    if (text.Length > remaining) {
+                        text = text.Substring(0, remaining);
+                    }
                 }
 
                 selectionText.Append(text);
@@ -427,7 +431,7 @@ namespace RenveDex.Behaviors {
                     break;
                 }
                 var uContainer = current.Parent as InlineUIContainer;
-                if (uContainer != null) {
+                if (uContainer != null && uContainer.Child is TextBlock) {
                     var child = uContainer.Child as TextBlock;
                     foreach (var inline in child.Inlines) {
                         inline.Background = highlightBrush;
