@@ -97,7 +97,16 @@ namespace RenveDex.Behaviors
         protected override void OnAttached()
         {
             base.OnAttached();
+            if (InlineSource.Text != null)
+            {
+                ParseTextAsync(InlineSource);
+            }
         }
+
+        private int _parseGeneration;
+
+        [ThreadStatic]
+        private static int _threadParseGeneration;
 
         /// <summary>
         /// Clears the inlines on the calling thread, then parses on a worker task. Each inline
@@ -107,9 +116,11 @@ namespace RenveDex.Behaviors
         private Task ParseTextAsync(TextSource textSource)
         {
             AssociatedObject.Inlines.Clear();
+            var generation = ++_parseGeneration;
 
             return Task.Factory.StartNew(() =>
             {
+                _threadParseGeneration = generation;
                 var rawText = textSource.Text;
                 var presetMatches = textSource.PredefinedMatches;
                 if (string.IsNullOrEmpty(rawText))
@@ -264,8 +275,13 @@ namespace RenveDex.Behaviors
         /// </summary>
         private void AddTextToInlines(ParsedText parsedText)
         {
+            var generation = _threadParseGeneration;
             UIRunner.Instance.BeginInvoke(() =>
             {
+                if (generation != _parseGeneration)
+                {
+                    return;
+                }
                 var matchType = parsedText.Format;
                 switch (matchType)
                 {
@@ -356,7 +372,7 @@ namespace RenveDex.Behaviors
         private static void InlineSourceChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             var behavior = d as TextFormatBehavior;
-            if (behavior == null)
+            if (behavior == null || behavior.AssociatedObject == null)
             {
                 return;
             }
