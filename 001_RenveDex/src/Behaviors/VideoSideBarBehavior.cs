@@ -86,9 +86,9 @@ namespace RenveDex.Behaviors
         private void ResetWindowSize(int newValue, int oldValue)
         {
             EvmevoFullScreenWindow win = AssociatedObject as EvmevoFullScreenWindow;
-            // Returns when the window is not in full-screen mode. If the window is not a
+            // Returns when the window is in full-screen mode. If the window is not a
             // EvmevoFullScreenWindow, sizing goes ahead.
-            if (win != null && win.FullScreenMode == false)
+            if (win != null && win.FullScreenMode == true)
                 return;
 
             Rect rect = SystemParameters.WorkArea;
