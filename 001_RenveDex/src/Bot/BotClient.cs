@@ -18,16 +18,16 @@ namespace RenveDex.Bot
     public class BotClient
     {
         /// <summary>
-        /// These delegates are kept in static fields so the garbage collector cannot collect them
-        /// while native code still holds their function pointers. Each new Init replaces them for
-        /// all instances.
+        /// These delegates are kept in fields so the garbage collector cannot collect them
+        /// while native code still holds their function pointers. Each instance keeps its own
+        /// set.
         /// </summary>
-        private static create_bot_callback_t createBotCallback;
-        private static bot_list_callback_t listBotCallback;
-        private static empty_callback_t deleteBotCallback;
-        private static incoming_webhook_callback_t incomingWebhookCallback;
-        private static bot_callback_t updateBotCallback;
-        private static incoming_webhook_callback_t regenerateWebhookCallback;
+        private create_bot_callback_t createBotCallback;
+        private bot_list_callback_t listBotCallback;
+        private empty_callback_t deleteBotCallback;
+        private incoming_webhook_callback_t incomingWebhookCallback;
+        private bot_callback_t updateBotCallback;
+        private incoming_webhook_callback_t regenerateWebhookCallback;
         private readonly ConcurrentDictionary<int, BotActionCallBack<Models.Bot>> _createBotCallbacks = new ConcurrentDictionary<int, BotActionCallBack<Models.Bot>>();
         private readonly ConcurrentDictionary<int, BotActionCallBack<List<Models.Bot>>> _listBotCallbacks = new ConcurrentDictionary<int, BotActionCallBack<List<Models.Bot>>>();
         private readonly ConcurrentDictionary<int, BotActionCallBack> _genericMessCallbacks = new ConcurrentDictionary<int, BotActionCallBack>();
