@@ -244,8 +244,11 @@ namespace RenveDex.CefHandler
                 }
                 else
                 {
-                    var timeFromBeginLoadToLoad = (DateTime.UtcNow - this._expressBeginLoadTime).TotalMilliseconds;
-                    this.SendMetrics(MetricsManagerEventType.ExpressWebviewDidLoadExpress, null, new List<KeyValuePair<string, double>> { new KeyValuePair<string, double>("TimeFromBeginLoadToLoad", timeFromBeginLoadToLoad) });
+                    if (this._expressBeginLoadTime > DateTime.MinValue)
+                    {
+                        var timeFromBeginLoadToLoad = (DateTime.UtcNow - this._expressBeginLoadTime).TotalMilliseconds;
+                        this.SendMetrics(MetricsManagerEventType.ExpressWebviewDidLoadExpress, null, new List<KeyValuePair<string, double>> { new KeyValuePair<string, double>("TimeFromBeginLoadToLoad", timeFromBeginLoadToLoad) });
+                    }
                 }
             }
 
