@@ -894,12 +894,10 @@ namespace RenveDex.Chat
             LogManager.Instance.LogInfo("ChatClient::GetRecentConversations Loading recent conversations...");
             if (TryGetClientHandle(out IntPtr handle) && !_disposed)
             {
-                // Called without cb.Failure, so a synchronous error is thrown as
-                // ApplicationException rather than sent to err. When this runs from
-                // ChatClientRecentListHandler, the exception is raised on the native callback
-                // thread.
+                // A synchronous error is sent to err, so nothing is thrown on the native callback
+                // thread when this runs from ChatClientRecentListHandler.
                 cb.Action = () => _client.GetConversationsAsync(handle, filter_t.recent_conversations, _conversationsListCallback, (IntPtr)contextid);
-                HandleResult(cb.Action());
+                HandleResult(cb.Action(), cb.Failure);
             }
         }
 
@@ -1585,10 +1583,11 @@ namespace RenveDex.Chat
             {
                 var mentionsRet = new List<mention_t>();
                 IntPtr listPtr = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(IntPtr)));
+                Marshal.WriteIntPtr(listPtr, IntPtr.Zero);
                 IntPtr contentPtr = NativeHelper.NativeUtf8FromString(content);
 
-                // A failure is only logged. The code then goes on to read listPtr regardless, so
-                // this relies on the SDK filling the slot.
+                // A failure is only logged. If the SDK leaves the slot empty, an empty list is
+                // returned.
                 HandleResult(_client.CalculateMentions(handle, roomId, contentPtr, listPtr), (error, code) =>
                 {
                     LogManager.Instance.LogError("ChatClient::CalculateMentions - Failed to get mentions for room ", roomId, $" error: {code} - {error}");
@@ -1597,6 +1596,10 @@ namespace RenveDex.Chat
                 Marshal.FreeHGlobal(contentPtr);
 
                 var pointer = (IntPtr)Marshal.PtrToStructure(listPtr, typeof(IntPtr));
+                if (pointer == IntPtr.Zero)
+                {
+                    return mentionsRet;
+                }
                 var list = (mentions_list_t)Marshal.PtrToStructure(pointer, typeof(mentions_list_t));
 
                 var pMention = list.mentions;
@@ -2913,6 +2916,12 @@ namespace RenveDex.Chat
         /// </summary>
         protected virtual void Dispose(bool disposing)
         {
+            // The static state is shared with any newer instance, so the finalizer leaves it alone.
+            if (!disposing)
+            {
+                return;
+            }
+
             //Need locking
             lock (LockClientHandle)
             {
@@ -2951,8 +2960,8 @@ namespace RenveDex.Chat
         }
 
         /// <summary>
-        /// The finalizer runs the same clearing as an explicit Dispose, because all the state is
-        /// static and shared.
+        /// The finalizer does not clear anything, because all the state is static and shared with
+        /// any newer instance.
         /// </summary>
         ~ChatClient()
         {
