@@ -1405,7 +1405,7 @@ namespace RenveDex.Controls
 
             // The attachment figure is added only when something in it shows; a hidden button from
             // missing permission with no wait ring leaves it out.
-            if (imgBtn.Visibility == Visibility.Visible || urlWait.Visibility == Visibility.Visible)
+            if ((message.Attachment != null && message.Attachment.IsImage && imgBtn.Visibility == Visibility.Visible) || urlWait.Visibility == Visibility.Visible)
 			{
 				par.Inlines.Add(f);
 			}
