@@ -203,7 +203,7 @@ namespace RenveDex.Controls
             TextPointer textPointer = richTextBox.Selection.Start;
             if (textPointer.Parent is Paragraph paragraph)
             {
-                inline = paragraph.Inlines.FirstInline;
+                inline = textPointer.GetAdjacentElement(LogicalDirection.Forward) as Inline;
             }
             else
             {
