@@ -32,6 +32,11 @@ namespace RenveDex.Controls
         private bool _isInDragMode = false;
 
         /// <summary>
+        /// The point, relative to this list, where the last mouse press occurred.
+        /// </summary>
+        private Point _dragStartPoint;
+
+        /// <summary>
         /// Gets a value indicating whether or not the list is in drag mode.
         /// </summary>
         public bool IsInDragMode
@@ -109,6 +114,7 @@ namespace RenveDex.Controls
             // Any new press clears a drag state left over from an earlier drag, so OnMouseMove can
             // start a fresh one.
             _isInDragMode = false;
+            _dragStartPoint = e.GetPosition(this);
         }
 
         /// <summary>
@@ -122,6 +128,13 @@ namespace RenveDex.Controls
             // Once a drag has entered this list, further moves must not start a nested DoDragDrop,
             // because the call blocks until the drop completes.
             if (e.LeftButton != MouseButtonState.Pressed || _isInDragMode)
+            {
+                return;
+            }
+
+            Vector moved = e.GetPosition(this) - _dragStartPoint;
+            if (Math.Abs(moved.X) < SystemParameters.MinimumHorizontalDragDistance &&
+                Math.Abs(moved.Y) < SystemParameters.MinimumVerticalDragDistance)
             {
                 return;
             }
@@ -376,7 +389,7 @@ namespace RenveDex.Controls
             Rect originalLayoutRect = dataValue.Item2;
             // The rect comes from GetLayoutSlot, which is in the parent's coordinates, so the
             // pointer must be measured against the same parent for Contains to be meaningful.
-            Point dropLocation = e.GetPosition(this.Parent as IInputElement);
+            Point dropLocation = e.GetPosition(VisualTreeHelper.GetParent(this) as IInputElement);
 
             if (originalLayoutRect.Contains(dropLocation))
             {
