@@ -58,7 +58,7 @@ namespace RenveDex.Controls
         private void ApplyFilter()
         {
             // If there is a selected value that matches the current text, leave the filter as it is.
-            if (SelectedValue != null && SelectedValue.ToString().Equals(Text))
+            if (SelectedItem != null && string.Equals(GetItemText(SelectedItem), Text))
             {
                 return;
             }
@@ -105,6 +105,29 @@ namespace RenveDex.Controls
 
             // Show the drop-down when the text changes because we want it to be visible when we're filtering results.
             IsDropDownOpen = true;
+        }
+
+        /// <summary>
+        /// Gets the text shown for the given item, using the text or display member path if one is set.
+        /// </summary>
+        /// <param name="item">An item in the drop-down.</param>
+        /// <returns>The shown text.</returns>
+        private string GetItemText(object item)
+        {
+            string path = TextSearch.GetTextPath(this);
+            if (string.IsNullOrEmpty(path))
+            {
+                path = DisplayMemberPath;
+            }
+
+            if (string.IsNullOrEmpty(path))
+            {
+                return item.ToString();
+            }
+
+            TextBlock probe = new TextBlock();
+            BindingOperations.SetBinding(probe, TextBlock.TextProperty, new Binding(path) { Source = item });
+            return probe.Text;
         }
 
         /// <summary>
