@@ -35,7 +35,13 @@ namespace RenveDex.Controls
                 }
 
                 // get children UIElements
-                resultantPeers.AddRange(GetChildPeers(Owner));
+                foreach (AutomationPeer childPeer in GetChildPeers(Owner))
+                {
+                    if (!resultantPeers.Contains(childPeer))
+                    {
+                        resultantPeers.Add(childPeer);
+                    }
+                }
                 return resultantPeers;
             }
             catch (System.NullReferenceException)
