@@ -958,6 +958,9 @@ namespace RenveDex.Controls
 		private void GetSearchSource()
 		{
 			LoadRecentSearches();
+			LoadContactSearches();
+			LoadRoomSearches();
+			LoadModifiers();
 			matchedContactList.Clear();
             matchedRoomList.Clear();
         }
@@ -1297,8 +1300,8 @@ namespace RenveDex.Controls
             else if (selectedItem is RecentSearches)
             {
                 var item = selectedItem as RecentSearches;
-                // This stores the typed filterText, not the chosen entry's text.
-                AddRecentSearch(filterText);
+                // This stores the chosen entry's text, not the typed filterText.
+                AddRecentSearch(item.SearchingContent);
                 ignoreTextChangedEvent = false;
                 EventManager.Instance.Send(new MessageSearchEvent() { SearchItem = item.SearchingContent.Trim(), SearchingContent = item.SearchingContent.Trim() });
                 // A space follows the restored search so that further typing starts a new word.
