@@ -295,14 +295,14 @@ namespace RenveDex.Controls
             // The free/busy description is built from the current UserId, so when Profiles sets a
             // single profile, UserId is assigned before FreeAt and BusyAt and the lookup uses that
             // profile's id.
-            var freeBusyDescription = FreeBusyHelper.GetFreeBusyDescription(d.GetValue(UserIdProperty).ToString(), freeAt, null, false);
+            var freeBusyDescription = FreeBusyHelper.GetFreeBusyDescription(Convert.ToString(d.GetValue(UserIdProperty)), freeAt, null, false);
             d.SetValue(FreeStatusDescriptionProperty, freeBusyDescription);
         }
 
         private static void OnBusyAtChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             var busyAt = (DateTime?)e.NewValue;
-            var freeBusyDescription = FreeBusyHelper.GetFreeBusyDescription(d.GetValue(UserIdProperty).ToString(), null, busyAt, false);
+            var freeBusyDescription = FreeBusyHelper.GetFreeBusyDescription(Convert.ToString(d.GetValue(UserIdProperty)), null, busyAt, false);
             d.SetValue(BusyStatusDescriptionProperty, freeBusyDescription);
         }
 
