@@ -17,7 +17,7 @@ namespace RenveDex.Helpers
                 try
                 {
                     ProcessStartHelper.StartProcess(
-                        "mailto:support@helpdesk.example?subject=" + System.Web.HttpUtility.UrlPathEncode(subject) + "&body=" + System.Web.HttpUtility.UrlPathEncode(message),
+                        "mailto:support@helpdesk.example?subject=" + Uri.EscapeDataString(subject ?? String.Empty) + "&body=" + Uri.EscapeDataString(message ?? String.Empty),
                         "Error load email application...",
                         null
                     );
