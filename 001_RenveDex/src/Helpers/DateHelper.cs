@@ -1,6 +1,7 @@
 namespace RenveDex.Helpers
 {
     using System;
+    using System.Globalization;
 
     public class DateHelper
     {
@@ -8,7 +9,7 @@ namespace RenveDex.Helpers
         {
             // Fractional seconds are always written as 000 and Z is written as literal text, with
             // no conversion of the value.
-            return dateTime.ToString("yyyy-MM-dd'T'HH:mm:ss.000Z");
+            return dateTime.ToString("yyyy-MM-dd'T'HH:mm:ss.000Z", CultureInfo.InvariantCulture);
         }
     }
 }
