@@ -71,7 +71,14 @@ namespace RenveDex.Helpers
 
                 if (_pendingDefaultBrowserMessages.TryDequeue(out pendingScript))
                 {
-                    await EvaluateScriptAsync(pendingScript, _defaultBrowserID);
+                    try
+                    {
+                        await EvaluateScriptAsync(pendingScript, _defaultBrowserID);
+                    }
+                    catch (Exception ex)
+                    {
+                        LogManager.Instance.LogError("JSInjectionHelper::SendPendingDefaultBrowserMessages:: Failed to send a pending script: ", ex.Message);
+                    }
                 }
             }
         }
