@@ -102,7 +102,13 @@ namespace RenveDex.Helpers
 
 		protected override void SetItem(int index, TItem item)
 		{
+			TKey oldKey = GetItemKey(this[index]);
 			base.SetItem(index, item);
+			int oldIndex;
+			if (oldKey != null && _indexesDictionary.TryGetValue(oldKey, out oldIndex) && oldIndex == index)
+			{
+				_indexesDictionary.Remove(oldKey);
+			}
 			UpdateItemIndex(item, index);
 		}
 
