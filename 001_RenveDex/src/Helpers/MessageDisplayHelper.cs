@@ -872,14 +872,14 @@ namespace RenveDex.Helpers
             public static bool Detect(IList<IMessageNode> nodes, ChatRoomMessage message)
             {
                 var content = message.Content;
-                var mentions = message.ChatRoomMentions;
+                var mentions = message.ChatRoomMentions ?? new List<ChatRoomMention>();
 
                 var allMentions = message.AllChatRoomMentions;
                 var presentMentions = message.PresentChatRoomMentions;
 
-                // The list is static and shared by every call, so it is cleared first. Offsets
-                // from an earlier message must not remove mentions from this one.
-                offsets.Clear();
+                // Each call uses its own list. Offsets from another message must not remove
+                // mentions from this one.
+                var offsets = new List<int>();
 
                 //The offsets of the all and present mentions are recorded
                 //so that their duplicates among the mentions are removed below
