@@ -59,7 +59,7 @@ namespace RenveDex.Helpers
 			// bitness.
 			using (RegistryKey ndpKey = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry32).OpenSubKey(@"SOFTWARE\Microsoft\NET Framework Setup\NDP\v4\Full\"))
 			{
-				int releaseKey = System.Convert.ToInt32(ndpKey.GetValue("Release", -1));
+				int releaseKey = ndpKey != null ? System.Convert.ToInt32(ndpKey.GetValue("Release", -1)) : -1;
 				
 				LogManager.Instance.LogInfo("ReleaseKey: " + releaseKey);
 				// Any Release value counts as 4.5 or later, since only those versions write it;
