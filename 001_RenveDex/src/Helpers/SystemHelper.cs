@@ -407,11 +407,11 @@ namespace RenveDex.Helpers
             }
             catch
             {
-                // On failure the query is retried up to MAX_RETRY_COUNT nested times, but the
-                // retried result is discarded and defaultValue is returned.
+                // On failure the query is retried up to MAX_RETRY_COUNT nested times, and the
+                // retried result is returned.
                 retryCount++;
                 if (retryCount <= MAX_RETRY_COUNT)
-                    GetIdentifier(wmiClass, wmiProperty, defaultValue);
+                    result = GetIdentifier(wmiClass, wmiProperty, defaultValue);
                 // The counter is reset after each failure path so the next identifier starts with
                 // a full retry budget.
                 retryCount = 0;
