@@ -105,6 +105,7 @@ namespace RenveDex.Helpers
             MessageFontSize = _messageFontScale[_fontScalePos].ToString();
             MessageTimeStamp = _messageTimeScale[_fontScalePos].ToString();
             MessageDateStamp = _messageDateScale[_fontScalePos].ToString();
+            MessageReadReceipts = _messageReadScale[_fontScalePos].ToString();
             ComposeWindowFontSize = _composeFontScale[_fontScalePos].ToString();
         }
     }
