@@ -63,9 +63,12 @@ namespace RenveDex.Managers
             // scheduleReconnect ignores the request unless State is disconnected.
             EventManager.Instance.Register<NetworkAvailabilityChangedEvent>(this, (NetworkAvailabilityChangedEvent evt) =>
             {
-                if (evt.IsAvailable && State != JuggernautConnectionState.connected)
+                if (evt.IsAvailable)
                 {
-                    scheduleReconnect();
+                    if (State != JuggernautConnectionState.connected)
+                    {
+                        scheduleReconnect();
+                    }
                     return;
                 }
                 if (State != JuggernautConnectionState.disconnected)
