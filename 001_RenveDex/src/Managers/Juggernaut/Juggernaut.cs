@@ -112,7 +112,7 @@ namespace RenveDex.Managers.Juggernaut
             {
                 scheduleReconnect();
             }
-            else if (State != JuggernautConnectionState.disconnected) // change to not available        
+            else if (!evt.IsAvailable && State != JuggernautConnectionState.disconnected) // change to not available        
             {
                 State = JuggernautConnectionState.disconnected;
 
