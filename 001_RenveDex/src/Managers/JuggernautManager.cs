@@ -124,7 +124,9 @@ namespace RenveDex.Managers
                         
                         // A null record still yields a default T, so delete or publish messages
                         // without a body still reach the handler.
-                        T inst = record != null ? EvmevoSerialization.Instance.FromWire<T>(record) : Activator.CreateInstance<T>();
+                        T inst = record != null
+                            ? (T)EvmevoSerialization.Instance.GetType().GetMethod("FromWire").MakeGenericMethod(T2).Invoke(EvmevoSerialization.Instance, new object[] { record })
+                            : (T)Activator.CreateInstance(T2);
                         // Only records implementing IJuggernautAction get the sender attached;
                         // others lose it.
                         var subscribable = inst as IJuggernautAction;
