@@ -27,12 +27,12 @@ namespace RenveDex.Managers
         public static string GetMessageDraftAsJson(AppWindowViewModel vm)
         {
             IEnumerable<ConversationViewModel> textVm = vm.ActiveConversations.Where(conversation => conversation.Conversation.Id != null && (conversation.AttachFilePath != null || !string.IsNullOrEmpty(conversation.ChatInput)));
-            IEnumerable<RoomViewModel> roomVm = vm.ActiveRooms.Where(room => room.AttachFilePath != null || (room.ChatInputBox != null && !string.IsNullOrEmpty(room.ChatInputBox.Content)));
+            IEnumerable<RoomViewModel> roomVm = vm.ActiveRooms.Where(room => room.AttachFilePath != null || (room.ChatInputBox != null ? !string.IsNullOrEmpty(room.ChatInputBox.Content) : !string.IsNullOrEmpty(room.ContentDraft)));
 
             return JsonConvert.SerializeObject(new MessageDraftContainer()
             {
                 TextMessages = textVm.Select(conv => new MessageDraft(){ Id = conv.Conversation.Id, Content = conv.ChatInput, Attachment = conv.AttachFilePath }),
-                ChatRoomMessages = roomVm.Select(room => new MessageDraft() { Id = room.ChatRoom.Id, Content = room.ChatInputBox != null ? room.ChatInputBox.Content : null, Attachment = room.AttachFilePath }),
+                ChatRoomMessages = roomVm.Select(room => new MessageDraft() { Id = room.ChatRoom.Id, Content = room.ChatInputBox != null ? room.ChatInputBox.Content : room.ContentDraft, Attachment = room.AttachFilePath }),
             });
         }
         /// <summary>
