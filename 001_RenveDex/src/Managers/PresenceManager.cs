@@ -170,7 +170,7 @@ namespace RenveDex.Managers
                     Presence status = kvp.Value;
                     // Only statuses that were actually visible are cached, so reconnecting does
                     // not restore Offline or Unknown.
-                    if (status.PresenceStatus != Profile.AvailabilityEnum.Offline && status.PresenceStatus != Profile.AvailabilityEnum.Unknown)
+                    if (status.PresenceStatus != Profile.AvailabilityEnum.Offline && status.PresenceStatus != Profile.AvailabilityEnum.Unknown && status.PresenceStatus != Profile.AvailabilityEnum.None)
                     {
                         lock (presencesCacheLock)
                         {
