@@ -170,6 +170,8 @@ namespace RenveDex.Managers.Reachability
                     }
                 }
 
+                e.Interupted = false;
+
                 // With the singleton audio client the audio checks always run; otherwise they are
                 // skipped when no audio session manager exists.
                 if (FeatureManager.Instance.GetIsSingletonAudioClientEnabled())
@@ -198,6 +200,15 @@ namespace RenveDex.Managers.Reachability
                             executeTestsAudioComplete(config, results, e);
                         }
                     }
+                }
+
+                if (isInterrupted)
+                {
+                    if (!e.Interupted)
+                    {
+                        Interupt(e, results);
+                    }
+                    return;
                 }
 
                 foreach (String host in config.ScreenReachability)
