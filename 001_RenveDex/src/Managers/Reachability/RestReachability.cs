@@ -114,7 +114,10 @@ namespace RenveDex.Managers.Reachability
 
             lock (syncAccess)
             {
-                System.Threading.Monitor.Wait(syncAccess, CONNECTION_TEST_TIMEOUT);
+                if (null == rReturn)
+                {
+                    System.Threading.Monitor.Wait(syncAccess, CONNECTION_TEST_TIMEOUT);
+                }
             }
             // Still null means neither callback ran in time, which is reported as a timeout.
             if (null == rReturn)
