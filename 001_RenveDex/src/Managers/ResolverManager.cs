@@ -17,7 +17,7 @@ namespace RenveDex.Managers
         /// </summary>
         private static ResolverManager _instance = new ResolverManager();
 
-        private static RenveDex.Resolver.Resolver _resolver;
+        private static volatile RenveDex.Resolver.Resolver _resolver;
         private static readonly object _syncLock = new object();
 
         /// <summary>
@@ -82,16 +82,16 @@ namespace RenveDex.Managers
                             return false;
                         }
 
-                        _resolver = new RenveDex.Resolver.Resolver();
-                        _resolver.Init(resolverPushServiceRecord);
-                        if (!_resolver.Inited)
+                        var newResolver = new RenveDex.Resolver.Resolver();
+                        newResolver.Init(resolverPushServiceRecord);
+                        if (!newResolver.Inited)
                         {
                             // A resolver that failed Init is discarded so a later call can retry
                             // with a fresh instance.
-                            _resolver = null;
                             MetricsManager.Instance.SendCustomEvent(MetricsManagerEventType.PushEndPointResolverInitFailure);
                             return false;
                         }
+                        _resolver = newResolver;
                     }
                 }
             }
