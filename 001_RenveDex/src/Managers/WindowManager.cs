@@ -2057,7 +2057,7 @@ namespace RenveDex.Managers
 
                     try
                     {
-                        win.Close();
+                        CloseNotificationWindow(win, null);
                     }
                     catch (InvalidOperationException)
                     {
