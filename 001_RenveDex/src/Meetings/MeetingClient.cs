@@ -358,12 +358,14 @@ namespace RenveDex.Meetings
         }
 
         /// <summary>
-        /// Runs its body once, guarded by the lock and the flag, whether called from Dispose or
-        /// from the finalizer. It only drops pending join callbacks and sets the flag; native
+        /// Runs its body once, guarded by the lock and the flag, only when called from Dispose;
+        /// the finalizer leaves the shared state alone. It only drops pending join callbacks and sets the flag; native
         /// handles are left as they are.
         /// </summary>
         protected virtual void Dispose(bool disposing)
         {
+            if (!disposing)
+                return;
             lock (LockClientHandle)
             {
                 LogManager.Instance.LogInfo("MeetingClient:: acquired lock");
@@ -392,6 +394,8 @@ namespace RenveDex.Meetings
             if (string.IsNullOrWhiteSpace(meetingId))
             {
                 LogManager.Instance.LogError("_JoinMeetingById:: meetingId is null");
+                if (err != null)
+                    err("_JoinMeetingById:: meetingId is null", -1);
                 return;
             }
             var windowsDevice = UserManager.Instance.GetDevice();
@@ -439,6 +443,12 @@ namespace RenveDex.Meetings
                 // A failed synchronous start goes to err. If err is null, HandleResult throws
                 // ApplicationException instead.
                 HandleResult(cb.Action(), err);
+            }
+            else
+            {
+                _joinCallbacks.TryRemove(contextid, out cb);
+                if (err != null)
+                    err("MeetingClient::_JoinMeeting - Meeting client is not available.", -1);
             }
         }
 
