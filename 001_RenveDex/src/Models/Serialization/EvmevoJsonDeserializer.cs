@@ -169,7 +169,7 @@ namespace RenveDex.Models.Serialization
                 {
                     if (!string.IsNullOrEmpty(key))
                     {
-                        if (!value.Keys.Contains(key))
+                        if (value == null || !value.Keys.Contains(key))
                         {
                             value = null;
                             break;
@@ -263,13 +263,25 @@ namespace RenveDex.Models.Serialization
 
             if( type == typeof(decimal))
             {
-                // Only integral JSON numbers convert; a fractional value cannot pass through the
-                // Int64 cast.
+                // Fractional JSON numbers arrive as doubles; integral ones go through the Int64
+                // cast.
+                if (pvalue.IsDouble)
+                {
+                    return (decimal)(double)pvalue;
+                }
                 return (decimal)(Int64)pvalue;
             }
 
             if( type == typeof(double))
             {
+                if (pvalue.IsInt)
+                {
+                    return (double)(Int32)pvalue;
+                }
+                if (pvalue.IsLong)
+                {
+                    return (double)(Int64)pvalue;
+                }
                 return (double)(double)pvalue;
             }
 
