@@ -267,12 +267,19 @@ namespace RenveDex.Models
                             tokenFailures = null;
                         }
 
-                        // A throwing callback is caught below and routed to the failure callbacks,
-                        // even though the token was already applied.
+                        // A throwing callback is logged and the remaining callbacks still run,
+                        // because the token was already applied and the queue was cleared.
                         foreach (Action handle in successes)
                         {
                             LogManager.Instance.LogInfo("dequeueing success completion for token refresh");
-                            handle();
+                            try
+                            {
+                                handle();
+                            }
+                            catch (Exception callbackEx)
+                            {
+                                LogManager.Instance.LogError("token refresh success completion threw, ex = ", callbackEx.Message);
+                            }
                         }
                     }
                     catch (Exception ex)
