@@ -847,9 +847,9 @@ namespace RenveDex.ViewModels
                     IsAllUnreadRoomMessageCountZero = false;
                 }
 
-                // The change is raised with the backing field's name, not the property's, so
-                // bindings to UnreadMessageCount are not told about it by this call.
-                RaisePropertyChanged(() => unreadMessageCount);
+                // The change is raised with the property's name, so bindings to
+                // UnreadMessageCount are told about it by this call.
+                RaisePropertyChanged(() => UnreadMessageCount);
             }
         }
 
@@ -862,9 +862,9 @@ namespace RenveDex.ViewModels
             set
             {
                 isAllUnreadRoomMessageCountZero = value;
-                // The same happens here: the name passed is the backing field rather than the
-                // property.
-                RaisePropertyChanged(() => isAllUnreadRoomMessageCountZero);
+                // The same happens here: the name passed is the property rather than the
+                // backing field.
+                RaisePropertyChanged(() => IsAllUnreadRoomMessageCountZero);
             }
         }
 
