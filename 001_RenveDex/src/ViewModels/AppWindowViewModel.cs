@@ -768,8 +768,8 @@ namespace RenveDex.ViewModels
         /// <summary>
         /// Rings an invited call the first time it is seen, or when the user's running-late count
         /// has grown since the last check. For example, an archived count of 1 and a current count
-        /// of 2 rings, then 2 is stored, so the next check does not ring. The archive is always
-        /// updated, even when the user is not invited.
+        /// of 2 rings, then 2 is stored, so the next check does not ring. The archive is updated
+        /// whenever the user is a participant, even when the user is not invited.
         /// </summary>
         private bool ShouldRing(Call call)
         {
@@ -777,6 +777,7 @@ namespace RenveDex.ViewModels
             ArchivedCall archivedCall = ArchivedCallManager.Instance.Get(call.Id);
 
             var callParticipation = call.Participations.FirstOrDefault(p => p.Profile.Equals(UserManager.Instance.GetUser()));
+            if (callParticipation == null) return false;
             if (callParticipation.IsInvited)
             {
                 if (archivedCall == null)
