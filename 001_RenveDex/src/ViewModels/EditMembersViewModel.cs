@@ -227,13 +227,17 @@ namespace RenveDex.ViewModels
                     LogManager.Instance.LogInfo("OnDeleteAdministrator is excuted twice to remove your admin right, do nothing for this one");
                     return;
                 }
-                // The flag is cleared only in the success and error callbacks below, so a repeated
-                // click while the request is in flight is ignored.
+                // The flag is cleared in the success and error callbacks below, or when no request
+                // is sent, so a repeated click while the request is in flight is ignored.
                 EditMembersViewModel._isRemovingYourAdminRight = true;
             }
 
             Chat.IChatClient config;
-            if (!ChimeClientManager.Instance.TryGetChatClient(out config)) return;
+            if (!ChimeClientManager.Instance.TryGetChatClient(out config))
+            {
+                if (contact.Profile.IsCurrentUser) EditMembersViewModel._isRemovingYourAdminRight = false;
+                return;
+            }
 
             var chatRoom = ChatRoom;
 
