@@ -75,9 +75,9 @@ namespace RenveDex.ViewModels
                     // The updated room returned by the client gets copies of the current
                     // membership, subscriber and non-subscriber lists, so it carries the same
                     // member data as the room being edited.
-                    room.ChatRoomMemberships = new List<Membership>(currentRoom.ChatRoomMemberships);
-                    room.Subscribers = new List<Contact>(currentRoom.Subscribers);
-                    room.NonSubscribers = new List<Contact>(currentRoom.NonSubscribers);
+                    room.ChatRoomMemberships = currentRoom.ChatRoomMemberships != null ? new List<Membership>(currentRoom.ChatRoomMemberships) : null;
+                    room.Subscribers = currentRoom.Subscribers != null ? new List<Contact>(currentRoom.Subscribers) : null;
+                    room.NonSubscribers = currentRoom.NonSubscribers != null ? new List<Contact>(currentRoom.NonSubscribers) : null;
                     // Busy is cleared before the window closes so the form is enabled again if the
                     // close does not happen.
                     IsNotBusy = true;
