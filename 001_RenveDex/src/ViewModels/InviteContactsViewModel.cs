@@ -114,15 +114,15 @@ namespace RenveDex.ViewModels
                     invited.Add(ok.Profile);
                     // Decrement is atomic so two replies on different threads cannot both miss or
                     // both hit zero.
-                    Interlocked.Decrement(ref inviting);
-                    signUpComplete();
+                    if (Interlocked.Decrement(ref inviting) == 0)
+                        signUpComplete();
                 },
                 error =>
                 {
                     // A failed invite still counts toward completion, otherwise the busy state
                     // would never clear.
-                    Interlocked.Decrement(ref inviting);
-                    signUpComplete();
+                    if (Interlocked.Decrement(ref inviting) == 0)
+                        signUpComplete();
                 },
                 false);
             }
