@@ -208,9 +208,12 @@ namespace RenveDex.ViewModels
             _webhooks = new KeyedObservableCollection<string, WebhookViewModel>(vm => vm.BotID);
             WebhooksTitle = string.Format("{0} - {1}", Resources.WebhookManageTitle, _room.Name);
 
-            // The result of TryGetBotClient is ignored; if no client is returned the field stays
-            // null and the bot calls that follow fail.
-            ChimeClientManager.Instance.TryGetBotClient(out _botClient);
+            // Without a bot client nothing is loaded and no bot requests are handled.
+            if (!ChimeClientManager.Instance.TryGetBotClient(out _botClient))
+            {
+                LogManager.Instance.LogError("No bot client is available for room ", _room.Id);
+                return;
+            }
 
             LoadRoomBots();
 
