@@ -571,9 +571,9 @@ namespace RenveDex.ViewModels
                     // sees presenting as off.
                     SetValueAndRaiseEvent(ref isPresenting, false, () => IsPresenting, presenterLock);
                     StopPresenting();
-                    // Windows are reopened only for a signed-in, non-anonymous user and not while
-                    // the app is shutting down.
-                    if (UserManager.Instance.GetUser() != null && !WindowManager.Instance.IsAppShuttingDown && UserManager.Instance.GetAnonymousSession() == null)
+                    // Windows are reopened only for a signed-in user or an anonymous session, and
+                    // not while the app is shutting down.
+                    if ((UserManager.Instance.GetUser() != null || UserManager.Instance.GetAnonymousSession() != null) && !WindowManager.Instance.IsAppShuttingDown)
                     {
                         WindowManager.Instance.CloseWindow(typeof(PresenterControlsViewModel));
 
