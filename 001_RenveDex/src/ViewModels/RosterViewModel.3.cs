@@ -414,9 +414,7 @@ namespace RenveDex.ViewModels
             EventManager.Instance.Register<SetMuteToCurrentUserEvent>(this, delegate (SetMuteToCurrentUserEvent arg) { IsCurrentUserMuted = arg.IsCurrentUserMuted; });
             EventManager.Instance.Register<VideoDeviceSetEvent>(this, delegate (VideoDeviceSetEvent arg) 
             { 
-                // With the singleton flag on, a null current selection is accepted. Without the
-                // flag, selectedVideoCaptureDevice is dereferenced directly and must already be
-                // set.
+                // A null current selection is accepted whether the singleton flag is on or off.
                 if (FeatureManager.Instance.GetIsSingletonAudioClientEnabled())
                 {
 
@@ -430,7 +428,7 @@ namespace RenveDex.ViewModels
                         SetVideoCaptureDevice();
                     }
                 }
-                else if (selectedVideoCaptureDevice.Id != arg.VideoDevice.Id)
+                else if (selectedVideoCaptureDevice == null || selectedVideoCaptureDevice.Id != arg.VideoDevice.Id)
                 {
                     selectedVideoCaptureDevice = arg.VideoDevice;
 
