@@ -537,6 +537,11 @@ namespace RenveDex.ViewModels
                     IsP2p = meetingUpdate.P2P;
                 }
 
+                if (meetingUpdate == null)
+                {
+                    return;
+                }
+
                 LogManager.Instance.LogInfo("updateMeetingHandle:: Updating current meeting...");
                 // Updates not newer than the current meeting are dropped, but summary and P2P flag
                 // are already applied above.
