@@ -502,7 +502,7 @@ namespace RenveDex.ViewModels
                 return; // user said dont draw
             }
             // A null pointer leaves sci at its default values, so width and height are zero and
-            // the copy below writes zero bytes.
+            // nothing is drawn.
             ScreenClientImage sci = new ScreenClientImage();
             if (screenClientImage != IntPtr.Zero)
             {
@@ -516,6 +516,10 @@ namespace RenveDex.ViewModels
             WriteableBitmap bmp = this.Image;
             UIRunner.Instance.Invoke(() =>
             {
+                if (sci.width <= 0 || sci.height <= 0)
+                {
+                    return;
+                }
                 // The bitmap is rebuilt on the first frame and on every change in resolution, so
                 // the back buffer always matches the copy size computed below.
                 if ((bmp == null)
