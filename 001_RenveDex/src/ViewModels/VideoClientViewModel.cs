@@ -79,6 +79,8 @@ namespace RenveDex.ViewModels
             set
             {
                 SetValueAndRaiseEvent(ref _isViewingScreen, value, () => IsViewingScreen);
+                this.RaisePropertyChanged(() => this.IsTopSelfVideoTile);
+                this.RaisePropertyChanged(() => this.IsTopGridHeight);
             }
         }
         #endregion
