@@ -183,7 +183,8 @@ namespace CalnoVel.Managers
                     session.SessionToken = credentials.Token;
                     this._currentIdentiySession = session;
                     this._currentDevice = session.Device;
-                    _currentDevice.Profile = session.Profile;
+                    if (null != _currentDevice)
+                        _currentDevice.Profile = session.Profile;
 
                     Init(ok, err, session);
                 }
