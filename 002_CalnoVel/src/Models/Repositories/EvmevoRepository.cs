@@ -38,45 +38,45 @@ namespace CalnoVel.Models.Repositories {
 		}
 
 		public void Create(T model, Action<T> ok, Action<IEvmevoRepositoryError> error, bool useSessionID = true) {
-			// The instance methods use _impl directly, not Instance. Until Instance has been read
-			// or SetMock called, _impl is null and these calls throw NullReferenceException.
-			EvmevoRepository<T>._impl.Create(model, ok, error, useSessionID);
+			// The instance methods go through Instance, so the REST repository is built on first use
+			// if neither Instance has been read nor SetMock called.
+			EvmevoRepository<T>.Instance.Create(model, ok, error, useSessionID);
 		}
 
 		public void Update(T model, Action<T> ok, Action<IEvmevoRepositoryError> error, bool useSessionID = true) {
-			EvmevoRepository<T>._impl.Update(model, ok, error, useSessionID);
+			EvmevoRepository<T>.Instance.Update(model, ok, error, useSessionID);
 		}
 
 		public void Put(T model, Action<T> ok, Action<IEvmevoRepositoryError> error, bool useSessionID = true) {
-			EvmevoRepository<T>._impl.Put(model, ok, error, useSessionID);
+			EvmevoRepository<T>.Instance.Put(model, ok, error, useSessionID);
 		}
 
 		public void Delete(T model, Action ok, Action<IEvmevoRepositoryError> error, bool useSessionID = true, bool useModelIdOnly = true, bool useModel = false) {
-			EvmevoRepository<T>._impl.Delete(model, ok, error, useSessionID, useModelIdOnly, false);
+			EvmevoRepository<T>.Instance.Delete(model, ok, error, useSessionID, useModelIdOnly, useModel);
 		}
 
 		public void Remove(T model, Action<T> ok, Action<IEvmevoRepositoryError> error, bool useSessionID = true) {
-			EvmevoRepository<T>._impl.Remove(model, ok, error, useSessionID);
+			EvmevoRepository<T>.Instance.Remove(model, ok, error, useSessionID);
 		}
 
 		public void LoadById(T model, Action<T> ok, Action<IEvmevoRepositoryError> error, bool useSessionID = true) {
-			EvmevoRepository<T>._impl.LoadById(model, ok, error, useSessionID);
+			EvmevoRepository<T>.Instance.LoadById(model, ok, error, useSessionID);
 		}
 
 		public void Load(T model, IDictionary<string, object> parameters, Action<IList<T>> ok, Action<IEvmevoRepositoryError> error, bool useSessionID = true) {
-			EvmevoRepository<T>._impl.Load(model, parameters, ok, error, useSessionID);
+			EvmevoRepository<T>.Instance.Load(model, parameters, ok, error, useSessionID);
 		}
 
 		public void LoadByPost(T model, IDictionary<string, object> parameters, Action<IList<T>> ok, Action<IEvmevoRepositoryError> error, bool useSessionID = true) {
-			EvmevoRepository<T>._impl.LoadByPost(model, parameters, ok, error, useSessionID);
+			EvmevoRepository<T>.Instance.LoadByPost(model, parameters, ok, error, useSessionID);
 		}
 
 		public void Get(T model, IDictionary<string, object> parameters, Action<T> ok, Action<IEvmevoRepositoryError> error, bool useSessionID = true) {
-			EvmevoRepository<T>._impl.Get(model, parameters, ok, error, useSessionID);
+			EvmevoRepository<T>.Instance.Get(model, parameters, ok, error, useSessionID);
 		}
 
 		public void GetRaw(T model, IDictionary<string, object> parameters, Action<string> ok, Action<IEvmevoRepositoryError> error, bool useSessionID = true) {
-			EvmevoRepository<T>._impl.GetRaw(model, parameters, ok, error, useSessionID);
+			EvmevoRepository<T>.Instance.GetRaw(model, parameters, ok, error, useSessionID);
 		}
 	}
 }
