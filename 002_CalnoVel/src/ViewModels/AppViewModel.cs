@@ -973,15 +973,19 @@ namespace CalnoVel.ViewModels
                 }
                 catch
                 {
-                    // This fallback assumes both banners are present, with the end banner searched
+                    // This fallback removes text only when both banners are present, with the end banner searched
                     // from the start banner onward. For example, a start at index 10 and an end
                     // banner found at 200 give an endPos of 249 with the 49-character end banner,
                     // removing 239 characters from index 10.
                     var startPos = body.IndexOf(startString);
-                    var endPos = body.IndexOf(endString, startPos) + endString.Length;
+                    var endIndex = startPos < 0 ? -1 : body.IndexOf(endString, startPos);
+                    if (endIndex >= 0)
+                    {
+                        var endPos = endIndex + endString.Length;
 
-                    var adjBody = body.Remove(startPos, endPos - startPos);
-                    appItem.Body = adjBody;
+                        var adjBody = body.Remove(startPos, endPos - startPos);
+                        appItem.Body = adjBody;
+                    }
                 }
 
                 LogManager.Instance.LogInfo("Removed meeting info");
