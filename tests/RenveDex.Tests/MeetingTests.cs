@@ -278,5 +278,37 @@ namespace RenveDex.Tests
             }
             Assert.Equal(string.Empty, MeetingPinHelper.GetMeetingInformation(new Profile { Id = "x" }));
         }
+
+        // A session whose native stop reports an error.
+        private class StopFailsSession : Audio.IAudioSession
+        {
+            public bool Muted { get; set; }
+            public void SetCvpFlags(Audio.AudioClient.cvp_module module_flag, Audio.AudioClient.cvp_pref pref_flag) { }
+            public void StartSession(string currentUserId, Audio.AudioSessionInfo info, Action ok, Action<Audio.AudioClient.audio_client_session_failure_code, string> error) => ok();
+            public void StopSession(Action ok, Action<string> error) => error("busy");
+            public void SetRemoteMute() { }
+            public void StopAudioRecord() { }
+            public void PlayAudioCue(Audio.AudioCue cueId, bool loop) { }
+            public void StopAudioCue(Audio.AudioCue cueId) { }
+            public Audio.AudioSessionInfo GetSessionInfo() => default(Audio.AudioSessionInfo);
+            public Audio.AudioDevice[] GetAudioDevices() => new Audio.AudioDevice[0];
+        }
+
+        [Fact]
+        public void AudioCanStartAgainAfterItsStopReportedAnError()
+        {
+            var audio = new Audio.AudioSessionManager();
+            audio.SetMockSession(new StopFailsSession());
+            int started = 0;
+            string stopError = null;
+            Action start = () => audio.StartSession("me", new Audio.AudioSessionInfo(), null, null, null, null, () => started++, (code, message) => { }, null, null);
+
+            start();
+            audio.StopSession(() => { }, error => stopError = error);
+            start();
+
+            Assert.Equal("busy", stopError);
+            Assert.Equal(2, started);
+        }
     }
 }
