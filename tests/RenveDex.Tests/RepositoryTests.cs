@@ -43,6 +43,18 @@ namespace RenveDex.Tests
             Assert.Equal(4, back.LockVersion);
         }
 
+        [Fact] // the dates sent to the server are ISO 8601 also under a culture with another calendar
+        public void DateIsWrittenInIso8601UnderAnyCulture()
+        {
+            var saved = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("th-TH");
+            try
+            {
+                Assert.Equal("2026-03-04T05:06:07.000Z", RenveDex.Helpers.DateHelper.ConvertDateTimeToISO8601(new DateTime(2026, 3, 4, 5, 6, 7)));
+            }
+            finally { Thread.CurrentThread.CurrentCulture = saved; }
+        }
+
         [Fact] // key paths walk nested objects, a missing key leaves the value, a string property takes a number
         public void KeyPathsAreWalkedAndMissingKeysKeepValues()
         {
