@@ -42,6 +42,18 @@ namespace RenveDex.Tests
             Assert.Equal(expectedInfo, info);
         }
 
+        [Fact] // a message replaced in the view by one with another id is no longer found by the old id
+        public void ReplacedMessageIsNotFoundByItsOldId()
+        {
+            var messages = new KeyedObservableCollection<string, string>(id => id) { "m1", "m2" };
+
+            messages[0] = "m3";
+
+            Assert.False(messages.ContainsKey("m1"));
+            Assert.Equal("m3", messages["m3"]);
+            Assert.Equal("m2", messages["m2"]);
+        }
+
         [Theory]
         [InlineData("wss://push.example/socket", false, ProxyHelper.Scheme.PROXY_SCHEME_HTTP, "proxy.test")]
         [InlineData("ws://push.example/socket", true, ProxyHelper.Scheme.PROXY_SCHEME_DIRECT, null)]
