@@ -42,52 +42,51 @@ namespace RenveDex.Models.Repositories
 
         public void Create(T model, Action<T> ok, Action<IEvmevoRepositoryError> error, bool useSessionID = true, bool loadResponse = false)
         {
-            // Instance methods use _impl directly, not Instance, so before first access to
-            // Instance or SetMock it is null and forwarding throws.
-            _impl.Create(model, ok, error, useSessionID, loadResponse);
+            // Instance methods go through Instance, so the REST backend is built on first use if
+            // neither Instance has been read nor SetMock called.
+            Instance.Create(model, ok, error, useSessionID, loadResponse);
         }
 
         
         public void Update(T model, Action<T> ok, Action<IEvmevoRepositoryError> error, bool useSessionID = true )
         {
-            _impl.Update(model, ok, error, useSessionID);
+            Instance.Update(model, ok, error, useSessionID);
         }
 
         
         public void Put(T model, Action<T> ok, Action<IEvmevoRepositoryError> error, bool useSessionID = true)
         {
-            _impl.Put(model, ok, error, useSessionID);
+            Instance.Put(model, ok, error, useSessionID);
         }
         
         public void Delete(T model, Action ok, Action<IEvmevoRepositoryError> error, bool useSessionID = true, bool useModelIdOnly = true, bool useModel = false) 
         {
-            // The useModel argument is not forwarded; the backend always receives false.
-            _impl.Delete(model, ok, error, useSessionID, useModelIdOnly, false);
+            Instance.Delete(model, ok, error, useSessionID, useModelIdOnly, useModel);
         }
         
         public void Remove(T model, Action<T> ok, Action<IEvmevoRepositoryError> error, bool useSessionID = true )
         {
-            _impl.Remove(model, ok, error, useSessionID);
+            Instance.Remove(model, ok, error, useSessionID);
         }
         
         public void LoadById(T model, Action<T> ok, Action<IEvmevoRepositoryError> error, bool useSessionID = true, bool loadResponse = false)
         {
-            _impl.LoadById(model, ok, error, useSessionID, loadResponse);
+            Instance.LoadById(model, ok, error, useSessionID, loadResponse);
         }
         
         public void Load(T model, IDictionary<String, object> parameters, Action<IList<T>> ok, Action<IEvmevoRepositoryError> error, bool useSessionID = true, bool removePrevious = false)
         {
-            _impl.Load(model, parameters, ok, error, useSessionID, removePrevious);
+            Instance.Load(model, parameters, ok, error, useSessionID, removePrevious);
         }
         
         public void LoadByPost( T model, IDictionary<String, object> parameters, Action<IList<T>> ok, Action<IEvmevoRepositoryError> error, bool useSessionID = true )
         {
-            _impl.LoadByPost(model, parameters, ok, error, useSessionID);
+            Instance.LoadByPost(model, parameters, ok, error, useSessionID);
         }
         
         public void Get(T model, IDictionary<String, object> parameters, Action<T> ok, Action<IEvmevoRepositoryError> error, bool useSessionID = true, bool ignoreCache = false)
         {
-            _impl.Get(model, parameters, ok, error, useSessionID, ignoreCache);
+            Instance.Get(model, parameters, ok, error, useSessionID, ignoreCache);
         }
     }
 }
