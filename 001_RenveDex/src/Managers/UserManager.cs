@@ -414,9 +414,10 @@ namespace RenveDex.Managers
                 _currentIdentiySession = session;
                 _currentSession = new Session { Id = session.Id };
                 _currentDevice = session.Device;
-                // Assumes the stored session has a Device. The Profile is copied onto it so
-                // device-level handlers see the current user.
-                _currentDevice.Profile = session.Profile;
+                // A stored session may have no Device. When it has one, the Profile is copied onto
+                // it so device-level handlers see the current user.
+                if (_currentDevice != null)
+                    _currentDevice.Profile = session.Profile;
                 Init(ok, session);
             }
             else
