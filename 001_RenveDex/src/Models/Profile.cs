@@ -47,7 +47,7 @@ namespace RenveDex.Models
 		public VanityName VanityName { get; set; }
 
 		/// <summary>
-		/// HasWebinarEnabled reads this lowercase list. Features, which is filled from the
+		/// HasWebinarEnabled does not read this lowercase list. Features, which is filled from the
 		/// "features" key, is a separate property.
 		/// </summary>
 		[JsonIgnore]
@@ -57,7 +57,7 @@ namespace RenveDex.Models
 		{
 			get
 			{
-				return features != null && features.Contains("webinar_feature");
+				return Features != null && Features.Contains("webinar_feature");
 			}
 		}
 
