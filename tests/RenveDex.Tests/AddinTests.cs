@@ -69,6 +69,28 @@ namespace RenveDex.Tests
         }
 
         [Fact]
+        public void SavedSessionWithoutDeviceSignsInFromConfig()
+        {
+            server.Answer("GET", "/ccp/vanity_names", 200, "{\"name\":\"ann\"}");
+            server.Answer("GET", "/ccp/schedule_meeting_support/p-1/personal_pin_info", 200, "{\"scheduling_address\":\"pin+1@meet.example\"}");
+            CredentialsManager.Instance.SaveCredentials(new RenveDex.Managers.Credentials("jwt-1"));
+            CredentialsManager.Instance.SaveSession(new IdentitySession { SessionId = "s-1", Profile = new Profile { Id = "p-1", Email = "ann@example.com" },
+                ServiceConfig = new ServiceConfig { ConferenceConfig = new ConferenceConfig { RestUrl = server.BaseUrl + "ccp/" }, ProfileConfig = new ProfileConfig { RestUrl = server.BaseUrl } } });
+            var done = new TaskCompletionSource<IdentitySession>();
+            try
+            {
+                UserManager.Instance.CreateIdentitySessionFromConfig(s => done.SetResult(s), err => done.SetException(new System.Exception(err)));
+
+                Assert.True(done.Task.Wait(5000));
+                Assert.Equal("pin+1@meet.example", done.Task.Result.Profile.ScheduleMeetingInfo.SchedulingAddress);
+            }
+            finally
+            {
+                CredentialsManager.Instance.ClearPassword();
+            }
+        }
+
+        [Fact]
         public void SignOutDeletesTheSessionAndClearsIt()
         {
             server.Answer("DELETE", "/sessions", 200, "{}");
