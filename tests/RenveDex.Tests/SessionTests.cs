@@ -87,6 +87,20 @@ namespace RenveDex.Tests
             JuggernautManager.Instance.Cleanup();
         }
 
+        // A stored session without a device: sign-in goes on to the endpoints, features and push.
+        [Fact]
+        public void AutomaticSignInWithStoredSessionWithoutDevice()
+        {
+            CredentialsManager.Instance.SaveCredentials(new Credentials("saved-jwt"));
+            CredentialsManager.Instance.SaveSession(IdentitySession.GetSession("{\"SessionId\":\"sess-4\",\"ServiceConfig\":" + Config + "}"));
+            LoginHelper.TryLogin(() => { }, err => { });
+
+            server.Next("GET", "/feature/features");
+            Assert.Equal(new Uri(server.BaseUrl + "ccp/"), EndpointManager.Instance.GetUri(Endpoint.CCP));
+            server.Next("GET", "/push/socket.io/1/");
+            JuggernautManager.Instance.Cleanup();
+        }
+
         // Guest join: the session the server hands back is refused while the meeting cannot be joined.
         [Theory]
         [InlineData("{}", 10001)]
