@@ -222,7 +222,7 @@ namespace RenveDex.Managers.Juggernaut
                           {
                               // A missing record yields a default T, so delete-style messages
                               // still reach the action.
-                              T data = record != null ? EvmevoSerialization.Instance.FromWire<T>(record) : new T();
+                              T data = record != null ? (T)EvmevoSerialization.Instance.RawFromWire(convertedType, record) : (T)Activator.CreateInstance(convertedType);
 
                               IJuggernautAction juggAction = data as IJuggernautAction;
                               if (juggAction != null)
