@@ -133,6 +133,18 @@ namespace RenveDex.Tests
             Assert.True(reconnecting.Task.Wait(8000));
         }
 
+        [Fact]
+        public void NetworkAvailableKeepsAConnectedClient()
+        {
+            var jugg = new Juggernaut();
+            typeof(Juggernaut).GetProperty("State").SetValue(jugg, Juggernaut.JuggernautConnectionState.connected);
+
+            EventManager.Instance.Send(new NetworkAvailabilityChangedEvent(true));
+
+            Assert.Equal(Juggernaut.JuggernautConnectionState.connected, jugg.State);
+            EventManager.Instance.UnregisterAll(jugg);
+        }
+
         [Fact] // B4: the push test shakes hands with each push host, its token in a header; a refused host is unreachable
         public void PushReachabilitySendsTheTokenAndReportsARefusedHost()
         {
