@@ -76,6 +76,19 @@ namespace RenveDex.Tests
         }
 
         [Fact]
+        public void SubtypeRecordReachesTheActionAsItsOwnClass()
+        {
+            JuggernautManager.Instance.InitAsync("token", true).Wait();
+            JuggernautManager.Instance.AddChannelAction<Profile>("profiles/7", (t, p) => received.Add(Tuple.Create(t, p)));
+
+            JuggernautManager.Instance.ProcessReceivedMessage(Message("profiles/7", "update", "SuggestedContact"));
+
+            var only = Assert.Single(received);
+            Assert.IsType<SuggestedContact>(only.Item2);
+            Assert.Equal("Ann Lee", only.Item2.FullName);
+        }
+
+        [Fact]
         public void RemovedChannelActionGetsNothing()
         {
             JuggernautManager.Instance.InitAsync("token", true).Wait();
