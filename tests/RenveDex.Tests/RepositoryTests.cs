@@ -67,6 +67,14 @@ namespace RenveDex.Tests
             Assert.Equal("All", settings.PresenceVisibility);
         }
 
+        [Fact]
+        public void NullNestedObjectSkipsItsKeyPaths()
+        {
+            var settings = EvmevoSerialization.Instance.FromWire<PresenceSettings>("{\"id\":42,\"PresenceSettings\":null}");
+            Assert.Equal("42", settings.Id);
+            Assert.Null(settings.ManualAvailability);
+        }
+
         [Fact] // URL parameter bindings fill the path from dotted property paths; a null step is refused before sending
         public void UrlBindingsFillThePath()
         {
