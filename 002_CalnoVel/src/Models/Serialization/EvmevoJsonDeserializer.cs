@@ -130,8 +130,8 @@ namespace CalnoVel.Models.Serialization
             // Small numbers arrive as Int32 and large ones as Int64.
             if (type == typeof(long)) return value.IsInt ? (long)(int)value : (long)value;
             if (type == typeof(bool)) return (bool)value;
-            if (type == typeof(decimal)) return (decimal)(long)value;
-            if (type == typeof(double)) return (double)value;
+            if (type == typeof(decimal)) return value.IsDouble ? (decimal)(double)value : (decimal)(long)value;
+            if (type == typeof(double)) return value.IsInt ? (double)(int)value : value.IsLong ? (double)(long)value : (double)value;
             // Enums accept names, matched case-insensitively, or integer values.
             if (type.IsEnum && value.IsString) return Enum.Parse(type, (string)value, true);
             if (type.IsEnum && value.IsInt) return Enum.ToObject(type, (int)value);
