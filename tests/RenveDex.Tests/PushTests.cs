@@ -76,6 +76,19 @@ namespace RenveDex.Tests
         }
 
         [Fact]
+        public void SubtypeRecordReachesTheActionAsItsOwnClass()
+        {
+            JuggernautManager.Instance.InitAsync("token", true).Wait();
+            JuggernautManager.Instance.AddChannelAction<Profile>("profiles/7", (t, p) => received.Add(Tuple.Create(t, p)));
+
+            JuggernautManager.Instance.ProcessReceivedMessage(Message("profiles/7", "update", "SuggestedContact"));
+
+            var only = Assert.Single(received);
+            Assert.IsType<SuggestedContact>(only.Item2);
+            Assert.Equal("Ann Lee", only.Item2.FullName);
+        }
+
+        [Fact]
         public void RemovedChannelActionGetsNothing()
         {
             JuggernautManager.Instance.InitAsync("token", true).Wait();
@@ -131,6 +144,18 @@ namespace RenveDex.Tests
             Assert.Contains("uuid=", handshake.Query);
             Assert.True(disconnected.Task.Wait(5000));
             Assert.True(reconnecting.Task.Wait(8000));
+        }
+
+        [Fact]
+        public void NetworkAvailableKeepsAConnectedClient()
+        {
+            var jugg = new Juggernaut();
+            typeof(Juggernaut).GetProperty("State").SetValue(jugg, Juggernaut.JuggernautConnectionState.connected);
+
+            EventManager.Instance.Send(new NetworkAvailabilityChangedEvent(true));
+
+            Assert.Equal(Juggernaut.JuggernautConnectionState.connected, jugg.State);
+            EventManager.Instance.UnregisterAll(jugg);
         }
 
         [Fact] // B4: the push test shakes hands with each push host, its token in a header; a refused host is unreachable

@@ -43,6 +43,18 @@ namespace RenveDex.Tests
             Assert.Equal(4, back.LockVersion);
         }
 
+        [Fact] // the dates sent to the server are ISO 8601 also under a culture with another calendar
+        public void DateIsWrittenInIso8601UnderAnyCulture()
+        {
+            var saved = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("th-TH");
+            try
+            {
+                Assert.Equal("2026-03-04T05:06:07.000Z", RenveDex.Helpers.DateHelper.ConvertDateTimeToISO8601(new DateTime(2026, 3, 4, 5, 6, 7)));
+            }
+            finally { Thread.CurrentThread.CurrentCulture = saved; }
+        }
+
         [Fact] // key paths walk nested objects, a missing key leaves the value, a string property takes a number
         public void KeyPathsAreWalkedAndMissingKeysKeepValues()
         {
@@ -53,6 +65,14 @@ namespace RenveDex.Tests
             EvmevoJsonDeserializer.UpdateEvmevoModel(settings, LitJson.JsonMapper.ToObject("{\"PresenceSettings\":{\"ManualAvailability\":\"Available\"}}"));
             Assert.Equal(Profile.ManualAvailabilityEnum.Available, settings.ManualAvailabilityEnum);
             Assert.Equal("All", settings.PresenceVisibility);
+        }
+
+        [Fact]
+        public void NullNestedObjectSkipsItsKeyPaths()
+        {
+            var settings = EvmevoSerialization.Instance.FromWire<PresenceSettings>("{\"id\":42,\"PresenceSettings\":null}");
+            Assert.Equal("42", settings.Id);
+            Assert.Null(settings.ManualAvailability);
         }
 
         [Fact] // URL parameter bindings fill the path from dotted property paths; a null step is refused before sending
