@@ -29,7 +29,7 @@ namespace RenveDex.Tests
             return done.Task.Result;
         }
 
-        [Fact] // C1: the contacts list loads from the server, asks their presence and is served from the cache next time
+        [Fact] // the contacts list loads from the server, asks their presence and is served from the cache next time
         public void ContactsAreLoadedWithPresenceThenServedFromTheCache()
         {
             server.Answer("GET", "/contacts", 200, TwoContacts);
@@ -49,7 +49,7 @@ namespace RenveDex.Tests
             Assert.Equal(loaded, cached);
         }
 
-        [Fact] // C2 and the loadResponse rule: the invite posts the e-mail and the reply fills the same invite
+        [Fact] // the loadResponse rule: the invite posts the e-mail and the reply fills the same invite
         public void InvitePostsTheEmailAndLoadsTheReplyIntoItself()
         {
             server.Answer("POST", "/invites", 201, "{\"id\":\"p7\",\"email\":\"cy@corp.test\",\"profile\":{\"id\":\"p7\",\"email\":\"cy@corp.test\",\"full_name\":\"Cy\"}}");
@@ -64,7 +64,7 @@ namespace RenveDex.Tests
             Assert.Equal("Cy", result.Profile.FullName);
         }
 
-        [Theory] // C2 suggestions: offered only when nothing was sent or rejected before; the invite window loads them; a rejection posts the profile id
+        [Theory] // invite suggestions: offered only when nothing was sent or rejected before; the invite window loads them; a rejection posts the profile id
         [InlineData("[]", true)]
         [InlineData("[{\"id\":\"p3\"}]", false)]
         public void SuggestionsAreOfferedAndRejected(string rejectedBefore, bool offered)
@@ -85,7 +85,7 @@ namespace RenveDex.Tests
             Assert.True(Wait(done));
         }
 
-        [Fact] // C4: the mobile-app tip is offered while no mobile client is registered
+        [Fact] // the mobile-app tip is offered while no mobile client is registered
         public void MobileTipIsOfferedWithoutAMobileClient()
         {
             server.Answer("GET", "/clients", 200, "[{\"id\":\"cl1\",\"mobile?\":false}]");
@@ -93,7 +93,7 @@ namespace RenveDex.Tests
             server.Next("GET", "/clients");
         }
 
-        [Fact] // C3: adding a contact from a conversation invites the profile; deleting removes the contact by id
+        [Fact] // adding a contact from a conversation invites the profile; deleting removes the contact by id
         public void ContactIsAddedAndDeleted()
         {
             server.Answer("POST", "/invites", 201, "{\"id\":\"p5\",\"profile\":{\"id\":\"p5\"}}");
@@ -109,7 +109,7 @@ namespace RenveDex.Tests
             Assert.True(Wait(deleted));
         }
 
-        [Fact] // C3 error path: a refused invite reports failure
+        [Fact] // a refused invite reports failure
         public void RefusedInviteReportsFailure()
         {
             server.Answer("POST", "/invites", 422, "{\"errors\":{\"email\":[{\"code\":1}]}}");
@@ -118,7 +118,7 @@ namespace RenveDex.Tests
             Assert.False(Wait(added));
         }
 
-        [Theory] // C3 by profile id: with an empty cache the contacts are loaded, searched, then the match is deleted
+        [Theory] // deleting by profile id: with an empty cache the contacts are loaded, searched, then the match is deleted
         [InlineData("c2", true)]
         [InlineData("c9", false)]
         public void DeleteByProfileIdSearchesTheLoadedContacts(string profileId, bool found)
@@ -134,7 +134,7 @@ namespace RenveDex.Tests
             Assert.True(SpinWait.SpinUntil(() => UserManager.Instance.GetUserContacts().Count == 2, 5000));
         }
 
-        [Fact] // G2: the personalized link is read, created by name and deleted
+        [Fact] // the personalized link is read, created by name and deleted
         public void PersonalizedLinkIsReadCreatedAndDeleted()
         {
             server.Answer("GET", "/vanity_names", 200, "{\"name\":\"ann\",\"passcode\":\"1234\",\"vanity_url\":\"https://meet.test/ann\",\"profile_id\":\"p1\"}");
@@ -158,7 +158,7 @@ namespace RenveDex.Tests
             Assert.True(Wait(deleted));
         }
 
-        [Fact] // G1: the settings are put for the profile and this device
+        [Fact] // the settings are put for the profile and this device
         public void ProfileSettingsArePutForThisDevice()
         {
             server.Answer("PUT", "/profile_settings/p-1", 200, "{\"settings\":{\"use_personalized_pin_setting\":true,\"preferred_dialin_iso\":\"Canada\"}}");

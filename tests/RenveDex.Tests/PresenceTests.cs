@@ -30,7 +30,7 @@ namespace RenveDex.Tests
             Assert.Equal(Profile.ManualAvailabilityEnum.Busy, done.Task.Result.ManualAvailabilityEnum);
         }
 
-        [Fact] // B2: idle, locked and back-at-the-desk are put to the device status resource
+        [Fact] // idle, locked and back-at-the-desk are put to the device status resource
         public void DeviceStatesArePutToDeviceStatus()
         {
             server.Answer("PUT", "/devicestatus", 200, "{}");
@@ -50,7 +50,7 @@ namespace RenveDex.Tests
             Assert.DoesNotContain("seconds", active);
         }
 
-        [Fact] // B2 error path: a refused status is tried three times in all, then reported once
+        [Fact] // a refused status is tried three times in all, then reported once
         public void RefusedDeviceStatusIsRetriedThenReported()
         {
             server.Answer("PUT", "/devicestatus", 503, "{}");

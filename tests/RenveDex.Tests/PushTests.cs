@@ -100,7 +100,7 @@ namespace RenveDex.Tests
             Assert.Empty(received);
         }
 
-        [Fact] // E9: a mention pushed on the signed-in device's channel raises the incoming-mention event with its room, from chat_room where chat_room_id is absent
+        [Fact] // a mention pushed on the signed-in device's channel raises the incoming-mention event with its room, from chat_room where chat_room_id is absent
         public void PushedMentionOnTheDeviceChannelRaisesTheIncomingMention()
         {
             JuggernautManager.Instance.InitAsync("token", true).Wait();
@@ -158,7 +158,7 @@ namespace RenveDex.Tests
             EventManager.Instance.UnregisterAll(jugg);
         }
 
-        [Fact] // B4: the push test shakes hands with each push host, its token in a header; a refused host is unreachable
+        [Fact] // the push test shakes hands with each push host, its token in a header; a refused host is unreachable
         public void PushReachabilitySendsTheTokenAndReportsARefusedHost()
         {
             UserManager.Instance.ReachabilityConfig = null;
@@ -172,7 +172,7 @@ namespace RenveDex.Tests
             Assert.DoesNotContain("reachability_token", handshake.Query);
         }
 
-        [Fact] // B4: a diagnostics row's result names its service and, when failed, the cause
+        [Fact] // a diagnostics row's result names its service and, when failed, the cause
         public void DiagnosticResultTextNamesTheServiceAndAFailuresCause()
         {
             Assert.Equal("push.example Ok", new JuggernautResult("push.example", true).isSuccessStr);

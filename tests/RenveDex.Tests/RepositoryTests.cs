@@ -128,7 +128,7 @@ namespace RenveDex.Tests
             Assert.Equal(expected, string.Join(",", kinds.Where(k => k.Value).Select(k => k.Key)));
         }
 
-        [Theory] // G2: a refused personalized link is told apart by the code under its key in the server's reply
+        [Theory] // a refused personalized link is told apart by the code under its key in the server's reply
         [InlineData(422, "name", 2001, "short")]
         [InlineData(422, "name", 2002, "syntax")]
         [InlineData(422, "name", 2003, "taken")]

@@ -152,7 +152,7 @@ namespace RenveDex.Tests
             Assert.True(done.Task.Wait(5000));
         }
 
-        [Fact] // A5: resending the verification posts to the address's verification messages
+        [Fact] // resending the verification posts to the address's verification messages
         public void VerificationMailIsResentForTheAddress()
         {
             server.Answer("POST", "/emails/e-7/verification_messages", 201, "{}");

@@ -9,7 +9,7 @@ namespace RenveDex.Helpers
     /// <summary>
     /// Loads the favourite and recent conversations and the open rooms in one bootstrap call of the
     /// services client (native mode), and after a lost push connection replays what the open
-    /// conversations and rooms missed (job B3).
+    /// conversations and rooms missed.
     /// </summary>
     public static class ChatBootstrapHelper
     {

@@ -7,7 +7,7 @@ using RenveDex.ViewModels;
 namespace RenveDex.Helpers
 {
     /// <summary>
-    /// Sign-out prompts (job A7). The choice the user makes becomes a LogoutAppEvent that
+    /// Sign-out prompts. The choice the user makes becomes a LogoutAppEvent that
     /// WindowManager carries out.
     /// </summary>
     public static class LogoutHelper

@@ -117,7 +117,7 @@ namespace RenveDex.Helpers
 
         /// <summary>
         /// Opens a new Outlook meeting whose Mileage field carries the invitation for the add-in,
-        /// which writes it into the meeting (add-in job P5).
+        /// which writes it into the meeting.
         /// </summary>
         public static void CreateOutlookMeetingRequest(List<string> schedulingEmailAddresses, string inviteText, bool usingOneTimePin)
         {

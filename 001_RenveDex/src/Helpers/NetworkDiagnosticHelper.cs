@@ -8,7 +8,7 @@ namespace RenveDex.Helpers
         /// <summary>
         /// Shows the diagnostics window, or brings up the open one, and starts a run of the
         /// reachability tests unless one is running; WindowManager fills in the results when the
-        /// tests complete (job B4).
+        /// tests complete.
         /// </summary>
         public static void ShowNetworkDiagnosticDialog()
         {

@@ -109,7 +109,7 @@ namespace RenveDex.ViewModels
                         p.Muter = rp.Muter;
                         // Status is always overwritten from the roster, even though other per-call
                         // state on the existing entry is kept.
-                        p.Status = rp.Status; // we want to keep the status valid for the reroute case (refer to SIP-3286)
+                        p.Status = rp.Status; // we want to keep the status valid for the reroute case
                         p.Pots = rp.Pots;
                         p.Vtc = rp.Vtc;
                         p.SharedScreenIndicator = rp.SharedScreenIndicator;
@@ -147,7 +147,7 @@ namespace RenveDex.ViewModels
 
         private void DoRosterMagic(Roster roster, Meeting m)
         {
-            // SIP-1572 : Only increment the meeting counter if a newer revision is available
+            // Only increment the meeting counter if a newer revision is available
             if ((roster.Revision == null) || (roster.Revision > rosterRevision))
             {
                 // The call is captured before the UI notification and the assignment. The closure
