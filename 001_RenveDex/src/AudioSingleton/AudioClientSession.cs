@@ -110,7 +110,7 @@ namespace RenveDex.AudioSingleton {
             // Native init runs before any field is set, so the assignments below override what it
             // fills in. On failure no delegates are made and Build returns null.
             audio_client_status_t status = audio_client_session_init(ref nativePeer);
-            if ((int)status != 0)
+            if (status != audio_client_status_t.AUDIO_CLIENT_OK)
             {
                 LogManager.Instance.LogError($"Unable to instantiate unmanaged audio client session [{status}]");
                 nativePeerHasValue = false;

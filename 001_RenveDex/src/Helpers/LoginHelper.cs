@@ -44,7 +44,7 @@ namespace RenveDex.Helpers
 				LogManager.Instance.LogInfo( "username/password are invalid." );
 				// The -401 code marks a local check failure and is reported before any request is
 				// made.
-				canNot( new EvmevoRestRepositoryError { Code = -401, Message = "Missing Credentials" } );
+				canNot( new EvmevoRestRepositoryError { Code = EvmevoRestRepositoryError.CredentialsMissingCode, Message = "Missing Credentials" } );
 			}
 		}
 
@@ -110,7 +110,7 @@ namespace RenveDex.Helpers
 														null );
 					break;
 
-				case 10001:
+				case AnonymousLoginErrorCodes.MeetingNotStarted:
 					DialogHelper.Instance.ShowDialogEx( null,
 														Properties.Resources.LoginHelper_HandleAnonymousLoginError_Meeting_Has_Not_Started,
 														Properties.Resources.LoginHelper_HandleAnonymousLoginError_Your_meeting_will_begin_soon__Please_try_to_join_again_in_a_few_minutes_,
@@ -120,7 +120,7 @@ namespace RenveDex.Helpers
 														null );
 					break;
 
-				case 10002:
+				case AnonymousLoginErrorCodes.MeetingEnded:
 					DialogHelper.Instance.ShowDialogEx( null,
 														Properties.Resources.LoginHelper_HandleAnonymousLoginError_Meeting_Ended,
 														Properties.Resources.LoginHelper_HandleAnonymousLoginError_This_meeting_has_already_been_ended_,
@@ -130,7 +130,7 @@ namespace RenveDex.Helpers
 														null );
 					break;
 
-				case 10003:
+				case AnonymousLoginErrorCodes.PinInUse:
 					DialogHelper.Instance.ShowDialogEx( null,
 														Properties.Resources.LoginHelper_HandleAnonymousLoginError_Meeting_ID_in_Use,
 														Properties.Resources.LoginHelper_HandleAnonymousLoginError_This_Meeting_ID_is_already_in_use__Please_contact_the_meeting_organizer_,

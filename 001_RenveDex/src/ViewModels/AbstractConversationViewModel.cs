@@ -238,12 +238,12 @@ namespace RenveDex.ViewModels
             {
                 messageContent = Resources.AbstractConversationViewModel_CheckFileInfo_Files_of_this_type_are_not_allowed_to_be_sent_;
             }
-            else if (info.Length > 50 * 1024 * 1024)
+            else if (info.Length > Constants.MAX_FILE_SIZE)
             {
                 // The size test is strictly greater than 50 MiB, so a file of exactly 52,428,800
                 // bytes still passes.
                 titleContent = Resources.AbstractConversationViewModel_CheckFileInfo_Attachment_Too_Large;
-                messageContent = string.Format(Resources.AbstractConversationViewModel_CheckFileInfo_This_file_attachment_exceeds_the__0__MB_maximum_allowed_size_of_files_that_can_be_sent_, (int)(50));
+                messageContent = string.Format(Resources.AbstractConversationViewModel_CheckFileInfo_This_file_attachment_exceeds_the__0__MB_maximum_allowed_size_of_files_that_can_be_sent_, 50);
             }
             else
                 return true;
@@ -275,7 +275,7 @@ namespace RenveDex.ViewModels
                 if (!isValid)
                 {
                     // invalid message size:
-                    DialogHelper.Instance.ShowDialogEx(null, Resources.MessageSizeTooLargeTitle, string.Format(Resources.MessageSizeTooLargeHeader, maxMessageBytes / 1024), null, new string[] { Resources.OkButton }, ErrorIcon);
+                    DialogHelper.Instance.ShowDialogEx(null, Resources.MessageSizeTooLargeTitle, string.Format(Resources.MessageSizeTooLargeHeader, maxMessageBytes / Constants.BYTES_UNIT), null, new string[] { Resources.OkButton }, ErrorIcon);
                 }
             }
         }

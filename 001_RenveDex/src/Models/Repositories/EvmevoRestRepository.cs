@@ -65,7 +65,7 @@ namespace RenveDex.Models.Repositories
                 ri.ResourceHost, ri.ResourceURL,
                 (int)RestRequestManager.RestOperation.Create, useSessionID ? GetHeaderOfSessionId() : null,
                 EvmevoSerialization.Instance.ExpandURLParameterBindings(model),
-                0,
+                RestRequestManager.REQUEST_TYPE_JSON,
                 EvmevoSerialization.Instance.ToWire(model),
                 (ret) => {
                     if (ok != null)
@@ -102,7 +102,7 @@ namespace RenveDex.Models.Repositories
                 ri.ResourceHost, resourceURL,
                 (int)RestRequestManager.RestOperation.Update, useSessionID ? GetHeaderOfSessionId() : null,
                 paramDict,
-                0,
+                RestRequestManager.REQUEST_TYPE_JSON,
                 EvmevoSerialization.Instance.ToWire(model),
                 (ret) => {
                     ok(EvmevoSerialization.Instance.FromWire<T>(ret));
@@ -137,7 +137,7 @@ namespace RenveDex.Models.Repositories
                 ri.ResourceHost, ri.ResourceURL,
                 (int)RestRequestManager.RestOperation.Update, useSessionID ? GetHeaderOfSessionId() : null,
                 paramDict,
-                0,
+                RestRequestManager.REQUEST_TYPE_JSON,
                 EvmevoSerialization.Instance.ToWire(model),
                 (ret) => {
                     ok(EvmevoSerialization.Instance.FromWire<T>(ret));

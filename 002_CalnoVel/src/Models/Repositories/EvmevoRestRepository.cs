@@ -41,7 +41,7 @@ namespace CalnoVel.Models.Repositories
             void InvokeOk(string ret) => ok?.Invoke(EvmevoSerialization.Instance.FromWire<T>(ret));
             void InvokeError(int errorCode, string message) => error?.Invoke(new EvmevoRestRepositoryError { Code = errorCode, Message = message});
 
-            RestRequestManager.Instance.Execute(resourceInfo.ResourceHost, resourceInfo.ResourceURL, method, headers, urlParams, 0, ans, InvokeOk, InvokeError);
+            RestRequestManager.Instance.Execute(resourceInfo.ResourceHost, resourceInfo.ResourceURL, method, headers, urlParams, RestRequestManager.REQUEST_TYPE_JSON, ans, InvokeOk, InvokeError);
             
         }
 
@@ -69,7 +69,7 @@ namespace CalnoVel.Models.Repositories
             void InvokeOk(string ret) => ok.Invoke(EvmevoSerialization.Instance.FromWire<T>(ret));
             void InvokeError(int errorCode, string message) => error?.Invoke(new EvmevoRestRepositoryError { Code = errorCode, Message = message});
 
-            RestRequestManager.Instance.Execute(resourceInfo.ResourceHost, resourceURL, method, headers, urlParams, 0, ans, InvokeOk, InvokeError);
+            RestRequestManager.Instance.Execute(resourceInfo.ResourceHost, resourceURL, method, headers, urlParams, RestRequestManager.REQUEST_TYPE_JSON, ans, InvokeOk, InvokeError);
 
         }
 
@@ -93,7 +93,7 @@ namespace CalnoVel.Models.Repositories
             void InvokeOk(string ret) => ok.Invoke(EvmevoSerialization.Instance.FromWire<T>(ret));
             void InvokeError(int errorCode, string message) => error?.Invoke(new EvmevoRestRepositoryError { Code = errorCode, Message = message});
 
-            RestRequestManager.Instance.Execute(resourceInfo.ResourceHost, resourceInfo.ResourceURL, method, headers, urlParams, 0, ans, InvokeOk, InvokeError);
+            RestRequestManager.Instance.Execute(resourceInfo.ResourceHost, resourceInfo.ResourceURL, method, headers, urlParams, RestRequestManager.REQUEST_TYPE_JSON, ans, InvokeOk, InvokeError);
 
         }
 
