@@ -340,7 +340,7 @@ namespace RenveDex.ChimeServices
             }
             else
             {
-                LogManager.Instance.LogInfo("ChimeServicesClient: AnonymousChatURI=", (string)ConfigManager.AppSettings.AnonymousChatURI);
+                LogManager.Instance.LogInfo("ChimeServicesClient: AnonymousChatURI=", ConfigManager.AppSettings.AnonymousChatURI);
                 // Constructing the Uri throws if AnonymousChatURI is null or not an absolute URI,
                 // which aborts init.
                 var uri = new Uri(ConfigManager.AppSettings.AnonymousChatURI);

@@ -335,7 +335,7 @@ namespace RenveDex.Controls
                 return success;
             }
 
-            var item = Items.GetItemAt(fromIdx) as object;
+            var item = Items.GetItemAt(fromIdx);
 
             if (item != null)
             {

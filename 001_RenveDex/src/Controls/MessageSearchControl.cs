@@ -392,7 +392,7 @@ namespace RenveDex.Controls
                 {
                     // The row is found from the clicked element rather than the selection, so the
                     // item under the pointer is used.
-                    var item = ItemsControl.ContainerFromElement((ItemsControl)m_ListView, dep) as ListViewItem;
+                    var item = ItemsControl.ContainerFromElement(m_ListView, dep) as ListViewItem;
                     if (item != null)
                     {
                         OpenChatOrAdd(item.Content);

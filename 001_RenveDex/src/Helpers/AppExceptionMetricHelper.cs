@@ -27,7 +27,7 @@ namespace RenveDex.Helpers
             }
             catch (Exception ex)
             {
-                LogManager.Instance.LogError((object)"Could not send app exception metrics in Metrics manager : ", (object)ex.Message);
+                LogManager.Instance.LogError("Could not send app exception metrics in Metrics manager : ", ex.Message);
             }
 
 

@@ -28,9 +28,6 @@ namespace RenveDex.Helpers
         /// </summary>
         private static string GetFeedbackLogScript(string functionText, ExpressFeedbackLog feedbackLog)
         {
-            var as1 = "(";
-            var as2 = ")";
-
             var sb = new StringBuilder();
             using (var sw = new System.IO.StringWriter(sb))
             {
@@ -41,14 +38,14 @@ namespace RenveDex.Helpers
                 {
                     var serializer = new JsonSerializer();
                     sw.Write(functionText);
-                    sw.Write(as1);
+                    sw.Write("(");
                     serializer.Serialize(writer, feedbackLog);
                 }
                 // JsonConvert.ToString with a quote character escapes quotes, backslashes and
                 // control characters. The Base64 payload and file name therefore cannot end the
                 // literal early.
                 sw.Write(JsonConvert.ToString(json.ToString(), '\''));
-                sw.Write(as2);
+                sw.Write(")");
             }
             return sb.ToString();
         }

@@ -33,14 +33,14 @@ namespace RenveDex.Helpers
 
         public static void ShowLogoutFail()
         {
-            DialogHelper.Instance.ShowDialogEx((BaseViewModel)null, Resources.MenuSignOut, "Unable to sign out",   // LOC
+            DialogHelper.Instance.ShowDialogEx(null, Resources.MenuSignOut, "Unable to sign out",   // LOC
                 "The sign-out request did not reach the server. Check your network connection and try again.",   // LOC
                 new[] { "OK" }, DialogHelper.ErrorIcon, null);   // LOC
         }
 
         public static void ShowLogoutFailRetry(Action retry)
         {
-            DialogHelper.Instance.ShowDialogEx((BaseViewModel)null, Resources.MenuSignOut, "Unable to sign out",   // LOC
+            DialogHelper.Instance.ShowDialogEx(null, Resources.MenuSignOut, "Unable to sign out",   // LOC
                 "The sign-out request did not reach the server.",   // LOC
                 new[] { "Retry", "Cancel" }, DialogHelper.ErrorIcon,   // LOC
                 ret =>
@@ -54,7 +54,7 @@ namespace RenveDex.Helpers
 
         public static void ShowForcedLogoutWarning()
         {
-            DialogHelper.Instance.ShowDialogEx((BaseViewModel)null, Resources.MenuSignOut, "You have been signed out",   // LOC
+            DialogHelper.Instance.ShowDialogEx(null, Resources.MenuSignOut, "You have been signed out",   // LOC
                 "Your session has ended. Sign in again to continue.",   // LOC
                 new[] { "OK" }, DialogHelper.WarningIcon, null);   // LOC
         }

@@ -110,7 +110,7 @@ namespace RenveDex.Helpers
 
         public static void ShowUserBlockedError()
         {
-            DialogHelper.Instance.ShowDialogEx((BaseViewModel)null, "Unable to Call", "This call can't be placed.",   // LOC
+            DialogHelper.Instance.ShowDialogEx(null, "Unable to Call", "This call can't be placed.",   // LOC
                 "One of the people you are calling can't be reached by you.",   // LOC
                 new[] { "OK" }, DialogHelper.ErrorIcon, null);   // LOC
         }
@@ -138,7 +138,7 @@ namespace RenveDex.Helpers
             catch (Exception e)
             {
                 LogManager.Instance.LogError("MeetingHelper::CreateOutlookMeetingRequest:: ", e.Message);
-                DialogHelper.Instance.ShowDialogEx((BaseViewModel)null,
+                DialogHelper.Instance.ShowDialogEx(null,
                     Resources.ScheduleDialogViewModel_Unable_To_Reach_Outlook,
                     Resources.ScheduleDialogViewModel_CreateOutlookMeetingRequest_Failed_to_connect_to_Outlook_to_schedule_meeting,
                     string.Empty,

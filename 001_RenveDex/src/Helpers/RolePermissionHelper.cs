@@ -10,7 +10,7 @@ namespace RenveDex.Helpers
         {
             // Shows a modal error dialog with one OK button and no callbacks. A null vm is passed
             // through unchanged.
-            DialogHelper.Instance.ShowDialogEx(vm, RenveDex.Properties.Resources.RolePermissionHelper_ShowRolePermissionDisabledDialog_Feature_Disabled, errorMessage, string.Empty, new string[] { RenveDex.Properties.Resources.RolePermissionHelper_ShowRolePermissionDisabledDialog_OK }, DialogHelper.ErrorIcon, (Action<int>)null, (Action<NotificationDialog>)null, null, double.NaN, false);
+            DialogHelper.Instance.ShowDialogEx(vm, RenveDex.Properties.Resources.RolePermissionHelper_ShowRolePermissionDisabledDialog_Feature_Disabled, errorMessage, string.Empty, new string[] { RenveDex.Properties.Resources.RolePermissionHelper_ShowRolePermissionDisabledDialog_OK }, DialogHelper.ErrorIcon, null, null, null, double.NaN, false);
         }
     }
 }

@@ -47,7 +47,7 @@ namespace RenveDex.Helpers
 			} 
 			catch (Exception ex)
 			{
-				LogManager.Instance.LogError((object)"Could not send upgrade install metrics in Metrics manager : ", (object)ex.Message);
+				LogManager.Instance.LogError("Could not send upgrade install metrics in Metrics manager : ", ex.Message);
 			}
         }
     }

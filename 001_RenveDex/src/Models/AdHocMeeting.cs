@@ -84,7 +84,7 @@ namespace RenveDex.Models
                 // A bad request with the generic code is shown as the same-open-PIN message.
                 if (err.IsBadRequestAndGenericErrorCode(jsonError, out errorCode))
                 {
-                    DialogHelper.Instance.ShowDialogEx((BaseViewModel)null,
+                    DialogHelper.Instance.ShowDialogEx(null,
                         Properties.Resources.Bad_request,
                         Properties.Resources.Meeting_unable_to_use_the_same_open_pin,
                         string.Empty,

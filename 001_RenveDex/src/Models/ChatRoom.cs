@@ -37,7 +37,7 @@ namespace RenveDex.Models
             chatRoom.IsOpen = (room.invite_preference == room_invite_preference_t.all_members_invite); // Invite == Open, for now
             // Always true for rooms built from native data, whatever the service says.
             chatRoom.Leavable = true;
-            chatRoom.UnreadCount = (long)room.unread_count;
+            chatRoom.UnreadCount = room.unread_count;
             chatRoom.AnyUnreadMention = (room.unread_mention == 1);
 
             List<Membership> memberships = new List<Membership>();

@@ -796,7 +796,7 @@ namespace RenveDex.ViewModels
                     {
                         LogManager.Instance.LogError(
                             String.Format("OnLoadRoomMessageHistory:: error loading messages for room {0}; date reference {1}: {2} ",
-                            roomId, (object)oldestDate, error));
+                            roomId, oldestDate, error));
                         IsLoadingMessage = false;
                         CanExecuteLoadMessageHistory = true;
                         // Any earlier "unable to retrieve" dialog is closed first, so repeated

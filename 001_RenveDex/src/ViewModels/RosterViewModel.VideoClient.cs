@@ -728,7 +728,7 @@ namespace RenveDex.ViewModels
             {
                 // Identity comparison excludes the same participation instance, not other entries
                 // with the same profile.
-                if ((object)participant2 != (object)rpn && participant2.IsRosterParticipantAdmin == true)
+                if (participant2 != rpn && participant2.IsRosterParticipantAdmin == true)
                 {
                     admins.Add(participant2);
                 }

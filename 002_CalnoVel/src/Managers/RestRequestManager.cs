@@ -329,7 +329,7 @@ namespace CalnoVel.Managers
         {
             DoExecuteRequestWithTokenRetry(client, request, success, (statusCode, content) =>
             {
-                if ((int)statusCode == 401 && !String.Equals(request.Resource, "/tokens")) // Unauthorized
+                if (statusCode == 401 && !String.Equals(request.Resource, "/tokens")) // Unauthorized
                 {
                     // The retry reuses the same request; it sees whatever CookieContainer holds at
                     // that moment, because cookies are reassigned at the start of every attempt.

@@ -282,7 +282,7 @@ namespace RenveDex.Models.Serialization
                 {
                     return (double)(Int64)pvalue;
                 }
-                return (double)(double)pvalue;
+                return (double)pvalue;
             }
 
             // Enums accept names, matched case-insensitively, or integer values.
