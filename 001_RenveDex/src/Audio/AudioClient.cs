@@ -1132,9 +1132,9 @@ namespace RenveDex.Audio
 
                 for (int i = 0; i < nativeList.count; i++)
                 {
-                    var ptr2 = (IntPtr)Marshal.PtrToStructure(ptr, typeof(IntPtr));
-                    var device = (xal_device_t)Marshal.PtrToStructure(ptr2, typeof(xal_device_t));
-                    devices.Add(new AudioDevice(device, ptr2));
+                    var devicePtr = (IntPtr)Marshal.PtrToStructure(ptr, typeof(IntPtr));
+                    var device = (xal_device_t)Marshal.PtrToStructure(devicePtr, typeof(xal_device_t));
+                    devices.Add(new AudioDevice(device, devicePtr));
                     ptr = IntPtr.Add(ptr, Marshal.SizeOf(typeof(IntPtr)));
                 }
                 // The list is destroyed only when both the handle and the list pointer are

@@ -26,7 +26,7 @@ namespace RenveDex.Models
         /// </summary>
         public static void GenerateNew(Action<ConferenceBridge> ok, Action<IEvmevoRepositoryError> err = null)
         {
-            EvmevoRepository<ConferenceBridge>.Instance.Create(new ConferenceBridge(), ok1 => ok(ok1), err);
+            EvmevoRepository<ConferenceBridge>.Instance.Create(new ConferenceBridge(), bridge => ok(bridge), err);
         }
     }
 }

@@ -55,13 +55,13 @@ namespace RenveDex.Models
         /// <param name="error"></param>
         public virtual void Create(Action<SharedScreen> ok, Action<IEvmevoRepositoryError> error)
         {
-            EvmevoRepository<SharedScreen>.Instance.Create(this, (part1) =>
+            EvmevoRepository<SharedScreen>.Instance.Create(this, (created) =>
             {
-                LogManager.Instance.LogInfo("Successfully created SharedScreen ", part1.Id);
+                LogManager.Instance.LogInfo("Successfully created SharedScreen ", created.Id);
 
                 if (ok != null)
                 {
-                    ok(part1);
+                    ok(created);
                 }
             }, (err) =>
             {

@@ -38,15 +38,15 @@ namespace RenveDex.Models
         /// <param name="error"></param>
         public virtual void Connect(Action<SharedScreenConnection> ok, Action<IEvmevoRepositoryError> error)
         {
-            // Create runs with a trailing true; the created record comes back as part1, which can
+            // Create runs with a trailing true; the created record comes back to the callback, which can
             // be a different instance from this.
-            EvmevoRepository<SharedScreenConnection>.Instance.Create(this, (part1) =>
+            EvmevoRepository<SharedScreenConnection>.Instance.Create(this, (created) =>
             {
-                LogManager.Instance.LogInfo("Successfully created Connected SharedScreenConnection ", part1.Id);
+                LogManager.Instance.LogInfo("Successfully created Connected SharedScreenConnection ", created.Id);
 
                 if (ok != null)
                 {
-                    ok(part1);
+                    ok(created);
                 }
             }, (err) =>
             {

@@ -23,7 +23,7 @@ namespace RenveDex.Models
         public static void GenerateNew(Action<WebinarConferenceBridge> ok, Action<IEvmevoRepositoryError> err = null)
         {
             // The ok callback gets the created bridge; err may stay null.
-            EvmevoRepository<WebinarConferenceBridge>.Instance.Create(new WebinarConferenceBridge(), ok1 => ok(ok1), err);
+            EvmevoRepository<WebinarConferenceBridge>.Instance.Create(new WebinarConferenceBridge(), bridge => ok(bridge), err);
         }
     }
 }

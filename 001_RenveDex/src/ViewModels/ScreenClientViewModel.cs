@@ -41,8 +41,8 @@ namespace RenveDex.ViewModels
         private double height = DEFHEIGHT;
         private bool isRequestingControl;
         private bool isControlling;
-        private Object rcLock = new Object();
-        private readonly Object rc2Lock = new Object();
+        private Object requestingControlLock = new Object();
+        private readonly Object controllingLock = new Object();
         private double width = DEFWIDTH;
         private string presenter = string.Empty;
         private bool rendering = false;
@@ -97,7 +97,7 @@ namespace RenveDex.ViewModels
             {
                 // Both properties use their own lock object, so the two flags are updated under
                 // separate locks.
-                SetValueAndRaiseEvent<bool>(ref isRequestingControl, value, () => IsRequestingControl, rcLock);
+                SetValueAndRaiseEvent<bool>(ref isRequestingControl, value, () => IsRequestingControl, requestingControlLock);
                 isRequestingControl = value;
             }
         }
@@ -113,7 +113,7 @@ namespace RenveDex.ViewModels
             }
             set
             {
-                SetValueAndRaiseEvent<bool>(ref isControlling, value, () => IsControlling, rc2Lock);
+                SetValueAndRaiseEvent<bool>(ref isControlling, value, () => IsControlling, controllingLock);
                 isControlling = value;
                 // The zoom border's remoting flag follows RosterVM.IsControlled when a roster is
                 // set, and only falls back to this view's own flag when there is none.
