@@ -954,7 +954,7 @@ namespace RenveDex.ViewModels
                                 },
                                 item.CreatedAt,
                                 null,
-                                null, 50
+                                null, ChimeClientManager.MessageDefaultLimit
                             );
                     }
 
@@ -1019,7 +1019,7 @@ namespace RenveDex.ViewModels
                             },
                             null,
                             item.CreatedAt,
-                            null, 50
+                            null, ChimeClientManager.MessageDefaultLimit
                         );
                     }
                 }
@@ -1086,7 +1086,7 @@ namespace RenveDex.ViewModels
 
                         }, dialog => { _unableRetrieveMessagesDialog = dialog; });
 
-                    }), default(DateTime?), default(DateTime?), _nextPageToken, 50
+                    }), default(DateTime?), default(DateTime?), _nextPageToken, ChimeClientManager.MessageDefaultLimit
                  );
                 }
             }
@@ -1467,7 +1467,7 @@ namespace RenveDex.ViewModels
                           {
                               IsLoadingMessage = false;
                           });
-                      }), null, null, null, 50);
+                      }), null, null, null, ChimeClientManager.MessageDefaultLimit);
                 }
             }
             else

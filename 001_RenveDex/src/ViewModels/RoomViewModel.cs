@@ -688,7 +688,7 @@ namespace RenveDex.ViewModels
                         }, (error, code) =>
                         {
                             IsLoadingMessage = false;
-                        }, firstMessage.CreatedAt, null, null, 50);
+                        }, firstMessage.CreatedAt, null, null, ChimeClientManager.MessageDefaultLimit);
                     }
                 }
                 else if(str.Equals(Resources.RoomViewModel_OnLoadRoomMessageHistory_after))
@@ -760,7 +760,7 @@ namespace RenveDex.ViewModels
                         }, (error, code) =>
                         {
                             IsLoadingAfterMessage = false;
-                        }, null, lastMessage.CreatedAt, null, 50);
+                        }, null, lastMessage.CreatedAt, null, ChimeClientManager.MessageDefaultLimit);
                     }
                 }
 
