@@ -121,14 +121,7 @@ namespace RenveDex.Audio
                 IAudioSession session = CurrentSession;
                 if (session != null)
                 {
-                    session.StopSession(() =>
-                    {
-                        if (currentSession != session) return;
-                        currentSession = null;
-                        sessionConnectionCallback = null;
-                        SetStateIf(State.stopped, State.stopping);
-                        
-                    }, (String err) => { LogManager.Instance.LogInfo("AudioSessionManager::connectionCallback stop err=" + err); });
+                    session.StopSession(() => ReleaseStoppedSession(session), (String err) => { LogManager.Instance.LogInfo("AudioSessionManager::connectionCallback stop err=" + err); });
                 }
                 // Forces stopped right away, whatever the current state, without waiting for
                 // StopSession's ok callback. This way a new session can start even if the native
@@ -245,14 +238,21 @@ namespace RenveDex.Audio
                     LogManager.Instance.LogInfo("AudioSessionManager::StopSession not sure why we get this err=" + err);
                     // After reporting the error, the manager goes back to stopped so a later start
                     // can proceed.
-                    if (currentSession == session)
-                    {
-                        currentSession = null;
-                        sessionConnectionCallback = null;
-                        SetStateIf(State.stopped, State.stopping);
-                    }
+                    ReleaseStoppedSession(session);
                 });
             }
+        }
+
+        /// <summary>
+        /// Clears the stopped session and goes back to stopped, unless a newer session has
+        /// replaced it since its stop began.
+        /// </summary>
+        private void ReleaseStoppedSession(IAudioSession session)
+        {
+            if (currentSession != session) return;
+            currentSession = null;
+            sessionConnectionCallback = null;
+            SetStateIf(State.stopped, State.stopping);
         }
 
 
