@@ -862,8 +862,6 @@ namespace RenveDex.Helpers
                 }
             }
 
-            public static List<int> offsets = new List<int>();
-
             /// <summary>
             /// Adds text and mention nodes for the mentions of the message
             /// </summary>
