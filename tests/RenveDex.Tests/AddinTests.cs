@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 using System.Threading.Tasks;
 using CalnoVel.Helpers;
 using CalnoVel.Managers;
@@ -137,6 +138,47 @@ namespace RenveDex.Tests
                 RenveDex.Managers.EventManager.Instance.UnregisterAll(this);
                 UserManager.Instance.IdentitySession = null;
             }
+        }
+
+        [Theory]
+        [InlineData("GET")]
+        [InlineData("POST")]
+        public void FailedListLoadReachesTheErrorCallback(string method)
+        {
+            server.Answer(method, "/delegators", 500, "{}");
+            var failed = new TaskCompletionSource<int>();
+            var repository = CalnoVel.Models.Repositories.EvmevoRepository<Delegator>.Instance;
+
+            if (method == "GET") repository.Load(null, null, list => failed.SetResult(0), err => failed.SetResult(err.Code));
+            else repository.LoadByPost(null, null, list => failed.SetResult(0), err => failed.SetResult(err.Code));
+
+            server.Next(method, "/delegators");
+            Assert.True(failed.Task.Wait(5000));
+            Assert.Equal(500, failed.Task.Result);
+        }
+
+        [Theory]
+        [InlineData("{\"errors\":{\"base\":[{\"client_whitelist_token\":\"w-1\"}]}}", "w-1")]
+        [InlineData("{\"errors\":{\"password\":[{\"code\":1}]}}", "")]
+        public void WhitelistTokenIsReadFromTheBaseErrors(string message, string token)
+        {
+            Assert.Equal(token, new CalnoVel.Models.Repositories.EvmevoRestRepositoryError { Code = 403, Message = message }.GetWhitelistTokenFromError());
+        }
+
+        [Fact]
+        public void WeeksAppointmentsAreReadFromTheCalendar()
+        {
+            var outlook = new Microsoft.Office.Interop.Outlook.InMemory.OutlookApplication("ann@example.com");
+            typeof(Microsoft.Office.Tools.Outlook.OutlookAddInBase).GetProperty("Application").SetValue(new CalnoVel.ThisAddIn(), outlook);
+            var store = (Microsoft.Office.Interop.Outlook.InMemory.OutlookStore)outlook.Session.Stores.Cast<object>().Single();
+            foreach (var days in new[] { 9, 2 })
+            {
+                store.Calendar.Add(new Microsoft.Office.Interop.Outlook.InMemory.OutlookAppointment(outlook.Session, null) { Start = System.DateTime.Now.AddDays(days), End = System.DateTime.Now.AddDays(days).AddHours(1) });
+            }
+
+            var week = OutlookAddIn4.Models.Calendar.Load();
+
+            Assert.Equal(new[] { System.DateTime.Now.AddDays(2).Date }, week.Select(a => a.Start.Date));
         }
 
         [Fact]

@@ -180,7 +180,7 @@ namespace CalnoVel.Models.Repositories
             const int method = (int)RestRequestManager.HTTPVerb.HTTPVerbGet;
 
             void InvokeOk(string ret) => ok.Invoke(EvmevoSerialization.Instance.ListFromWire<T>(ret));
-            void InvokeError(int errorCode, string message) { }
+            void InvokeError(int errorCode, string message) => error?.Invoke(new EvmevoRestRepositoryError { Code = errorCode, Message = message });
 
             RestRequestManager.Instance.Execute(resourceInfo.ResourceHost, resourceInfo.ResourceURL, method, headers, urlParams, queryParams, InvokeOk, InvokeError);
 
@@ -203,7 +203,7 @@ namespace CalnoVel.Models.Repositories
             const int method = (int)RestRequestManager.HTTPVerb.HTTPVerbPost;
 
             void InvokeOk(string ret) => ok.Invoke(EvmevoSerialization.Instance.ListFromWire<T>(ret));
-            void InvokeError(int errorCode, string message) { }
+            void InvokeError(int errorCode, string message) => error?.Invoke(new EvmevoRestRepositoryError { Code = errorCode, Message = message });
 
             RestRequestManager.Instance.Execute(resourceInfo.ResourceHost, resourceInfo.ResourceURL, method, headers, urlParams, queryParams, InvokeOk, InvokeError);
 
@@ -543,7 +543,7 @@ namespace CalnoVel.Models.Repositories
         {
             var jObjRoot = LitJson.JsonMapper.ToObject(Message);
 
-            if (jObjRoot.Keys.Contains(ErrorsKey))
+            if (jObjRoot.Keys.Contains(ErrorsKey) && jObjRoot[ErrorsKey].Keys.Contains(BaseKey))
             {
                 foreach (LitJson.JsonData clientWhitelistError in jObjRoot[ErrorsKey][BaseKey])
                 {

@@ -10,7 +10,7 @@ namespace OutlookAddIn4.Models
     /// </summary>
     public class Calendar
     {
-        public static void Load()
+        public static List<AppointmentItem> Load()
         {
             List<AppointmentItem> eventList = new List<AppointmentItem>();
 
@@ -20,6 +20,7 @@ namespace OutlookAddIn4.Models
 				Folder rootFolder = store.GetDefaultFolder(OlDefaultFolders.olFolderCalendar) as Folder;
                 eventList.AddRange(RetrieveAppointmentsForFolder(rootFolder));
             }
+            return eventList;
 
         }
 
