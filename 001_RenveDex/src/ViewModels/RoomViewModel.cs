@@ -662,7 +662,7 @@ namespace RenveDex.ViewModels
                                 AbstractMessage scrollToMessage = alreadyLoadedMessages.FirstOrDefault();
                                 AbstractMessage lastMessage = alreadyLoadedMessages.LastOrDefault();
 
-                                this.UpdateMessageCollection(resultMessages, true, (mvm) =>
+                                this.UpdateMessageCollection(olderMessages, true, (mvm) =>
                                 {
                                     // The loading flag is cleared only when the item that was last
                                     // before the load is processed. That marks the end of the
@@ -684,6 +684,10 @@ namespace RenveDex.ViewModels
                                             Id, olderMessages.Count));
                                     }
                                 }, false);
+                            }
+                            else
+                            {
+                                IsLoadingMessage = false;
                             }
                         }, (error, code) =>
                         {
@@ -738,7 +742,7 @@ namespace RenveDex.ViewModels
                                 Id, newerMessages.Count));
                             lastMessage = alreadyLoadedMessages.LastOrDefault();
 
-                            this.UpdateMessageCollection(result.messages, true, (mvm) =>
+                            this.UpdateMessageCollection(alreadyLoadedMessages, true, (mvm) =>
                             {
                                 if (lastMessage != null && mvm != null && lastMessage.Equals(mvm.Model))
                                 {
