@@ -214,7 +214,7 @@ namespace RenveDex.ViewModels
                                         this.originalDialin = this.PreferredDialIn;
                                         // The warning shows when the preferred number differs from
                                         // the first entry in the sorted list.
-                                        NeedShowWarning = !PreferredDialIn.Number.Equals(this.DialInNumbers[0].Number);
+                                        NeedShowWarning = !string.Equals(PreferredDialIn.Number, this.DialInNumbers[0].Number);
 
                                         this.RaisePropertyChanged(() => this.PreferredDialIn);
                                     }
@@ -1119,7 +1119,7 @@ namespace RenveDex.ViewModels
                 return new DelegateCommandWithParam<DialIn>((diaIn) =>
                     {
                         var dialIn = this.DialInNumbers.Find(x => (x.DisplayString.StartsWith("United States") && !string.IsNullOrEmpty(x.Number)));
-                        NeedShowWarning = !diaIn.Number.Equals(dialIn.Number);
+                        NeedShowWarning = !string.Equals(diaIn.Number, dialIn.Number);
                     });
             }
         }
@@ -1564,7 +1564,7 @@ namespace RenveDex.ViewModels
                          {
                              this.preferredDialIn = originalDialin;
                              var dialIn = this.DialInNumbers.Find(x => (x.DisplayString.StartsWith("United States") && !string.IsNullOrEmpty(x.Number)));
-                             NeedShowWarning = !originalDialin.Number.Equals(dialIn.Number);
+                             NeedShowWarning = !string.Equals(originalDialin.Number, dialIn.Number);
 
                              this.RaisePropertyChanged(() => this.PreferredDialIn);
                          }
