@@ -344,9 +344,10 @@ namespace RenveDex.Controls
                 Availability = PresenceManager.Instance.GetPresence(UserId) ?? Availability;
                 PresenceToolTip = GetPresenceToolTip(UserId, Availability, FreeAt, BusyAt);
             }
-            // Loading always marks the avatar as registered, overriding any value set from the
-            // profile earlier.
-            SetValue(IsRegisteredProperty, true);
+            // An avatar that does not show a single profile counts as registered; a single
+            // profile keeps the value taken from it.
+            if (Profiles == null || Profiles.Count != 1)
+                SetValue(IsRegisteredProperty, true);
         }
 
         private void UserAvatar_Unloaded(object sender, RoutedEventArgs e)
