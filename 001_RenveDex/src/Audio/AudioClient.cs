@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
+using System.Text;
 using System.Windows.Threading;
 using RenveDex.Instrumentation;
 using RenveDex.Events;
@@ -39,9 +40,9 @@ namespace RenveDex.Audio
             int AudioClientStopCue(IntPtr peer, AudioCue n);
             audio_client_status_t AudioClientGetDevices(IntPtr peer, ref IntPtr devices);
             void AudioClientDestroyDeviceList(IntPtr peer, IntPtr devices);
-            audio_client_status_t AudioClientGetMicDevice(IntPtr peer, string buf, int len);
+            audio_client_status_t AudioClientGetMicDevice(IntPtr peer, StringBuilder buf, int len);
             audio_client_status_t AudioClientSetDevices(IntPtr peer, string inputDeviceId, string outputDeviceId);
-            audio_client_status_t AudioClientGetSpkDevice(IntPtr peer, string buf, int len);
+            audio_client_status_t AudioClientGetSpkDevice(IntPtr peer, StringBuilder buf, int len);
             audio_client_status_t AudioClientStopAudioRecord(IntPtr peer);
             int AudioClientGetEvmevoEnv(IntPtr peer, string envVarName, int defaultValue);
             audio_client_status_t AudioClientSetAudioLogDir(IntPtr peer, string logDir);
@@ -130,7 +131,7 @@ namespace RenveDex.Audio
             static extern void audio_client_destroy_device_list(IntPtr peer, IntPtr devices);
 
             [DllImport("AudioClient.dll", CallingConvention = CallingConvention.Cdecl)]
-            static extern audio_client_status_t audio_client_get_mic_device(IntPtr peer, string buf, int len);
+            static extern audio_client_status_t audio_client_get_mic_device(IntPtr peer, StringBuilder buf, int len);
 
             [DllImport("AudioClient.dll", CallingConvention = CallingConvention.Cdecl)]
             static extern audio_client_status_t audio_client_set_devices(IntPtr peer, string inputDeviceId, string outputDeviceId);
@@ -142,7 +143,7 @@ namespace RenveDex.Audio
             static extern int audio_client_get_evmevo_env(IntPtr peer, string env_var_name, int def_val);
 
             [DllImport("AudioClient.dll", CallingConvention = CallingConvention.Cdecl)]
-            static extern audio_client_status_t audio_client_get_spk_device(IntPtr peer, string buf, int len);
+            static extern audio_client_status_t audio_client_get_spk_device(IntPtr peer, StringBuilder buf, int len);
 
             [DllImport("AudioClient.dll", CallingConvention = CallingConvention.Cdecl)]
             static extern audio_client_status_t audio_client_set_devices_event_callback(IntPtr peer, audio_client_event_t type, IntPtr device, IntPtr user_data);
@@ -321,12 +322,12 @@ namespace RenveDex.Audio
                 }            
             }
 
-            public audio_client_status_t AudioClientGetMicDevice(IntPtr peer, string buf, int len)
+            public audio_client_status_t AudioClientGetMicDevice(IntPtr peer, StringBuilder buf, int len)
             {
                 return audio_client_get_mic_device(peer, buf, len);
             }
 
-            public audio_client_status_t AudioClientGetSpkDevice(IntPtr peer, string buf, int len)
+            public audio_client_status_t AudioClientGetSpkDevice(IntPtr peer, StringBuilder buf, int len)
             {
                 return audio_client_get_spk_device(peer, buf, len);
             }
@@ -1188,7 +1189,7 @@ namespace RenveDex.Audio
             }
         }
 
-        public void GetMicDevice(string buf, int len)
+        public void GetMicDevice(StringBuilder buf, int len)
         {
             audio_client_status_t status = this.evmevoAudioClient.AudioClientGetMicDevice(this.peer, buf, len);
 
@@ -1223,7 +1224,7 @@ namespace RenveDex.Audio
             }
         }
 
-        public void GetSpkDevice(string buf, int len)
+        public void GetSpkDevice(StringBuilder buf, int len)
         {
             audio_client_status_t status = this.evmevoAudioClient.AudioClientGetSpkDevice(this.peer, buf, len);
 

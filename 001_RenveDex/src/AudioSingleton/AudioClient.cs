@@ -7,6 +7,7 @@ using System;
 using System.Diagnostics;
 using System.Linq;
 using System.Runtime.InteropServices;
+using System.Text;
 using System.Threading;
 using System.Windows.Threading;
 
@@ -245,10 +246,9 @@ namespace RenveDex.AudioSingleton
         }
 
         /// <summary>
-        /// buf is marshalled as an LPStr input. Whatever the native side writes into it is not
-        /// copied back into the managed string.
+        /// The native side writes the device into buf, which has room for len characters.
         /// </summary>
-        public void GetMicDevice(String buf, int len)
+        public void GetMicDevice(StringBuilder buf, int len)
         {
             synchronized(() =>
              {
@@ -279,7 +279,7 @@ namespace RenveDex.AudioSingleton
             });
         }
 
-        public void GetSpkDevice(String buf, int len)
+        public void GetSpkDevice(StringBuilder buf, int len)
         {
             synchronized(() =>
              {
@@ -427,13 +427,13 @@ namespace RenveDex.AudioSingleton
         private static extern void audio_client_destroy_device_list(IntPtr peer, IntPtr devices);
 
         [DllImport("AudioClient.dll", CallingConvention = CallingConvention.Cdecl)]
-        private static extern audio_client_status_t audio_client_get_mic_device(IntPtr peer, [MarshalAs(UnmanagedType.LPStr)] String buf, int len);
+        private static extern audio_client_status_t audio_client_get_mic_device(IntPtr peer, [MarshalAs(UnmanagedType.LPStr)] StringBuilder buf, int len);
 
         [DllImport("AudioClient.dll", CallingConvention = CallingConvention.Cdecl)]
         private static extern bool audio_client_get_mic_mute(IntPtr peer);
 
         [DllImport("AudioClient.dll", CallingConvention = CallingConvention.Cdecl)]
-        private static extern audio_client_status_t audio_client_get_spk_device(IntPtr peer, [MarshalAs(UnmanagedType.LPStr)] String buf, int len);
+        private static extern audio_client_status_t audio_client_get_spk_device(IntPtr peer, [MarshalAs(UnmanagedType.LPStr)] StringBuilder buf, int len);
  
         [DllImport("AudioClient.dll", CallingConvention = CallingConvention.Cdecl)]
         private static extern int audio_client_get_evmevo_env(IntPtr peer, [MarshalAs(UnmanagedType.LPStr)] String env_var_name, int def_val);
