@@ -92,9 +92,10 @@ namespace RenveDex.ViewModels
             // The "More" tab is shown only in hybrid mode.
             this.ShowMoreTab = Managers.UserManager.Instance.IsHybridMode;
 
-            // The profile settings and dial-in numbers arrive through callbacks, so the rest of
-            // the constructor runs before they are loaded.
+            // The profile settings, dial-in numbers and e-mail addresses arrive through callbacks,
+            // so the rest of the constructor runs before they are loaded.
             this.LoadSettings();
+            this.LoadEmails();
             this.LoadAudioDevices();
             this.LoadVideoDevices();
 
@@ -203,10 +204,11 @@ namespace RenveDex.ViewModels
                                     this.DialInNumbers = list.OrderBy(i => !i.DisplayString.StartsWith("United States")).ThenBy(i => i.DisplayString).ToList();
                                     if (DialInNumbers.Count != 0)
                                     {
-                                        // When a preferred number is already set it is kept.
-                                        // Otherwise the first sorted entry becomes preferred, and
-                                        // that assignment goes through the setter, which saves it
-                                        // to the server.
+                                        // The preferred number saved on the server is kept when
+                                        // it is in the list. Otherwise the first sorted entry
+                                        // becomes preferred, and that assignment goes through the
+                                        // setter, which saves it to the server.
+                                        preferredDialIn = this.DialInNumbers.FirstOrDefault(d => d.DisplayString == profileSettings.PreferredDialinIso);
                                         if (preferredDialIn == null)
                                         {
                                             this.PreferredDialIn = DialInNumbers[0];
